@@ -1,0 +1,81 @@
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
+using System;
+using System.Linq;
+
+namespace Vellavia.Crm.CompanyInformation
+{
+    public class GetCompanyFromDirectorshipPlugin : IPlugin
+    {
+        public void Execute(IServiceProvider serviceProvider)
+        {
+            IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
+            ITracingService tracing = (ITracingService)serviceProvider.GetService(typeof(ITracingService));
+
+            IOrganizationServiceFactory factory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
+            IOrganizationService service = factory.CreateOrganizationService(context.UserId);
+            try
+            {
+                if (context.MessageName == "Retrieve" && context.OutputParameters.Contains("BusinessEntity") && context.OutputParameters["BusinessEntity"] is Entity)
+                {
+                    Entity entity = (Entity)context.OutputParameters["BusinessEntity"];
+                    var directorship = entity;
+
+                    if (directorship.GetAttributeValue<EntityReference>("vellavia_companyid") == null)
+                    {
+                        //Get Country for new company.
+                        QueryExpression queryCountry = new QueryExpression("vellavia_company");
+                        queryCountry.ColumnSet.AddColumn("vellavia_country");
+                        queryCountry.AddLink("vellavia_director", "vellavia_companyid", "vellavia_companyid").LinkCriteria.AddCondition("vellavia_directorid", ConditionOperator.Equal, directorship.GetAttributeValue<EntityReference>("vellavia_directorid").Id);
+                        OptionSetValue country = service.RetrieveMultiple(queryCountry).Entities.Single().GetAttributeValue<OptionSetValue>("vellavia_country");
+                        if (country == null)
+                        {
+                            country = new OptionSetValue(181820000);
+                        }
+                        //Create company or get existing match.
+                        var companyQuery = new QueryByAttribute("vellavia_company");
+                        companyQuery.AddAttributeValue("vellavia_companynumber", directorship.GetAttributeValue<string>("vellavia_companynumber"));
+                        companyQuery.AddAttributeValue("vellavia_country", country.Value); ;
+                        Entity newCompany = service.RetrieveMultiple(companyQuery).Entities.FirstOrDefault();
+                        if (newCompany == null)
+                        {
+                            newCompany = new Entity("vellavia_company");
+                            newCompany["vellavia_companynumber"] = directorship.GetAttributeValue<string>("vellavia_companynumber");
+                            newCompany["vellavia_country"] = country;
+                            try
+                            {
+                                newCompany.Id = service.Create(newCompany);
+                            }
+                            catch (Exception)
+                            {
+                                newCompany = null;
+                            }
+                        }
+                        //Add company to directorship.
+                        if (newCompany != null)
+                        {
+                            entity["vellavia_companyid"] = newCompany.ToEntityReference();
+                            //Update the directorship. Would rather do this in Pre event, but cannot as Output Parameter holds the directorship.
+                            Entity updateDirectorship = new Entity("vellavia_directorship");
+                            updateDirectorship.Id = entity.Id;
+                            updateDirectorship["vellavia_companyid"] = newCompany.ToEntityReference();
+                            service.Update(updateDirectorship);
+                            //Set the company name on the RE as its usually what is used to display rather than the GUID.
+                            ((EntityReference)entity["vellavia_companyid"]).Name = entity.GetAttributeValue<string>("vellavia_companyname");
+                        }
+                    }
+                }
+            }
+            catch (InvalidPluginExecutionException ex)
+            {
+                tracing.Trace(ex.ToString());
+                throw;
+            }
+            catch (Exception ex)
+            {
+                tracing.Trace(ex.ToString());
+                throw new InvalidPluginExecutionException(OperationStatus.Failed, ex.ToString());
+            }
+        }
+    }
+}

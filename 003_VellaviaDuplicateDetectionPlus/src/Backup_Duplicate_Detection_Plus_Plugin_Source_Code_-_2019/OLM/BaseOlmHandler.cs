@@ -1,0 +1,7 @@
+namespace Vellavia.DuplicateDetectionPlus.OLM
+{
+    public class BaseOlmHandler
+    {
+    }
+
+}
