@@ -22,7 +22,7 @@ namespace Vellavia.ConsentManager
       var qualifiedEntity = qualifyLead.EntityMoniker;
 
       if ((qualifiedEntity.LogicalName == "contact" && qualifyLead.State.Value != 1)
-        || (qualifiedEntity.LogicalName == "lead" && qualifyLead.State.Value != 2 || qualifyLead.Status.Value != 888880000)) { // Status = Disqualified
+        || (qualifiedEntity.LogicalName == "lead" && (qualifyLead.State.Value != 2 || qualifyLead.Status.Value != 888880000))) { // Status = Disqualified
 
         return;
       }

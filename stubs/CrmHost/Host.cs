@@ -1,0 +1,165 @@
+// Host stand-in (Dynamics 365 can't be had here): runs one plug-in of the three Vellavia assemblies the way the
+// CRM pipeline calls it, on FakeXrmEasy's in-memory organisation, from a scenario (README, "Scenario format").
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using FakeXrmEasy.Abstractions;
+using FakeXrmEasy.Abstractions.Enums;
+using FakeXrmEasy.Middleware;
+using FakeXrmEasy.Middleware.Crud;
+using FakeXrmEasy.Middleware.Messages;
+using FakeXrmEasy.Plugins;
+using Microsoft.Crm.Sdk.Messages;
+using Microsoft.Xrm.Sdk;
+using Newtonsoft.Json.Linq;
+
+namespace CrmHost
+{
+    public class HostResult
+    {
+        public IXrmFakedContext Context { get; set; }
+        public ParameterCollection Inputs { get; set; }
+        public ParameterCollection Outputs { get; set; }
+        public ParameterCollection SharedVariables { get; set; }
+        public string[] Trace { get; set; }
+        public RecordingOrganizationService Changes { get; set; }
+        public string Error { get; set; }
+
+        public object Target => Inputs.TryGetValue("Target", out object target) ? target : null;
+
+        public JObject ToJson() => new JObject
+        {
+            ["error"] = Error,
+            ["outputs"] = Values.Write(Outputs),
+            ["target"] = Values.Write(Target),
+            ["inputs"] = Values.Write(Inputs),
+            ["sharedVariables"] = Values.Write(SharedVariables),
+            ["trace"] = new JArray(Trace),
+            ["created"] = new JArray(Changes.Created.Select(Values.WriteEntity)),
+            ["updated"] = new JArray(Changes.Updated.Select(Values.WriteEntity)),
+            ["deleted"] = new JArray(Changes.Deleted.Select(Values.Write))
+        };
+    }
+
+    public static class Host
+    {
+        static readonly string[] PluginAssemblies = { "Vellavia.ConsentManager", "Vellavia.Crm.CompanyInformation", "Vellavia.DuplicateDetectionPlus" };
+
+        public static IXrmFakedContext NewOrganisation() => MiddlewareBuilder.New()
+            .AddCrud()
+            .AddFakeMessageExecutors(Assembly.GetAssembly(typeof(FakeXrmEasy.FakeMessageExecutors.AddListMembersListRequestExecutor)))
+            .UseMessages()
+            .UseCrud()
+            .SetLicense(FakeXrmEasyLicense.RPL_1_5)
+            .Build();
+
+        public static Type FindType(string fullName) => PluginAssemblies.Select(Assembly.Load)
+            .Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null)
+            ?? throw new ArgumentException("No plug-in type " + fullName + " in " + string.Join(", ", PluginAssemblies));
+
+        public static HostResult Run(JObject scenario)
+        {
+            var org = NewOrganisation();
+            var service = org.GetOrganizationService();
+            Values.FetchToQuery = fetch => ((FetchXmlToQueryExpressionResponse)service.Execute(new FetchXmlToQueryExpressionRequest { FetchXml = fetch })).Query;
+
+            var organisationId = ReadGuid(scenario["organizationId"]);
+            var userId = ReadGuid(scenario["userId"]);
+            var businessUnit = new EntityReference("businessunit", Guid.NewGuid());
+            org.CallerProperties.CallerId = new EntityReference("systemuser", userId);
+            org.CallerProperties.BusinessUnitId = businessUnit;
+            var seeded = ((JArray)scenario["records"] ?? new JArray()).Select(r => Values.ReadEntity((JObject)r)).ToList();
+            seeded.Where(e => e.Id == Guid.Empty).ToList().ForEach(e => e.Id = Guid.NewGuid());
+            seeded.Add(new Entity("organization", organisationId) { ["name"] = "Organisation" });
+            seeded.Add(new Entity("systemuser", userId) { ["fullname"] = "User", ["businessunitid"] = businessUnit });
+            seeded.Add(new Entity("businessunit", businessUnit.Id) { ["name"] = "Business unit", ["organizationid"] = new EntityReference("organization", organisationId) });
+            org.Initialize(seeded.GroupBy(e => (e.LogicalName, e.Id)).Select(g => g.First()));
+            if (scenario["metadata"] is JArray metadata)
+            {
+                org.InitializeMetadata(metadata.Select(m => Metadata.Read((JObject)m)));
+            }
+
+            var context = ReadContext(scenario, organisationId, userId);
+            var tracing = org.GetTracingService();
+            var recorder = new RecordingOrganizationService(service);
+            var result = new HostResult
+            {
+                Context = org,
+                Inputs = context.InputParameters,
+                Outputs = context.OutputParameters,
+                SharedVariables = context.SharedVariables,
+                Changes = recorder
+            };
+
+            var serviceProvider = new XrmFakedPluginContextProperties(org, recorder, tracing).GetServiceProvider(context);
+            var plugin = (IPlugin)Activator.CreateInstance(FindType((string)scenario["plugin"]));
+            try
+            {
+                plugin.Execute(serviceProvider);
+            }
+            catch (InvalidPluginExecutionException ex)
+            {
+                result.Error = ex.Message;
+            }
+            result.Trace = tracing.DumpTrace().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            return result;
+        }
+
+        static XrmFakedPluginExecutionContext ReadContext(JObject scenario, Guid organisationId, Guid userId)
+        {
+            var inputs = Values.ReadParameters(scenario["inputs"]);
+            var target = inputs.TryGetValue("Target", out object t) ? t : null;
+            var context = new XrmFakedPluginExecutionContext
+            {
+                MessageName = (string)scenario["message"],
+                Stage = (int?)scenario["stage"] ?? 40,
+                Mode = (int?)scenario["mode"] ?? 0,
+                Depth = (int?)scenario["depth"] ?? 1,
+                PrimaryEntityName = (string)scenario["primaryEntity"] ?? (target as Entity)?.LogicalName ?? (target as EntityReference)?.LogicalName ?? "none",
+                PrimaryEntityId = (target as Entity)?.Id ?? (target as EntityReference)?.Id ?? Guid.Empty,
+                UserId = userId,
+                InitiatingUserId = scenario["initiatingUserId"] == null ? userId : ReadGuid(scenario["initiatingUserId"]),
+                OrganizationId = organisationId,
+                OrganizationName = "Organisation",
+                CorrelationId = Guid.NewGuid(),
+                InputParameters = inputs,
+                OutputParameters = Values.ReadParameters(scenario["outputs"]),
+                SharedVariables = Values.ReadParameters(scenario["sharedVariables"]),
+                PreEntityImages = ReadImages(scenario["preImages"]),
+                PostEntityImages = ReadImages(scenario["postImages"])
+            };
+            if (scenario["parent"] is JObject parent)
+            {
+                context.ParentContext = new XrmFakedPluginExecutionContext
+                {
+                    MessageName = (string)parent["message"],
+                    Stage = (int?)parent["stage"] ?? 40,
+                    Depth = context.Depth - 1,
+                    UserId = userId,
+                    InitiatingUserId = context.InitiatingUserId,
+                    OrganizationId = organisationId,
+                    PrimaryEntityName = context.PrimaryEntityName,
+                    InputParameters = Values.ReadParameters(parent["inputs"]),
+                    OutputParameters = new ParameterCollection(),
+                    SharedVariables = Values.ReadParameters(parent["sharedVariables"]),
+                    PreEntityImages = new EntityImageCollection(),
+                    PostEntityImages = new EntityImageCollection()
+                };
+            }
+            return context;
+        }
+
+        static EntityImageCollection ReadImages(JToken token)
+        {
+            var images = new EntityImageCollection();
+            foreach (var image in (JObject)token ?? new JObject())
+            {
+                images[image.Key] = Values.ReadEntity((JObject)image.Value);
+            }
+            return images;
+        }
+
+        static Guid ReadGuid(JToken token) => token == null ? Guid.NewGuid() : Guid.Parse((string)token);
+    }
+}

@@ -1,0 +1,60 @@
+// Host stand-in (Dynamics 365 can't be had here): the organisation service handed to a plug-in; it passes each
+// call to FakeXrmEasy's service and keeps the records the plug-in created, updated or deleted.
+using System;
+using System.Collections.Generic;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Messages;
+using Microsoft.Xrm.Sdk.Query;
+
+namespace CrmHost
+{
+    public class RecordingOrganizationService : IOrganizationService
+    {
+        readonly IOrganizationService inner;
+
+        public List<Entity> Created { get; } = new List<Entity>();
+        public List<Entity> Updated { get; } = new List<Entity>();
+        public List<EntityReference> Deleted { get; } = new List<EntityReference>();
+
+        public RecordingOrganizationService(IOrganizationService inner)
+        {
+            this.inner = inner;
+        }
+
+        public Guid Create(Entity entity) => ((CreateResponse)Execute(new CreateRequest { Target = entity })).id;
+
+        public void Update(Entity entity) => Execute(new UpdateRequest { Target = entity });
+
+        public void Delete(string entityName, Guid id) => Execute(new DeleteRequest { Target = new EntityReference(entityName, id) });
+
+        public Entity Retrieve(string entityName, Guid id, ColumnSet columnSet) => inner.Retrieve(entityName, id, columnSet);
+
+        public EntityCollection RetrieveMultiple(QueryBase query) => inner.RetrieveMultiple(query);
+
+        public void Associate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities) =>
+            inner.Associate(entityName, entityId, relationship, relatedEntities);
+
+        public void Disassociate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities) =>
+            inner.Disassociate(entityName, entityId, relationship, relatedEntities);
+
+        public OrganizationResponse Execute(OrganizationRequest request)
+        {
+            var response = inner.Execute(request);
+            switch (request)
+            {
+                case CreateRequest create:
+                    var created = new Entity(create.Target.LogicalName, ((CreateResponse)response).id);
+                    created.Attributes.AddRange(create.Target.Attributes);
+                    Created.Add(created);
+                    break;
+                case UpdateRequest update:
+                    Updated.Add(update.Target);
+                    break;
+                case DeleteRequest delete:
+                    Deleted.Add(delete.Target);
+                    break;
+            }
+            return response;
+        }
+    }
+}
