@@ -29,7 +29,21 @@ namespace CrmHost
 
         public Entity Retrieve(string entityName, Guid id, ColumnSet columnSet) => inner.Retrieve(entityName, id, columnSet);
 
-        public EntityCollection RetrieveMultiple(QueryBase query) => inner.RetrieveMultiple(query);
+        public EntityCollection RetrieveMultiple(QueryBase query) => inner.RetrieveMultiple(query is QueryByAttribute byAttribute ? ToQueryExpression(byAttribute) : query);
+
+        // CRM reads a null value of a QueryByAttribute as "is null"; FakeXrmEasy can't compare with null.
+        static QueryExpression ToQueryExpression(QueryByAttribute query)
+        {
+            var expression = new QueryExpression(query.EntityName) { ColumnSet = query.ColumnSet, TopCount = query.TopCount, PageInfo = query.PageInfo };
+            expression.Orders.AddRange(query.Orders);
+            for (int i = 0; i < query.Attributes.Count; i++)
+            {
+                expression.Criteria.Conditions.Add(query.Values[i] == null
+                    ? new ConditionExpression(query.Attributes[i], ConditionOperator.Null)
+                    : new ConditionExpression(query.Attributes[i], ConditionOperator.Equal, query.Values[i]));
+            }
+            return expression;
+        }
 
         public void Associate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities) =>
             inner.Associate(entityName, entityId, relationship, relatedEntities);

@@ -22,7 +22,7 @@ namespace Vellavia.ConsentManager
           var qualifyLead = new QualifyLeadRequest() { Parameters = context.InputParameters };
           var response = new QualifyLeadResponse() { Results = context.OutputParameters };
 
-          trace.Trace("QualifyLead called for LeadId {0}", qualifyLead.LeadId.Id);
+          trace.Trace("QualifyLead called for LeadId {0}", qualifyLead.LeadId?.Id);
 
           var qualifiedLead = qualifyLead.LeadId;
           if (qualifiedLead is null) {
@@ -139,7 +139,7 @@ namespace Vellavia.ConsentManager
       foreach (var missing in missingConsentables) {
         var optInOut = new Entity("vellavia_optinout") {
           ["vellavia_name"] = $"{mergeTo.Id.ToString()} - {missing.Id.ToString()}",
-          ["vellavia_contactid"] = mergeTo,
+          ["vellavia_" + mergeTo.LogicalName + "id"] = mergeTo,
           ["vellavia_consentableid"] = missing.ToEntityReference(),
           ["vellavia_optin"] = missing.GetAttributeValue<AliasedValue>("vellavia_optinout.vellavia_optin").Value,
           ["vellavia_consentid"] = missing.GetAttributeValue<AliasedValue>("vellavia_optinout.vellavia_consentid").Value
