@@ -12,6 +12,7 @@ using FakeXrmEasy.Middleware.Messages;
 using FakeXrmEasy.Plugins;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
 using Newtonsoft.Json.Linq;
 
 namespace CrmHost
@@ -62,7 +63,12 @@ namespace CrmHost
         {
             var org = NewOrganisation();
             var service = org.GetOrganizationService();
-            Values.FetchToQuery = fetch => ((FetchXmlToQueryExpressionResponse)service.Execute(new FetchXmlToQueryExpressionRequest { FetchXml = fetch })).Query;
+            Values.FetchToQuery = fetch =>
+            {
+                var query = ((FetchXmlToQueryExpressionResponse)service.Execute(new FetchXmlToQueryExpressionRequest { FetchXml = fetch })).Query;
+                query.Criteria ??= new FilterExpression(); // as CRM's converter leaves it
+                return query;
+            };
 
             var organisationId = ReadGuid(scenario["organizationId"]);
             var userId = ReadGuid(scenario["userId"]);
