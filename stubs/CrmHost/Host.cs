@@ -66,7 +66,7 @@ namespace CrmHost
 
             var organisationId = ReadGuid(scenario["organizationId"]);
             var userId = ReadGuid(scenario["userId"]);
-            var businessUnit = new EntityReference("businessunit", Guid.NewGuid());
+            var businessUnit = new EntityReference("businessunit", ReadGuid(scenario["businessUnitId"]));
             org.CallerProperties.CallerId = new EntityReference("systemuser", userId);
             org.CallerProperties.BusinessUnitId = businessUnit;
             var seeded = ((JArray)scenario["records"] ?? new JArray()).Select(r => Values.ReadEntity((JObject)r)).ToList();
@@ -93,7 +93,8 @@ namespace CrmHost
             };
 
             var serviceProvider = new XrmFakedPluginContextProperties(org, recorder, tracing).GetServiceProvider(context);
-            var plugin = (IPlugin)Activator.CreateInstance(FindType((string)scenario["plugin"]));
+            var type = FindType((string)scenario["plugin"]);
+            var plugin = WorkflowRun.IsActivity(type) ? new WorkflowRun(type, scenario["arguments"]) : (IPlugin)Activator.CreateInstance(type);
             try
             {
                 plugin.Execute(serviceProvider);

@@ -9,6 +9,8 @@ using System.Xml;
 
 namespace Vellavia.Crm.CompanyInformation
 {
+    using CompanyInformation = Vellavia.Crm.CompanyInformation.LeadCaptureWS.CompanyInformation;
+
     public class GetCompanyInformationPlugin : IPlugin
     {
         public void Execute(IServiceProvider serviceProvider)

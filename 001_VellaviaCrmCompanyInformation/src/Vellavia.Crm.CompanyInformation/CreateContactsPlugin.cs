@@ -61,6 +61,7 @@ namespace Vellavia.Crm.CompanyInformation
                                 director.LogicalName,
                                 director.Id,
                                 new ColumnSet(
+                                    "vellavia_salutation",
                                     "vellavia_firstname",
                                     "vellavia_middlename",
                                     "vellavia_lastname",

@@ -24,7 +24,7 @@ namespace Vellavia.Crm.CompanyInformation
                         context.InputParameters["Target"] is Entity)
                     {
                         var config = new BusinessInsightsConfiguration(org);
-                        if (!config.ExcludeImageReports)
+                        if (config.ExcludeImageReports)
                             return;
 
                         var defaultImageReport = (Entity)context.InputParameters["Target"];

@@ -1,3 +1,4 @@
+using Vellavia.Crm.CompanyInformation.BusinessInformationWS;
 namespace Vellavia.Crm.CompanyInformation.LeadCaptureWS {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.7.3056.0")]
