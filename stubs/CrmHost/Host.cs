@@ -98,6 +98,11 @@ namespace CrmHost
                 Changes = recorder
             };
 
+            var actions = ((JObject)scenario["actions"] ?? new JObject()).Properties().ToDictionary(p => p.Name, p => FindType((string)p.Value));
+            recorder.CustomActions = request => actions.TryGetValue(request.RequestName, out Type handler)
+                ? RunAction(handler, request, context, new XrmFakedPluginContextProperties(org, recorder, tracing))
+                : null;
+
             var serviceProvider = new XrmFakedPluginContextProperties(org, recorder, tracing).GetServiceProvider(context);
             var type = FindType((string)scenario["plugin"]);
             var plugin = WorkflowRun.IsActivity(type) ? new WorkflowRun(type, scenario["arguments"]) : (IPlugin)Activator.CreateInstance(type);
@@ -111,6 +116,32 @@ namespace CrmHost
             }
             result.Trace = tracing.DumpTrace().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             return result;
+        }
+
+        // A custom action the plug-in sends runs the plug-in class that handles it, in a child context.
+        static OrganizationResponse RunAction(Type handler, OrganizationRequest request, XrmFakedPluginExecutionContext parent, XrmFakedPluginContextProperties properties)
+        {
+            var target = request.Parameters.TryGetValue("Target", out object t) ? t as EntityReference : null;
+            var context = new XrmFakedPluginExecutionContext
+            {
+                MessageName = request.RequestName,
+                Stage = 30,
+                Depth = parent.Depth + 1,
+                PrimaryEntityName = target?.LogicalName ?? "none",
+                PrimaryEntityId = target?.Id ?? Guid.Empty,
+                UserId = parent.UserId,
+                InitiatingUserId = parent.InitiatingUserId,
+                OrganizationId = parent.OrganizationId,
+                CorrelationId = parent.CorrelationId,
+                InputParameters = request.Parameters,
+                OutputParameters = new ParameterCollection(),
+                SharedVariables = new ParameterCollection(),
+                PreEntityImages = new EntityImageCollection(),
+                PostEntityImages = new EntityImageCollection(),
+                ParentContext = parent
+            };
+            ((IPlugin)Activator.CreateInstance(handler)).Execute(properties.GetServiceProvider(context));
+            return new OrganizationResponse { ResponseName = request.RequestName, Results = context.OutputParameters };
         }
 
         static XrmFakedPluginExecutionContext ReadContext(JObject scenario, Guid organisationId, Guid userId)

@@ -16,6 +16,9 @@ namespace CrmHost
         public List<Entity> Updated { get; } = new List<Entity>();
         public List<EntityReference> Deleted { get; } = new List<EntityReference>();
 
+        /// <summary>Answers the custom actions that a plug-in handles; null for any other request.</summary>
+        public Func<OrganizationRequest, OrganizationResponse> CustomActions { get; set; }
+
         public RecordingOrganizationService(IOrganizationService inner)
         {
             this.inner = inner;
@@ -53,7 +56,7 @@ namespace CrmHost
 
         public OrganizationResponse Execute(OrganizationRequest request)
         {
-            var response = inner.Execute(request);
+            var response = CustomActions?.Invoke(request) ?? inner.Execute(request);
             switch (request)
             {
                 case CreateRequest create:
