@@ -221,7 +221,7 @@ namespace Vellavia.Utilities.Common
             return sb.ToString();
             }
 
-        public static string LeaveNumbers(this string input, bool leaveSpaces)
+        public static string LeaveNumbers(this string input, bool leaveSpaces = false)
             {
             var sb = new StringBuilder(input.Length);
 
@@ -275,7 +275,7 @@ namespace Vellavia.Utilities.Common
             return input.Split(' ').FirstOrDefault();
             }
 
-        public static string ToProper(this string input, bool name, CultureInfo culture)
+        public static string ToProper(this string input, bool name = false, CultureInfo culture = null)
             {
             input = input.ToLower(culture);
             var sb = new StringBuilder(input.Length);

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Vellavia.Address.Core.Model;
-using Vellavia.Address.Core.Util;
 
 namespace Vellavia.Address.Core
 {

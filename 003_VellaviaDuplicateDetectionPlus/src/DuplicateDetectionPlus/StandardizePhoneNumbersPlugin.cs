@@ -1,7 +1,5 @@
 using System;
-using Vellavia.DuplicateDetectionPlus.Helpers;
 using Vellavia.DuplicateDetectionPlus.Model;
-using Vellavia.Utilities.D365.Logging;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Extensions;
 using Microsoft.Xrm.Sdk.Messages;

@@ -8,7 +8,6 @@ using Vellavia.Utilities.IO;
 using Vellavia.Utilities.Reflection;
 using Vellavia.Utilities.Common;
 using System.ComponentModel;
-using Vellavia.Address.Core.Localisation;
 using System.Text.RegularExpressions;
 using System.Reflection;
 

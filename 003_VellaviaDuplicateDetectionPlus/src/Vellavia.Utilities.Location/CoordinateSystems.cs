@@ -5,7 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO.Compression;
-using GeoAPI.CoordinateSystems;
+using ICoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
 using ProjNet.CoordinateSystems;
 using System.Runtime.InteropServices;
 

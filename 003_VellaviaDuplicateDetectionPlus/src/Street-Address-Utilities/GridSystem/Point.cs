@@ -1,8 +1,8 @@
 namespace Vellavia.Utilities.Location
 {
     using System;
-    using GeoAPI.CoordinateSystems;
-    using GeoAPI.CoordinateSystems.Transformations;
+    using ICoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
+    using ICoordinateTransformationFactory = ProjNet.CoordinateSystems.Transformations.CoordinateTransformationFactory;
     using ProjNet.CoordinateSystems.Transformations;
 
     /// <summary>

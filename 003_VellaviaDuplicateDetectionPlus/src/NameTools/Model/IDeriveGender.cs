@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Vellavia.Utilities.Person.Model
+{
+    [ComVisible(true)]
+    public interface IDeriveGender
+    {
+        PossibleGender DeriveGender(IName name);
+    }
+}
