@@ -310,6 +310,7 @@ namespace Vellavia.Utilities.Common
                     else
                     {
                         sb.Append(ch);
+                        numberFrom = -1;
                     }
                 }
                 else
@@ -394,7 +395,7 @@ namespace Vellavia.Utilities.Common
                     var end = i + 2;
                     while (end < first.Length - 2)
                         {
-                        if (first[end + 2] >= 'A' && first[end + 2] <= 'Z' && first.IsWordBreak(end + 2))
+                        if (first[end + 1] == ' ' && first[end + 2] >= 'A' && first[end + 2] <= 'Z' && first.IsWordBreak(end + 2))
                             {
                             end = end + 2;
                             continue;
@@ -769,7 +770,6 @@ namespace Vellavia.Utilities.Common
                     {
                     if (ch < '0' || ch > '9')
                         {
-                        last = (char)0;
                         continue;
                         }
                     }

@@ -106,7 +106,7 @@ namespace Vellavia.Utilities.Person
             var inputFirstName = (inputForenames.Length == 0) ? "" : inputForenames[0];
             var candidateFirstName = (candidateForenames.Length == 0) ? "" : candidateForenames[0];
 
-            if (results.Level == MatchLevel.Surname && !IsBlacklistMatch(inputFirstName, candidateFirstName, ForenameBlacklist))
+            if (results.Level == MatchLevel.Surname && !(options.UseBlacklist && IsBlacklistMatch(inputFirstName, candidateFirstName, ForenameBlacklist)))
             {
                 bool isMisspelling;
                 int misspellingDistance;

@@ -241,6 +241,8 @@ namespace Vellavia.Address.Core
 		public static string[] AbbreviateWithPossibleWordCompletions(string line, NormalizeOptions options)
 		{
 			string[] words = WordBreakRegex.Split(line).Where(word => word.Length > 0).ToArray();
+			if (words.Length == 0)
+				return new[] { "" };
 
 			string partialLine = Abbreviate(String.Join("", words, 0, words.Length - 1), options);
 			string[] results = Abbreviations.AbbreviatePossibleWordCompletions(Abbreviate(words[words.Length - 1], options), options.HasFlag(NormalizeOptions.IgnoreWordBoundaries));

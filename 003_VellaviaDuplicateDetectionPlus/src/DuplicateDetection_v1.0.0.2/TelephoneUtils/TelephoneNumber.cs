@@ -369,7 +369,7 @@ namespace Vellavia.Utilities.Telephone
 
             //When parsing non-strictly...
             //If we're not strict OR It was marked as an international number, BUT it's not starting with 0, we're assuming we've just thrown away a leading zero)
-            if (!StrictParsing | (wasInternational && (!telephoneNumber.StartsWith("0"))))
+            if ((!StrictParsing || wasInternational) && !telephoneNumber.StartsWith("0"))
             {
                 orig = telephoneNumber;
                 telephoneNumber = "0" + telephoneNumber;
@@ -482,7 +482,7 @@ namespace Vellavia.Utilities.Telephone
         {
             if (obj == null)
             {
-                throw new ArgumentNullException();
+                return false;
             }
             TelephoneNumber tel = obj as TelephoneNumber;
 

@@ -19,7 +19,7 @@ namespace Vellavia.Utilities.Location
             var easting500 = (int)(pt.X / 100000);
             var northing500 = (int)(pt.Y / 100000);
 
-            if (easting500 < 0 || easting500 > 6 || northing500 < 0 || northing500 > 12)
+            if (easting500 < 0 || easting500 > 4 || northing500 < 0 || northing500 > 4)
             {
                 return "";
             }

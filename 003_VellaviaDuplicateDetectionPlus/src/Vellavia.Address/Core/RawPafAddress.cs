@@ -98,6 +98,7 @@ namespace Vellavia.Address.Core
                 return;
 
             PostcodeSystem = multiple[0].PostcodeSystem;
+            PartialAddressFormatter = multiple[0].PartialAddressFormatter;
             NodeID = multiple[0].NodeID;
             AddressKey = multiple[0].AddressKey;
             OrganisationKey = multiple[0].OrganisationKey;

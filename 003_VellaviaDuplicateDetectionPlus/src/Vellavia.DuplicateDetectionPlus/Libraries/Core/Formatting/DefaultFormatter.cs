@@ -50,7 +50,7 @@ namespace Vellavia.Address.Core.Formatting
         [Obsolete("Use the Casing property instead")]
         public virtual Boolean NormalizeCase
         {
-            get { return Casing == AddressElementCase.Proper || Casing == AddressElementCase.CountryDefault; }
+            get { return Casing != AddressElementCase.Invariant; }
             set { Casing = value ? AddressElementCase.CountryDefault : AddressElementCase.Invariant; }
         }
 
@@ -121,7 +121,7 @@ namespace Vellavia.Address.Core.Formatting
                 {
                     foreach (PAFAddressElements element in Enum.GetValues(typeof(PAFAddressElements)))
                     {
-                        if (NormalizeTownCase || element != PAFAddressElements.Town)
+                        if (GetCasing(element) != AddressElementCase.Invariant)
                         {
                             string addressLine;
                             if (element != PAFAddressElements.Postcode && addressLines.TryGetValue(element, out addressLine))
@@ -132,7 +132,7 @@ namespace Vellavia.Address.Core.Formatting
                                 }
                                 else
                                 {
-                                    addressLine = addressLine.ToProper(element == PAFAddressElements.OrganisationName, CultureInfo.InvariantCulture);
+                                    addressLine = ApplyCasing(addressLine, GetCasing(element), element == PAFAddressElements.OrganisationName);
                                     addressLine = addressLine.CombineInitials();
                                 }
 
@@ -217,6 +217,28 @@ namespace Vellavia.Address.Core.Formatting
         protected virtual IDictionary<PAFAddressElements, string> GetAddressLines(IPafAddress address)
         {
             return PAFStandardFormatter.FormatAddressLines(address, FixBuilding);
+        }
+
+        private AddressElementCase GetCasing(PAFAddressElements element)
+        {
+            if (element != PAFAddressElements.Town)
+            {
+                return Casing;
+            }
+            return TownCasing == AddressElementCase.CountryDefault ? AddressElementCase.Invariant : TownCasing;
+        }
+
+        private static string ApplyCasing(string addressLine, AddressElementCase casing, bool name)
+        {
+            switch (casing)
+            {
+                case AddressElementCase.Upper:
+                    return addressLine.ToUpperInvariant();
+                case AddressElementCase.Lower:
+                    return addressLine.ToLowerInvariant();
+                default:
+                    return addressLine.ToProper(name, CultureInfo.InvariantCulture);
+            }
         }
 
         private void RemovePunctuation(List<string> lines)

@@ -72,7 +72,15 @@ namespace Vellavia.Address.Core.Formatting
             }
             if (formattingFlags.HasFlag(EircodeFormatting.BuildingNumberRequired) && !String.IsNullOrEmpty(address.BuildingNo))
             {
-                linePrefix = address.BuildingNo;
+                linePrefix = String.IsNullOrEmpty(linePrefix) ? address.BuildingNo : linePrefix + " " + address.BuildingNo;
+            }
+            if (fixBuilding)
+            {
+                lines.TryGetValue(PAFAddressElements.SubBuildingName, out String subBuilding);
+                lines.TryGetValue(PAFAddressElements.BuildingName, out String building);
+                lines[PAFAddressElements.BuildingName] = String.Join(", ", Array.FindAll(new[] { subBuilding, building, linePrefix }, line => !String.IsNullOrEmpty(line)));
+                lines.Remove(PAFAddressElements.SubBuildingName);
+                linePrefix = null;
             }
             if (formattingFlags.HasFlag(EircodeFormatting.BuildingGroupRequired) || formattingFlags.HasFlag(EircodeFormatting.SecondaryThoroughfareRequired))
             {
