@@ -50,6 +50,7 @@ namespace CrmHost
             attribute.SchemaName = logicalName;
             attribute.SetSealedPropertyValue("EntityLogicalName", entityName);
             attribute.SetSealedPropertyValue("AttributeType", typeCode);
+            attribute.SetSealedPropertyValue("IsValidForRead", true);
             attribute.SetSealedPropertyValue("MetadataId", Guid.NewGuid());
             return attribute;
         }

@@ -96,11 +96,11 @@ namespace Vellavia.Expressions.Formatters
                 {
                     if (indexes[0] == 0)
                     {
-                        comparision = " begins with ";
+                        comparision = " ends with ";
                     }
                     else if (indexes[0] == value.Length - 1)
                     {
-                        comparision = " ends with ";
+                        comparision = " begins with ";
                     }
                 }
                 else if (indexes.Count == 2)

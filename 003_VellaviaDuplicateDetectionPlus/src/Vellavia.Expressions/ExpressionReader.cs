@@ -26,7 +26,7 @@ namespace Vellavia.Expressions
         public ExpressionReader(IDataReader reader, IExpression[] expressions)
 		{
 			_baseReader = reader;
-			_values = new object[reader.FieldCount];
+			_values = new object[expressions.Length];
 			_expressions = expressions;
 			_env = new DataReaderExpressionEnvironment(reader);
 			_types = expressions
@@ -56,7 +56,7 @@ namespace Vellavia.Expressions
 		/// <summary />
 		public int FieldCount
 		{
-			get { return _baseReader.FieldCount; }
+			get { return _expressions.Length; }
 		}
 
 		/// <summary />

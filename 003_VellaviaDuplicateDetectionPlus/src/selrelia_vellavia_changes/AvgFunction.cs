@@ -1046,7 +1046,7 @@ namespace Vellavia.Expressions
         public Object Evaluate(params Object[] parameters)
         {
             var filePath = (String)parameters[0];
-            var combined = System.IO.Path.Combine(BaseDirectory, filePath);
+            var combined = System.IO.Path.Combine(BaseDirectory ?? String.Empty, filePath);
             var fullPath = System.IO.Path.GetFullPath(combined);
             var basePath = System.IO.Path.GetFullPath(String.IsNullOrEmpty(BaseDirectory) ? "." : BaseDirectory);
             if(!IsWithinDirectory(basePath, fullPath))
@@ -1499,6 +1499,358 @@ namespace Vellavia.Expressions
 
         private ModeState _state;
         
+        #endregion
+    }
+
+    /// <summary>
+    /// An aggregate expression environment function that sums the supplied
+    /// numbers.
+    /// </summary>
+    [ComVisible(true)]
+    public class SumFunction : IEnvironmentAggregateFunction
+    {
+        #region IEnvironmentFunction Members
+
+        /// <summary>
+        /// Gets the name of the function, as used within expression
+        /// definitions.
+        /// </summary>
+        public String Name
+        {
+            get 
+            {
+                return "Sum";
+            }
+        }
+
+        /// <summary>
+        /// Evaluates the function with the supplied parameters.
+        /// </summary>
+        /// <param name="parameters">
+        /// The values of the function parameters.
+        /// </param>
+        /// <returns>
+        /// The result of the function, of the type of the supplied numbers.
+        /// </returns>
+        public Object Evaluate(params Object[] parameters)
+        {
+            if(parameters[0] != null)
+            {
+                _state.Sum += Convert.ToDecimal(parameters[0]);
+            }
+
+            return Convert.ChangeType(_state.Sum, _state.ReturnType);
+        }
+
+        /// <summary>
+        /// Gets the System.Type returned by the function.
+        /// </summary>
+        public Type ReturnType
+        {
+            get 
+            {
+                return _state?.ReturnType;
+            }
+        }
+
+        /// <summary>
+        /// Gets the System.Type's of the function parameters.
+        /// </summary>
+        public Type[] ParameterTypes
+        {
+            get 
+            {
+                return new[] { typeof(Object) }; 
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the types supplied to the functon parameters, used to 
+        /// ensure that given these types a valid function signature will be 
+        /// matched.
+        /// </summary>
+        public Type[] SuppliedTypes
+        {
+            get 
+            {
+                return new[] { _state.ReturnType };
+            }
+
+            set 
+            {
+                AvgFunction.AssertNumericType(Name, value.Single());
+                Reset();
+                _state.ReturnType = value.Single();
+            }
+        }
+
+        #endregion
+
+        #region IEnvironmentAggregateFunction Members
+
+        /// <summary>
+        /// Resets the function for evaluation in a new aggregation.
+        /// </summary>
+        public void Reset()
+        {
+            var state = new SumState();
+            if(_state != null)
+            {
+                state.ReturnType = _state.ReturnType;
+            }
+            _state = state;
+        }
+
+        /// <summary>
+        /// Gets the aggregation state.
+        /// </summary>
+        public Object State
+        {
+            get 
+            {
+                return _state;
+            }
+            set
+            {
+                _state = (SumState)value;
+            }
+        }
+
+        #endregion
+
+        #region Private State Class
+
+        private class SumState
+        {
+            public decimal Sum { get; set; }
+            public Type ReturnType { get; set; }
+        }
+
+        private SumState _state;
+
+        #endregion
+    }
+
+    /// <summary>
+    /// An aggregate expression environment function that sums the supplied
+    /// numbers for which the supplied condition is true.
+    /// </summary>
+    [ComVisible(true)]
+    public class SumIfFunction : IEnvironmentAggregateFunction
+    {
+        #region IEnvironmentFunction Members
+
+        /// <summary>
+        /// Gets the name of the function, as used within expression
+        /// definitions.
+        /// </summary>
+        public String Name
+        {
+            get 
+            {
+                return "SumIf";
+            }
+        }
+
+        /// <summary>
+        /// Evaluates the function with the supplied parameters.
+        /// </summary>
+        /// <param name="parameters">
+        /// The values of the function parameters: the number and the condition.
+        /// </param>
+        /// <returns>
+        /// The result of the function, of the type of the supplied numbers.
+        /// </returns>
+        public Object Evaluate(params Object[] parameters)
+        {
+            if(parameters[0] != null && (Boolean)parameters[1])
+            {
+                _state.Sum += Convert.ToDecimal(parameters[0]);
+            }
+
+            return Convert.ChangeType(_state.Sum, _state.ReturnType);
+        }
+
+        /// <summary>
+        /// Gets the System.Type returned by the function.
+        /// </summary>
+        public Type ReturnType
+        {
+            get 
+            {
+                return _state?.ReturnType;
+            }
+        }
+
+        /// <summary>
+        /// Gets the System.Type's of the function parameters.
+        /// </summary>
+        public Type[] ParameterTypes
+        {
+            get 
+            {
+                return new[] { typeof(Object), typeof(Boolean) }; 
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the types supplied to the functon parameters, used to 
+        /// ensure that given these types a valid function signature will be 
+        /// matched.
+        /// </summary>
+        public Type[] SuppliedTypes
+        {
+            get 
+            {
+                return new[] { _state.ReturnType, typeof(Boolean) };
+            }
+
+            set 
+            {
+                AvgFunction.AssertNumericType(Name, value[0]);
+                Reset();
+                _state.ReturnType = value[0];
+            }
+        }
+
+        #endregion
+
+        #region IEnvironmentAggregateFunction Members
+
+        /// <summary>
+        /// Resets the function for evaluation in a new aggregation.
+        /// </summary>
+        public void Reset()
+        {
+            var state = new SumIfState();
+            if(_state != null)
+            {
+                state.ReturnType = _state.ReturnType;
+            }
+            _state = state;
+        }
+
+        /// <summary>
+        /// Gets the aggregation state.
+        /// </summary>
+        public Object State
+        {
+            get 
+            {
+                return _state;
+            }
+            set
+            {
+                _state = (SumIfState)value;
+            }
+        }
+
+        #endregion
+
+        #region Private State Class
+
+        private class SumIfState
+        {
+            public decimal Sum { get; set; }
+            public Type ReturnType { get; set; }
+        }
+
+        private SumIfState _state;
+
+        #endregion
+    }
+
+    /// <summary>
+    /// An expression environment function that yields the supplied value, or
+    /// the default value of its type when it is null (an empty String for
+    /// String values).
+    /// </summary>
+    [ComVisible(true)]
+    public class ValueOrDefaultFunction : IEnvironmentFunction
+    {
+        #region IEnvironmentFunction Members
+
+        /// <summary>
+        /// Gets the name of the function, as used within expression
+        /// definitions.
+        /// </summary>
+        public String Name
+        {
+            get 
+            {
+                return "ValueOrDefault";
+            }
+        }
+
+        /// <summary>
+        /// Evaluates the function with the supplied parameters.
+        /// </summary>
+        /// <param name="parameters">
+        /// The values of the function parameters.
+        /// </param>
+        /// <returns>
+        /// The result of the function.
+        /// </returns>
+        public Object Evaluate(params Object[] parameters)
+        {
+            if(parameters[0] != null)
+            {
+                return parameters[0];
+            }
+
+            if(ReturnType == typeof(String))
+            {
+                return String.Empty;
+            }
+
+            return ReturnType != null && ReturnType.IsValueType ? Activator.CreateInstance(ReturnType) : null;
+        }
+
+        /// <summary>
+        /// Gets the System.Type returned by the function.
+        /// </summary>
+        public Type ReturnType
+        {
+            get 
+            {
+                return _suppliedTypes?[0];
+            }
+        }
+
+        /// <summary>
+        /// Gets the System.Type's of the function parameters.
+        /// </summary>
+        public Type[] ParameterTypes
+        {
+            get 
+            {
+                return new[] { typeof(Object) };
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the types supplied to the functon parameters, used to 
+        /// ensure that given these types a valid function signature will be 
+        /// matched.
+        /// </summary>
+        public Type[] SuppliedTypes
+        {
+            get 
+            {
+                return _suppliedTypes;
+            }
+            set
+            {
+                _suppliedTypes = value;
+            }
+        }
+
+        #endregion
+
+        #region Private Data
+
+        private Type[] _suppliedTypes;
+
         #endregion
     }
 }

@@ -4,7 +4,6 @@ namespace Vellavia.Expressions
     using System.Data;
     using System.Linq;
     using System.Runtime.InteropServices;
-    using System.Web.Services.Protocols;
     using System.Xml.Serialization;
     using Vellavia.Expressions.Model;
     

@@ -21,7 +21,7 @@ namespace Vellavia.Expressions
             if (ex is NoViableAltException viableAltException)
             {
                 var inputStream = (ITokenStream)viableAltException.Recognizer.InputStream;
-                var source = inputStream == null ? "<unknown input>" : viableAltException.StartToken.Type == TokenConstants.EOF ? "<EOF>" : inputStream.GetText(viableAltException.StartToken, viableAltException.OffendingToken);
+                var source = inputStream == null ? "<unknown input>" : viableAltException.StartToken.Type == TokenConstants.Eof ? "<EOF>" : inputStream.GetText(viableAltException.StartToken, viableAltException.OffendingToken);
 
                 return $"Unexpected token {EscapeWSAndQuote(source)}";
             }

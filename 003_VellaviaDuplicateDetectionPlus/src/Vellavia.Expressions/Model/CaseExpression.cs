@@ -222,5 +222,13 @@ namespace Vellavia.Expressions
 			builder.Append("END");
 			return builder.ToString();
 		}
+
+		/// <summary />
+		public override object Clone()
+		{
+			var result = (CaseExpression) base.Clone();
+			result._hasInput = _hasInput;
+			return result;
+		}
 	}
 }

@@ -7,7 +7,7 @@ namespace Vellavia.Expressions
     /// A sequence of (possibly nested) field accesses.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class FieldExpression : Expression, Expressions.Model.IFieldExpression
+    public class FieldExpression : Expression, Model.IFieldExpression
     {
         /// <summary>
         /// Creates a new field expression.
@@ -30,7 +30,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="fieldName">The name of the field node.</param>
         /// <param name="child">The child expression node.</param>
-        public FieldExpression(string fieldName, Expressions.Model.IMemberAccessExpression child)
+        public FieldExpression(string fieldName, Model.IMemberAccessExpression child)
             : base(child)
         {
             FieldName = fieldName;
@@ -46,7 +46,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression.</returns>
-        public override Type CheckTypes(Expressions.Model.IExpressionEnvironment env)
+        public override Type CheckTypes(Model.IExpressionEnvironment env)
         {
             if (!env.Fields.TryGetValue(FieldName, out var field) || field == null)
             {
@@ -62,11 +62,11 @@ namespace Vellavia.Expressions
                 //in general case evaluated variable type is used
                 if (field.Value != null)
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
                 }
                 else
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace Vellavia.Expressions
         /// <param name="instanceType">The type of the instance upon which this expression is being evaluated.</param>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression or null if unknown.</returns>
-        public Type CheckTypes(Type instanceType, Expressions.Model.IExpressionEnvironment env)
+        public Type CheckTypes(Type instanceType, Model.IExpressionEnvironment env)
         {
             var field = env.Fields[instanceType, FieldName];
 
@@ -94,11 +94,11 @@ namespace Vellavia.Expressions
             {
                 if (field.Value != null)
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
                 }
                 else
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
                 }
             }
         }
@@ -109,7 +109,7 @@ namespace Vellavia.Expressions
         /// <param name="instance">The instance upon which this expression is being evaluated.</param>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression or null if unknown.</returns>
-        public Type CheckTypes(object instance, Expressions.Model.IExpressionEnvironment env)
+        public Type CheckTypes(object instance, Model.IExpressionEnvironment env)
         {
             var field = env.Fields[instance, FieldName];
 
@@ -126,11 +126,11 @@ namespace Vellavia.Expressions
             {
                 if (field.Value != null)
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.Value, env);
                 }
                 else
                 {
-                    return ((Expressions.Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
+                    return ((Model.IMemberAccessExpression)Children[0]).CheckTypes(field.FieldType, env);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The environment for which to evaluate the expression.</param>
         /// <returns>The evaluated expression.</returns>
-        public override object Evaluate(Expressions.Model.IExpressionEnvironment env)
+        public override object Evaluate(Model.IExpressionEnvironment env)
         {
             var field = env.Fields[FieldName];
 
@@ -154,7 +154,7 @@ namespace Vellavia.Expressions
             else if (field.Value == null)
                 return null;
             else
-                return ((Expressions.Model.IMemberAccessExpression)Children[0])
+                return ((Model.IMemberAccessExpression)Children[0])
                     .Evaluate(field.Value, env);
         }
 
@@ -164,7 +164,7 @@ namespace Vellavia.Expressions
         /// <param name="instance">The instance upon which this expression is being evaluated.</param>
         /// <param name="env">The environment for which to evaluate the expression.</param>
         /// <returns>The evaluated expression.</returns>
-        public object Evaluate(object instance, Expressions.Model.IExpressionEnvironment env)
+        public object Evaluate(object instance, Model.IExpressionEnvironment env)
         {
             var field = env.Fields[instance, FieldName];
 
@@ -176,7 +176,7 @@ namespace Vellavia.Expressions
             if (Children.Count == 0)
                 return field.Value;
             else
-                return ((Expressions.Model.IMemberAccessExpression)Children[0]).Evaluate(field.Value, env);
+                return ((Model.IMemberAccessExpression)Children[0]).Evaluate(field.Value, env);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="formatter">The (optional) instance of an <see cref="Expressions.Model.IExpressionFormatter"/> used to format the expression.</param>
         /// <returns>A string representing the expression.</returns>
-        public override string ToString(Expressions.Model.IExpressionFormatter formatter)
+        public override string ToString(Model.IExpressionFormatter formatter)
         {
             if (formatter == null)
                 return ToString();

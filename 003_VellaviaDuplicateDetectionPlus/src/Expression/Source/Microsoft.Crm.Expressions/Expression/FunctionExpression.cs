@@ -9,7 +9,7 @@ namespace Vellavia.Expressions
     /// A function.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class FunctionExpression : Expression, Expressions.Model.IFunctionExpression
+    public class FunctionExpression : Expression, Model.IFunctionExpression
     {
         object _aggregateState;
 
@@ -23,7 +23,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="functionName">The function name.</param>
         /// <param name="parameters">The array of parameters of the function.</param>
-        public FunctionExpression(string functionName, params Expressions.Model.IExpression[] parameters)
+        public FunctionExpression(string functionName, params Model.IExpression[] parameters)
             : base(parameters)
         {
             FunctionName = functionName;
@@ -34,7 +34,7 @@ namespace Vellavia.Expressions
         /// </summary>
         public string FunctionName { get; set; }
 
-        IEnvironmentFunction GetFunction(Type type, object instance, Expressions.Model.IExpressionEnvironment env, out Func<object, object>[] paramConverters)
+        IEnvironmentFunction GetFunction(Type type, object instance, Model.IExpressionEnvironment env, out Func<object, object>[] paramConverters)
         {
             IEnvironmentFunction[] funcs;
 
@@ -86,7 +86,7 @@ namespace Vellavia.Expressions
         /// <param name="instanceType">The type of the instance upon which this expression is being evaluated.</param>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression or null if unknown.</returns>
-        public Type CheckTypes(Type instanceType, Expressions.Model.IExpressionEnvironment env)
+        public Type CheckTypes(Type instanceType, Model.IExpressionEnvironment env)
         {
             Func<object, object>[] paramConverters;
             var function = GetFunction(instanceType, null, env, out paramConverters);
@@ -99,7 +99,7 @@ namespace Vellavia.Expressions
         /// <param name="instance">The instance upon which this expression is being evaluated.</param>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression or null if unknown.</returns>
-        public Type CheckTypes(object instance, Expressions.Model.IExpressionEnvironment env)
+        public Type CheckTypes(object instance, Model.IExpressionEnvironment env)
         {
             Func<object, object>[] paramConverters;
             var function = GetFunction(null, instance, env, out paramConverters);
@@ -219,7 +219,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="formatter">The (optional) instance of an <see cref="Expressions.Model.IExpressionFormatter"/> used to format the expression.</param>
         /// <returns>A string representing the expression.</returns>
-        public override string ToString(Expressions.Model.IExpressionFormatter formatter)
+        public override string ToString(Model.IExpressionFormatter formatter)
         {
             if (formatter != null && formatter.Handles(GetType()))
                 return formatter.Format(this);

@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A binary greater-than expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class GreaterThanExpression : ComparisonExpression, Expressions.Model.IGreaterThanExpression
+    public class GreaterThanExpression : ComparisonExpression, Model.IGreaterThanExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="GreaterThanExpression"/> class.
@@ -16,7 +16,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public GreaterThanExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public GreaterThanExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets the string representation of this operator.

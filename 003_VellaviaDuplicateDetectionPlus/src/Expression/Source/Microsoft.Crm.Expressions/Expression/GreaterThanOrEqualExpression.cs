@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A binary greater-than or equal expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class GreaterThanOrEqualExpression : ComparisonExpression, Expressions.Model.IGreaterThanOrEqualExpression
+    public class GreaterThanOrEqualExpression : ComparisonExpression, Model.IGreaterThanOrEqualExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="GreaterThanOrEqualExpression"/> class.
@@ -17,7 +17,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public GreaterThanOrEqualExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs)
+        public GreaterThanOrEqualExpression(Model.IExpression lhs, Model.IExpression rhs)
             : base(lhs, rhs)
         {
         }

@@ -6,7 +6,7 @@ namespace Vellavia.Expressions
     /// A binary inequality expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class InequalityExpression : BinaryExpression, Expressions.Model.IInequalityExpression
+    public class InequalityExpression : BinaryExpression, Model.IInequalityExpression
     {
         /// <summary>
         /// Creates an instance of the <see cref="InequalityExpression"/> class.
@@ -18,7 +18,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public InequalityExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public InequalityExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets the string representation of this operator.

@@ -16,7 +16,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand side of the expression.</param>
         /// <param name="rhs">The right-hand side of the expression.</param>
-        public IsExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public IsExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets "IS" as the operator of this expression.

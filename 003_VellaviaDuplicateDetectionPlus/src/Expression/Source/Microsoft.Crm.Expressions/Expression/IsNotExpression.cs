@@ -17,7 +17,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand side of the expression.</param>
         /// <param name="rhs">The right-hand side of the expression.</param>
-        public IsNotExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public IsNotExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets "IS NOT" as the operator of this expression.

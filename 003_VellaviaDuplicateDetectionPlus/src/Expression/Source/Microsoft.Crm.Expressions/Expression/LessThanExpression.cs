@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A binary less-than expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class LessThanExpression : ComparisonExpression, Expressions.Model.ILessThanExpression
+    public class LessThanExpression : ComparisonExpression, Model.ILessThanExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="LessThanExpression"/> class.
@@ -17,7 +17,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public LessThanExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs)
+        public LessThanExpression(Model.IExpression lhs, Model.IExpression rhs)
             : base(lhs, rhs)
         {
         }

@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A binary less-than or equal expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class LessThanOrEqualExpression : ComparisonExpression, Expressions.Model.ILessThanOrEqualExpression
+    public class LessThanOrEqualExpression : ComparisonExpression, Model.ILessThanOrEqualExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="LessThanOrEqualExpression"/> class.
@@ -17,7 +17,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public LessThanOrEqualExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs)
+        public LessThanOrEqualExpression(Model.IExpression lhs, Model.IExpression rhs)
             : base(lhs, rhs)
         {
 

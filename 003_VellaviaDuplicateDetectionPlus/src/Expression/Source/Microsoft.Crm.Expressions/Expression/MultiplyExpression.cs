@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A multiplication expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class MultiplyExpression : BinaryExpression, Expressions.Model.IMultiplyExpression
+    public class MultiplyExpression : BinaryExpression, Model.IMultiplyExpression
     {
         /// <summary>
         /// Creates an instance of the <see cref="MultiplyExpression"/> class.
@@ -16,7 +16,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public MultiplyExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public MultiplyExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets the string representation of this operator.

@@ -7,7 +7,7 @@ namespace Vellavia.Expressions
     /// Represents a logical "NOT" expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class NotExpression : UnaryExpression, Expressions.Model.INotExpression
+    public class NotExpression : UnaryExpression, Model.INotExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="NotExpression"/> class.
@@ -18,14 +18,14 @@ namespace Vellavia.Expressions
         /// Creates a new instance of the <see cref="NotExpression"/> class.
         /// </summary>
         /// <param name="value">The value of the expression.</param>
-        public NotExpression(Expressions.Model.IExpression value) : base(value) { }
+        public NotExpression(Model.IExpression value) : base(value) { }
         
         /// <summary>
         /// Checks the type of this expression, using the specifies environment.
         /// </summary>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression.</returns>
-        public override Type CheckTypes(Expressions.Model.IExpressionEnvironment env)
+        public override Type CheckTypes(Model.IExpressionEnvironment env)
         {
             var type = base.CheckTypes(env);
             if (type != typeof(bool))
@@ -39,7 +39,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The instance of an <see cref="IExpressionEnvironment"/> to use when evaluating the expression.</param>
         /// <returns>The evaluated expression.</returns>
-        public override object Evaluate(Expressions.Model.IExpressionEnvironment env)
+        public override object Evaluate(Model.IExpressionEnvironment env)
         {
             return !(bool)base.Evaluate(env);
         }

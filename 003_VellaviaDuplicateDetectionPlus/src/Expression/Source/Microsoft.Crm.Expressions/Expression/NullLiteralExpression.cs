@@ -7,7 +7,7 @@ namespace Vellavia.Expressions
     /// An expression for a null literal.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class NullLiteralExpression : Expression, Expressions.Model.ILiteralExpression
+    public class NullLiteralExpression : Expression, Model.ILiteralExpression
     {
         /// <summary>
         /// Creates an instance of the <see cref="NullLiteralExpression"/> class.
@@ -19,14 +19,14 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression which in this case is always null.</returns>
-        public override Type CheckTypes(Expressions.Model.IExpressionEnvironment env) { return null; }
+        public override Type CheckTypes(Model.IExpressionEnvironment env) { return null; }
 
         /// <summary>
         /// Evaluates the expression using the provided environment.
         /// </summary>
         /// <param name="env">The instance of an <see cref="IExpressionEnvironment"/> to use when evaluating the expression.</param>
         /// <returns>The evaluated expression which in this case is always null.</returns>
-        public override object Evaluate(Expressions.Model.IExpressionEnvironment env) { return null; }
+        public override object Evaluate(Model.IExpressionEnvironment env) { return null; }
 
         /// <summary>
         /// The value of the expression, which in this case is always null.

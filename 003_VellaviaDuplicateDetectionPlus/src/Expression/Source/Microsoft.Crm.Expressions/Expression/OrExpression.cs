@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// Represents a logical "OR" expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class OrExpression : BinaryExpression, Expressions.Model.IOrExpression
+    public class OrExpression : BinaryExpression, Model.IOrExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="OrExpression"/> class.
@@ -16,7 +16,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="lhs">The left-hand value of the expression.</param>
         /// <param name="rhs">The right-hand value of the expression.</param>
-        public OrExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public OrExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets the string representation of this operator.
@@ -62,7 +62,7 @@ namespace Vellavia.Expressions
         /// The other expression if one of the given expressions is null,
         /// or an OrExpression combining them otherwise.
         /// </returns>
-        public static Expressions.Model.IExpression Combine(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs)
+        public static Model.IExpression Combine(Model.IExpression lhs, Model.IExpression rhs)
         {
             if (lhs == null)
                 return rhs;

@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// An "IN(x, y, ...)" expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class InExpression : InExpressionBase, Expressions.Model.IInExpression
+    public class InExpression : InExpressionBase, Model.IInExpression
     {
         /// <summary>
         /// Creates a new instance of <see cref="InExpression"/>.
@@ -16,7 +16,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="expression">The expression to compare.</param>
         /// <param name="parameters">The list of parameters making up the IN expression.</param>
-        public InExpression(Expressions.Model.IExpression expression, params Expressions.Model.IExpression[] parameters)
+        public InExpression(Model.IExpression expression, params Model.IExpression[] parameters)
             : base(expression, parameters)
         { }
     }

@@ -23,19 +23,19 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="expression">The expression to compare.</param>
         /// <param name="parameters">The list of parameters making up the IN expression.</param>
-        protected InExpressionBase(Expressions.Model.IExpression expression, params Expressions.Model.IExpression[] parameters)
+        protected InExpressionBase(Model.IExpression expression, params Model.IExpression[] parameters)
             : base(ConstructExpressions(expression, parameters))
         { }
 
         /// <summary>
         /// Gets or sets the actual expression to evaluate.
         /// </summary>
-        public Expressions.Model.IExpression Value { get { return Children[0]; } set { ((IList<Expressions.Model.IExpression>)Children)[0] = value; } }
+        public Model.IExpression Value { get { return Children[0]; } set { ((IList<Model.IExpression>)Children)[0] = value; } }
 
         /// <summary>
         /// Gets or sets the list of values to check the actual expression against.
         /// </summary>
-        public Expressions.Model.IExpression[] ValueList
+        public Model.IExpression[] ValueList
         {
             get { return Children.Skip(1).ToArray(); }
             set
@@ -45,9 +45,9 @@ namespace Vellavia.Expressions
             }
         }
 
-        static Expressions.Model.IExpression[] ConstructExpressions(Expressions.Model.IExpression expression, Expressions.Model.IExpression[] parameters)
+        static Model.IExpression[] ConstructExpressions(Model.IExpression expression, Model.IExpression[] parameters)
         {
-            var list = new List<Expressions.Model.IExpression> { expression };
+            var list = new List<Model.IExpression> { expression };
             list.AddRange(parameters);
             return list.ToArray();
         }

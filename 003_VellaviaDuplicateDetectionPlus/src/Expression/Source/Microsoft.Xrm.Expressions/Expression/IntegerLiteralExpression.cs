@@ -6,7 +6,7 @@ namespace Vellavia.Expressions
     /// Represents a literal expression for an integer.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class IntegerLiteralExpression : Expression, Expressions.Model.ILiteralExpression
+    public class IntegerLiteralExpression : Expression, Model.ILiteralExpression
     {
         /// <summary>
         /// Creates a new instance of the <see cref="IntegerLiteralExpression"/> class with the value 0.
@@ -34,7 +34,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The environment for which to check the expression's type.</param>
         /// <returns>The type of the expression.</returns>
-        public override Type CheckTypes(Expressions.Model.IExpressionEnvironment env)
+        public override Type CheckTypes(Model.IExpressionEnvironment env)
         {
             return typeof(int);
         }
@@ -44,7 +44,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The environment for which to evaluate the expression.</param>
         /// <returns>The evaluated expression.</returns>
-        public override object Evaluate(Expressions.Model.IExpressionEnvironment env)
+        public override object Evaluate(Model.IExpressionEnvironment env)
         {
             return Value;
         }

@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A LIKE expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class LikeExpression : BinaryExpression, Expressions.Model.ILikeExpression
+    public class LikeExpression : BinaryExpression, Model.ILikeExpression
     {
         /// <summary>
         /// Creates an instance of the <see cref="LikeExpression"/> class.
@@ -20,7 +20,7 @@ namespace Vellavia.Expressions
         /// <param name="rhs"> 
         /// The right-hand side expression. This should be a StringLiteralExpression.
         /// </param>
-        public LikeExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs){ }
+        public LikeExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs){ }
 
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="formatter">The (optional) instance of an <see cref="Expressions.Model.IExpressionFormatter"/> used to format the expression.</param>
         /// <returns>A string representing the expression.</returns>
-        public override string ToString(Expressions.Model.IExpressionFormatter formatter)
+        public override string ToString(Model.IExpressionFormatter formatter)
         {
             if (formatter != null && formatter.Handles(GetType()))
                 return formatter.Format(this);

@@ -6,7 +6,7 @@ namespace Vellavia.Expressions
     /// A "NOT IN (x, y, ...)" expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class NotInExpression : InExpressionBase, Expressions.Model.INotInExpression
+    public class NotInExpression : InExpressionBase, Model.INotInExpression
     {
         /// <summary>
         /// Creates a new instance of <see cref="NotInExpression"/>.
@@ -18,7 +18,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="expression">The expression to compare.</param>
         /// <param name="parameters">The list of parameters making up the NOT IN expression.</param>
-        public NotInExpression(Expressions.Model.IExpression expression, params Expressions.Model.IExpression[] parameters)
+        public NotInExpression(Model.IExpression expression, params Model.IExpression[] parameters)
             : base(expression, parameters)
         {
         }
@@ -36,7 +36,7 @@ namespace Vellavia.Expressions
         /// </summary>
         /// <param name="env">The instance of an <see cref="IExpressionEnvironment"/> to use when evaluating the expression.</param>
         /// <returns>The evaluated expression.</returns>
-        public override object Evaluate(Expressions.Model.IExpressionEnvironment env)
+        public override object Evaluate(Model.IExpressionEnvironment env)
         {
             return !(bool)base.Evaluate(env);
         }

@@ -4,7 +4,7 @@ namespace Vellavia.Expressions
     /// A NOT LIKE expression.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
-    public class NotLikeExpression : BinaryExpression, Expressions.Model.INotLikeExpression
+    public class NotLikeExpression : BinaryExpression, Model.INotLikeExpression
     {
         /// <summary>
         /// Creates an instance of the <see cref="NotLikeExpression"/> class.
@@ -20,7 +20,7 @@ namespace Vellavia.Expressions
         /// <param name="rhs"> 
         /// The right-hand side expression. This should be a StringLiteralExpression.
         /// </param>
-        public NotLikeExpression(Expressions.Model.IExpression lhs, Expressions.Model.IExpression rhs) : base(lhs, rhs) { }
+        public NotLikeExpression(Model.IExpression lhs, Model.IExpression rhs) : base(lhs, rhs) { }
 
         /// <summary>
         /// Gets the string representation of this operator.

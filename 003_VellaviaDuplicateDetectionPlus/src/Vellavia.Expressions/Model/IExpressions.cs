@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace Vellavia.Expressions.Model
+{
+	/// <summary />
+	[ComVisible(true)]
+	public interface IExpressions : IList<IExpression>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Vellavia.Expressions.Model
+{
+	/// <summary />
+	[ComVisible(true)]
+	public interface ILessThanOrEqualExpression : IBinaryExpression
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using System.Runtime.InteropServices;
+
+namespace Vellavia.Expressions.Model
+{
+	/// <summary />
+	[ComVisible(true)]
+	public interface ILiteralExpression : IExpression
+	{
+		/// <summary />
+		object Value { get; }
+	}
+}
