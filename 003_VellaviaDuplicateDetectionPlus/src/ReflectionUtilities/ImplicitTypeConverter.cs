@@ -37,9 +37,9 @@ namespace Vellavia.Utilities.Reflection
             ?? GetImplicitNumericConversion(from, to)
             ?? GetImplicitEnumerationConversion(from, to, isLiteral, literal)
             ?? GetImplicitReferenceConversion(from, to, isLiteral, literal)
-            ?? GetImplicitBoxingConversion(from, to)
+            ?? (from == null ? null : GetImplicitBoxingConversion(from, to)
             ?? GetImplicitConstantConversion(from, to, isLiteral, literal)
-            ?? GetUserDefinedImplicitConversion(from, to);
+            ?? GetUserDefinedImplicitConversion(from, to));
 
          lock (Cache)
          {

@@ -6,7 +6,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
 {
     public static class ExpressionsHelper
     {
-        public static void SwitchFieldNames(IExpression filter, IDictionary<string, string> fieldMappings)
+        public static void SwitchFieldNames(this IExpression filter, IDictionary<string, string> fieldMappings)
         {
             if (filter == null) return;
 
@@ -23,7 +23,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
             }
         }
 
-        public static void SwitchFieldNames(ISorts sorts, IDictionary<string, string> fieldMappings)
+        public static void SwitchFieldNames(this ISorts sorts, IDictionary<string, string> fieldMappings)
         {
             foreach (var sort in sorts)
             {

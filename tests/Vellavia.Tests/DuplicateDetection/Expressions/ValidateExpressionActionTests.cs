@@ -2,6 +2,7 @@ using Xunit;
 
 namespace Vellavia.Tests.DuplicateDetection.Expressions
 {
+    [Collection("Expressions")]
     public class ValidateExpressionActionTests
     {
         const string Job = """

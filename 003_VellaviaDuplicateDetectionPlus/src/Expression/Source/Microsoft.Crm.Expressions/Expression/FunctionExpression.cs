@@ -61,7 +61,7 @@ namespace Vellavia.Expressions
 
             if (result == null)
             {
-                throw new ExpressionTypeException(this, "Function '" + FunctionName + "' is not defined for arguments of type " + string.Join(", ", Children.Select(arg => arg.CheckTypes(env).Name).ToArray()));
+                throw new ExpressionTypeException(this, "Function '" + FunctionName + "' is not defined for arguments of type " + string.Join(", ", Children.Select(arg => arg.CheckTypes(env)?.Name ?? "null").ToArray()));
             }
 
             return result;
