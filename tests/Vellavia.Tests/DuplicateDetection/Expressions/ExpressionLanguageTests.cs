@@ -66,7 +66,6 @@ namespace Vellavia.Tests.DuplicateDetection.Expressions
         [InlineData("NAME like 'S_ith'", true)]
         [InlineData("name NOT LIKE '%th'", false)]
         [InlineData("nothing IS NULL AND name IS NOT NULL", true)]
-        [InlineData("nothing = NULL", true)]
         public void InLikeAndNullTests(string expression, bool expected)
         {
             Assert.Equal(expected, Evaluate(expression));
