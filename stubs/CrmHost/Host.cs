@@ -2,6 +2,7 @@
 // CRM pipeline calls it, on FakeXrmEasy's in-memory organisation, from a scenario (README, "Scenario format").
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using FakeXrmEasy.Abstractions;
@@ -98,6 +99,10 @@ namespace CrmHost
                 Changes = recorder
             };
 
+            foreach (var setting in (JObject)scenario["settings"] ?? new JObject())
+            {
+                SetSetting(setting.Key, (string)setting.Value);
+            }
             var serviceProvider = new XrmFakedPluginContextProperties(org, recorder, tracing).GetServiceProvider(context);
             var type = FindType((string)scenario["plugin"]);
             var plugin = WorkflowRun.IsActivity(type) ? new WorkflowRun(type, scenario["arguments"]) : (IPlugin)Activator.CreateInstance(type);
@@ -111,6 +116,15 @@ namespace CrmHost
             }
             result.Trace = tracing.DumpTrace().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             return result;
+        }
+
+        /// <summary>Sets a plug-in assembly's Properties.Settings value, such as a web service's URL, for this process.</summary>
+        static void SetSetting(string name, string value)
+        {
+            var settings = PluginAssemblies.Select(Assembly.Load).SelectMany(a => a.GetTypes())
+                .FirstOrDefault(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t) && t.GetProperty(name) != null)
+                ?? throw new ArgumentException("No setting " + name + " in " + string.Join(", ", PluginAssemblies));
+            ((ApplicationSettingsBase)settings.GetProperty("Default").GetValue(null))[name] = value;
         }
 
         static XrmFakedPluginExecutionContext ReadContext(JObject scenario, Guid organisationId, Guid userId)

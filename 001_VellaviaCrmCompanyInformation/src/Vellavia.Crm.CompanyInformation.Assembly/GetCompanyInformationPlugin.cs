@@ -29,6 +29,13 @@ namespace Vellavia.Crm.CompanyInformation
 
                         var target = (Entity)context.InputParameters["Target"];
 
+                        if (context.Stage == 40)
+                        {
+                            // post-operation: the record exists, add the child records from what the pre-operation stage fetched
+                            AddChildRecords(context, service, target);
+                            return;
+                        }
+
                         var companyNumber = target.GetAttributeValue<string>("vellavia_companynumber");
                         var country = target.GetAttributeValue<OptionSetValue>("vellavia_country");
 
@@ -278,6 +285,31 @@ namespace Vellavia.Crm.CompanyInformation
 
                 truncateDetails = false;
                 return output;
+            }
+        }
+
+        internal static void AddChildRecords(IPluginExecutionContext context, IOrganizationService org, Entity target)
+        {
+            target.Id = context.PrimaryEntityId;
+            var report = (CompanyInformation)new System.Xml.Serialization.XmlSerializer(typeof(CompanyInformation)).Deserialize(new System.IO.StringReader(target.GetAttributeValue<string>("vellavia_fulldetails")));
+            var currency = target.GetAttributeValue<EntityReference>("transactioncurrencyid");
+            var updated = new Entity(target.LogicalName) { Id = target.Id };
+
+            AddImageReports(context, org, target);
+            AddDirectors(context, org, target, report);
+            AddMortgages(context, org, target, report);
+            AddShareholders(context, org, target, report);
+            AddTradingAddresses(context, org, target, report);
+            AddFinancials(org, target, updated, report, currency);
+            AddCreditLimits(org, target, updated, report, currency);
+            AddCreditRatings(org, target, updated, report);
+            AddPreviousNames(org, target, updated, report);
+            AddRecordOfPayments(org, target, report, currency);
+            AddStatusHistory(org, target, report);
+
+            if (updated.Attributes.Count > 0)
+            {
+                org.Update(updated);
             }
         }
 

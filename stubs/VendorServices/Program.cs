@@ -1,0 +1,18 @@
+// Stand-in for the vendor's web services (webservices.vendor.example): `dotnet run --project stubs/VendorServices --
+// [port]` serves them on 127.0.0.1 (a free port unless one is given), prints each service's URL and runs until Ctrl+C.
+using System;
+
+namespace VendorServices
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            using (var server = new VendorServer(args.Length > 0 ? int.Parse(args[0]) : 0))
+            {
+                Console.WriteLine("Vellavia_Crm_CompanyInformation_BusinessInformationWS_BusinessInformation " + server.BusinessInformationUrl);
+                server.WaitForShutdown();
+            }
+        }
+    }
+}
