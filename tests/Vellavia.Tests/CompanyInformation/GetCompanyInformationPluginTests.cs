@@ -120,30 +120,25 @@ namespace Vellavia.Tests.CompanyInformation
         }
 
         [Theory]
-        [InlineData(false, 5000, 0, null)]
-        [InlineData(true, 0, 5000, "Details too long to store")]
-        public void ReducesDetailsThatAreTooLongToStore(bool directors, int shareholderCount, int directorCount, string error)
+        [InlineData(5000, 0, null)]
+        [InlineData(0, 5000, "Details too long to store")]
+        public void ReducesDetailsThatAreTooLongToStore(int shareholders, int directors, string error)
         {
-            var number = directors ? "BIGDIR01" : "BIGSHR01";
+            // shareholders are cut to 10 when the details are too long, directors never
+            var number = "BIG" + shareholders + "-" + directors;
             var filler = new string('x', 200);
-            lock (fixture.Server.BusinessInformation.Companies)
+            fixture.Server.BusinessInformation.Companies.Add(new BusinessInformationService.Company
             {
-                if (!fixture.Server.BusinessInformation.Companies.Any(c => c.Report.BaseInformation.Number == number))
+                Country = "UK",
+                Report = new Vellavia.Crm.CompanyInformation.LeadCaptureWS.CompanyInformation
                 {
-                    fixture.Server.BusinessInformation.Companies.Add(new BusinessInformationService.Company
-                    {
-                        Country = "UK",
-                        Report = new Vellavia.Crm.CompanyInformation.LeadCaptureWS.CompanyInformation
-                        {
-                            BaseInformation = new BaseInformation { Number = number, Name = "Big Limited" },
-                            Shareholders = Enumerable.Range(0, shareholderCount).Select(i => new Shareholder { Name = filler + i }).ToArray(),
-                            Directors = Enumerable.Range(0, directorCount).Select(i => new Director { Name = new Name { Surname = filler + i }, Directorships = new Directorship[0] }).ToArray(),
-                            Ratings = new[] { new Rating { Date = new DateTime(2024, 1, 1), Score = 50 } },
-                            Limits = new[] { new Limit { Date = new DateTime(2024, 1, 1), MonthlyLimit = 1000 } }
-                        }
-                    });
+                    BaseInformation = new BaseInformation { Number = number, Name = "Big Limited" },
+                    Shareholders = Enumerable.Range(0, shareholders).Select(i => new Shareholder { Name = filler + i }).ToArray(),
+                    Directors = Enumerable.Range(0, directors).Select(i => new Director { Name = new Name { Surname = filler + i }, Directorships = new Directorship[0] }).ToArray(),
+                    Ratings = new[] { new Rating { Date = new DateTime(2024, 1, 1), Score = 50 } },
+                    Limits = new[] { new Limit { Date = new DateTime(2024, 1, 1), MonthlyLimit = 1000 } }
                 }
-            }
+            });
 
             var result = Run($$""" "vellavia_companynumber": "{{number}}" """);
 
