@@ -9,6 +9,7 @@ namespace Vellavia.Query.Engine
 	using System.Runtime.InteropServices;
 	using System.Text;
 	using System.Text.RegularExpressions;
+	using SortDirection = System.ComponentModel.ListSortDirection;
 
 	[ComVisible(true)]
 	public class MySqlFormatter : IQueryFormatter, IExpressionFormatter
@@ -58,19 +59,19 @@ namespace Vellavia.Query.Engine
 			{
 				if (i > 0)
 					builder.Append(", ");
-				builder.Append(query.Fields[i].ToString(query.Formatter));
+				builder.Append(query.Fields[i].ToString(this));
 			}
 
 			if (query.DataSource != null)
 			{
 				builder.Append(" FROM ");
-				builder.Append(query.DataSource.ToString(query.Formatter));
+				builder.Append(query.DataSource.ToString(this));
 			}
 
 			if (query.Filter != null)
 			{
 				builder.Append(" WHERE ");
-				builder.Append(query.Filter.ToString(query.Formatter));
+				builder.Append(query.Filter.ToString(this));
 			}
 
 			if (query.Groups.Count > 0)
@@ -80,7 +81,7 @@ namespace Vellavia.Query.Engine
 				{
 					if (i > 0)
 						builder.Append(", ");
-					builder.Append(query.Groups[i].ToString(query.Formatter));
+					builder.Append(query.Groups[i].ToString(this));
 				}
 			}
 
@@ -99,7 +100,7 @@ namespace Vellavia.Query.Engine
 				{
 					if (i > 0)
 						builder.Append(", ");
-					builder.Append(query.Sorts[i].Expression.ToString(query.Formatter));
+					builder.Append(query.Sorts[i].Expression.ToString(this));
 					if (query.Sorts[i].Direction == SortDirection.Ascending)
 						builder.Append(" ASC");
 					else

@@ -22,7 +22,7 @@ namespace Vellavia.Query.Engine
 				return enumerable;
 
 			var list = enumerable.ToList();
-			var environments = list.ToDictionary(item => item, environmentSelector);
+			var environments = list.Distinct().ToDictionary(item => item, environmentSelector);
 			list.Sort(new SortComparer<T>(sorts, obj => environments[obj]));
 			return list;
 		}

@@ -22,6 +22,9 @@ namespace Vellavia.Query.Engine
 
 		protected virtual IDbCommand CreateCommand(IDbConnection con)
 		{
+			if (this.Formatter == null)
+				this.Formatter = FormatterForConnection(con);
+
 			var cmd = con.CreateCommand();
 			cmd.CommandText = ToString();
 			cmd.CommandTimeout = (int)Timeout.TotalSeconds;

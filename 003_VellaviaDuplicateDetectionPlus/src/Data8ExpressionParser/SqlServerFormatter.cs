@@ -9,6 +9,7 @@ namespace Vellavia.Query.Engine
 	using System.Runtime.InteropServices;
 	using System.Text;
 	using System.Text.RegularExpressions;
+	using SortDirection = System.ComponentModel.ListSortDirection;
 
 	[ComVisible(true)]
 	public class SqlServerFormatter : IPrettyQueryFormatter
@@ -157,7 +158,7 @@ namespace Vellavia.Query.Engine
 			}
 
 			if (query.Skip != 0)
-				builder.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", query.Skip, query.Skip + query.Limit - 1);
+				builder.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", query.Skip + 1, query.Skip + query.Limit);
 
 			if (query.Union != null)
 			{

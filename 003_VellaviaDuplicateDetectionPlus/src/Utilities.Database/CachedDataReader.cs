@@ -188,8 +188,9 @@ namespace Vellavia.Utilities.Database
 
         public int GetValues(object[] values)
         {
-            Array.Copy(_data[_result][_index], values, values.Length);
-            return values.Length;
+            var count = Math.Min(values.Length, FieldCount);
+            Array.Copy(_data[_result][_index], values, count);
+            return count;
         }
 
         public bool IsDBNull(int i)

@@ -85,7 +85,7 @@ namespace Vellavia.Utilities.IO
 
             if (!_records.MoveNext()) return null;
 
-            var record = (JObject)_records.Current;
+            var record = _records.Current as JObject;
             if (record == null) return null;
 
             var values = new List<string>();

@@ -177,8 +177,9 @@ namespace Vellavia.Utilities.IO
 
         public int GetValues(object[] values)
         {
-            Array.Copy(_current, values, _current.Length);
-            return _current.Length;
+            var count = Math.Min(values.Length, _current.Length);
+            Array.Copy(_current, values, count);
+            return count;
         }
 
         public bool IsDBNull(int i)

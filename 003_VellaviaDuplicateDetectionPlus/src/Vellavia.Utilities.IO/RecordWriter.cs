@@ -18,6 +18,7 @@ namespace Vellavia.Utilities.IO
         private readonly bool _streamOwner;
         private readonly TraceSource _trace;
         private string _customLineEnding;
+        private bool _initialized;
         
         /// <summary>
         /// Initializes a new instance of <see cref="RecordWriter"/> that writes to the specified file as ASCII
@@ -80,6 +81,12 @@ namespace Vellavia.Utilities.IO
         /// </summary>
         protected bool WriteLine(string line, int maxStreamSize)
         {
+            if (!_initialized)
+            {
+                _initialized = true;
+                Initialize();
+            }
+
             _trace.TraceEvent(TraceEventType.Verbose, 0, "Writing line [{0}]", line);
 
             if (maxStreamSize > 0)

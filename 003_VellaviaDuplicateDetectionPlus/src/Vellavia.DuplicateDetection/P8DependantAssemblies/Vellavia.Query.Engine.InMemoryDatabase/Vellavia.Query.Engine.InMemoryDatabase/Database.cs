@@ -331,7 +331,7 @@ namespace Vellavia.Query.Engine.InMemoryDatabase
 
 		private void AddTsqlFunctions(IExpressionEnvironment env)
 		{
-			foreach (var method in typeof(TsqlFunctions).GetMethods())
+			foreach (var method in typeof(TsqlFunctions).GetMethods(BindingFlags.Public | BindingFlags.Static))
 			{
 				env.Functions.Add(new ObjectFunction(null, method));
 			}

@@ -112,7 +112,7 @@ namespace Vellavia.Query.Engine
 
             if (Skip != 0)
             {
-                sb.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", Skip, Skip + Limit - 1);
+                sb.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", Skip + 1, Skip + Limit);
             }
 
             if (Union != null)

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace Vellavia.Query.Engine.Model
+{
+	/// <summary />
+	[ComVisible(true)]
+	public interface IColumnDefinitions : IList<IColumnDefinition>
+	{
+	}
+}
