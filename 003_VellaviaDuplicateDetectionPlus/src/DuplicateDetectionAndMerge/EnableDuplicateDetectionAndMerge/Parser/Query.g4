@@ -8,6 +8,7 @@
 // the parser, which carries the tool's serialized ATN.
 grammar Query;
 
+// EXPR (50) is in the parser's vocabulary; no lexer rule makes it.
 tokens { EXPR }
 
 delete returns [Vellavia.Query.Engine.Model.IDelete d]
