@@ -12,30 +12,26 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 {
     public class WeightedMulti: Model.Rules.DeDupeRules.WeightedMulti, IDeDupeRuleImplementation
     {
-        public string[] GetBaseAttributeNames(StandardizedConfiguration standardizedMetadata, string masterEntityName)
+        public string[] GetBaseAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var baseAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetBaseAttributeNames(standardizedMetadata, masterEntityName)).Distinct().ToArray();
+            var baseAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetBaseAttributeNames(org, masterEntityName)).Distinct().ToArray();
             return baseAttributeNames;
         }
 
-        public string[] GetMatchingAttributeNames(StandardizedConfiguration standardizedMetadata, string masterEntityName)
+        public string[] GetMatchingAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var matchingAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetMatchingAttributeNames(standardizedMetadata, masterEntityName)).Distinct().ToArray();
+            var matchingAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetMatchingAttributeNames(org, masterEntityName)).Distinct().ToArray();
             return matchingAttributeNames;
         }
 
-        public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, StandardizedConfiguration standardizedMetadata, string targetEntityName, bool globalSearch, out string[] columnset, out bool contradiction)
+        public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)
         {
-            contradiction = false;
             var overallFilter = new FilterExpression(LogicalOperator.And);
             HashSet<string> columns = new HashSet<string>();
 
             foreach (var child in Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>())
             {
-                var filter = child.GetCandidateFilter(masterRecord, org, metadataCache, standardizedMetadata, targetEntityName, globalSearch, out string[] childColumns, out bool childContradiction);
-                if (childContradiction)
-                    contradiction = true;
-
+                var filter = child.GetCandidateFilter(masterRecord, org, metadataCache, targetEntityName, out string[] childColumns);
                 if (filter != null)
                 {
                     overallFilter.AddFilter(filter);
@@ -47,12 +43,11 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 
             columnset = columns.ToArray();
 
-            return contradiction ? DeDupeRuleHelpers.CreateContradictionFilter(metadataCache, targetEntityName) : overallFilter;
+            return overallFilter;
         }
 
-        public bool IsMatch(Entity masterRecord, Entity candidateRecord, out DedupeRuleMatchResult result)
+        public bool IsMatch(Entity masterRecord, Entity candidateRecord)
         {
-            result = new DedupeRuleMatchResult();
             var totalWeight = 0;
             var orderedChildren = Children.OrderByDescending(a => a.Weight).ToList();
 
@@ -61,33 +56,15 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
             {
                 var rule = child.Rule as IDeDupeRuleImplementation;
 
-                var matched = rule.IsMatch(masterRecord, candidateRecord, out DedupeRuleMatchResult tempResult);
+                var matched = rule.IsMatch(masterRecord, candidateRecord);
+                if (child.Weight < 0)
+                {
+                    negativeWeights -= child.Weight;
+                }
+
                 if (matched)
                 {
-                    if (child.Weight < 0)
-                    {
-                        negativeWeights -= child.Weight;
-                    }
-
                     totalWeight += child.Weight;
-                    if (result.MatchText == string.Empty)
-                    {
-                        result.MatchText = "(" + tempResult.MatchText;
-                    }
-                    else
-                    {
-                        result.MatchText += " and " + tempResult.MatchText;
-                    }
-
-                    foreach (var baseFieldName in tempResult.BaseFields)
-                    {
-                        result.BaseFields.Add(baseFieldName);
-                    }
-
-                    foreach (var matchingFieldName in tempResult.MatchingFields)
-                    {
-                        result.MatchingFields.Add(matchingFieldName);
-                    }
                 }
 
                 if (totalWeight + negativeWeights >= MinimumThreshold)
@@ -96,14 +73,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                 }
             }
 
-            result = new DedupeRuleMatchResult();
             return false;
-        }
-
-        public SearchFieldMapping[] GetSearchFieldMappings(StandardizedConfiguration standardizedMetadata, string entityName)
-        {
-            var searchFieldMappings = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetSearchFieldMappings(standardizedMetadata, entityName)).Distinct().ToArray();
-            return searchFieldMappings;
         }
 
     }

@@ -17,4 +17,10 @@ namespace Vellavia.DuplicateDetectionPlus.Model
     {
         Active = 1
     }
+
+    /// <summary>The statuscode of an active domain field configuration.</summary>
+    public enum DomainFieldStatus
+    {
+        Active = 1
+    }
 }

@@ -1,6 +1,5 @@
 using Vellavia.DuplicateDetectionPlus.Model.MergeModels;
 using Vellavia.DuplicateDetectionPlus.Models;
-using Vellavia.Utilities.Json;
 using Vellavia.Utilities.D365.Metadata;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
@@ -293,6 +292,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return target;
         }
 
+#if MULTI_RECORD_MERGE_DETAILS // the legacy-mapping (OLM) helpers call MultiRecordMergeDetailsAction, which comes with the merge issue
         public static Entity CalculateBestGuessMaster(this IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping mapping, Entity dirtyEntity, List<Guid> recordIds, bool inCreate, Entity overrideEntity)
         {
             var logicalName = mapping.LegacyLogicalName;
@@ -379,6 +379,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return null;
         }
 
+#endif
         public static void MergeRecords(this IOrganizationService org, string logicalName, Guid target, Guid subordinate)
         {
             var mergeInstance = new MergeRuleMaster

@@ -3,9 +3,7 @@ using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using Vellavia.Address.Core;
 using Vellavia.DuplicateDetectionPlus.Model;
-using Vellavia.DuplicateDetectionPlus.Model.DeDupeRules;
 using Vellavia.Utilities;
-using Vellavia.Utilities.D365.Crm;
 using Vellavia.Utilities.D365.Metadata;
 using CompanyNameField = Vellavia.DuplicateDetectionPlus.Model.CompanyNameField;
 

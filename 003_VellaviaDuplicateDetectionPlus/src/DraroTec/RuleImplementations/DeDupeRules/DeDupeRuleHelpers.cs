@@ -1,7 +1,6 @@
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using Vellavia.DuplicateDetectionPlus.Model;
-using Vellavia.DuplicateDetectionPlus.Model.DeDupeRules;
 using Vellavia.Utilities.D365.Metadata;
 
 namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules

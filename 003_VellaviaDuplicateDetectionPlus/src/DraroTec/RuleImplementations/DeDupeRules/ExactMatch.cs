@@ -3,8 +3,6 @@ using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Query;
 using Vellavia.DuplicateDetectionPlus.Model;
-using Vellavia.DuplicateDetectionPlus.Model.DeDupeRules;
-using Vellavia.Utilities.Collections;
 using Vellavia.Utilities.D365.Metadata;
 using Vellavia.Utilities.Common;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
-using Vellavia.DuplicateDetectionPlus.Model.DeDupeRules;
 using Vellavia.Utilities.D365.Metadata;
 
 namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules

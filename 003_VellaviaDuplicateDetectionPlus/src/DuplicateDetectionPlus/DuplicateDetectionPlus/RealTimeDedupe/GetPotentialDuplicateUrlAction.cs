@@ -2,7 +2,6 @@ using Vellavia.DuplicateDetectionPlus.Helpers;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
 using Microsoft.Xrm.Sdk.Query;
-using Microsoft.Xrm.Sdk.Workflow;
 using System;
 using System.Collections.Generic;
 using System.Linq;

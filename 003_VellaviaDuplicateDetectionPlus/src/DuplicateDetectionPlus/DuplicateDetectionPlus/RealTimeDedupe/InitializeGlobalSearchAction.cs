@@ -4,7 +4,6 @@ using Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
-using Microsoft.Xrm.Sdk.Workflow;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

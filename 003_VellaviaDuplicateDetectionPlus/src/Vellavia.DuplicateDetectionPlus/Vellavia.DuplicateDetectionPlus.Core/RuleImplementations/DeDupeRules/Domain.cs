@@ -15,13 +15,13 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
     public class Domain : Model.Rules.DeDupeRules.Domain, IDeDupeRuleImplementation
     {
 
-        public string[] GetBaseAttributeNames(StandardizedConfiguration standardizedMetadata, string masterEntityName)
+        public string[] GetBaseAttributeNames(IOrganizationService org, string masterEntityName)
         {
             String[] matchingFields = BaseFieldNames;
             return matchingFields;
         }
 
-        public string[] GetMatchingAttributeNames(StandardizedConfiguration standardizedMetadata, string logicalName)
+        public string[] GetMatchingAttributeNames(IOrganizationService org, string logicalName)
         {
             String[] matchingFields = MatchingFieldNames;
             return matchingFields;
@@ -30,17 +30,15 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
         private string[] _targetAttributeNames;
         private string[] _values;
 
-        public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, StandardizedConfiguration standardizedMetadata, string targetEntityName, bool globalSearch, out string[] columnset, out bool contradiction)
+        public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)
         {
-            contradiction = false;
-            
             /* If the target entity is not the same as the master entity, switch the target to use the appropriate fields. */
             bool rtrElement = masterRecord.LogicalName != targetEntityName;
             HashSet<string> targetAttributeNamesSet = new HashSet<string>();
 
             HashSet<string> values = new HashSet<string>();
             FilterExpression filter = new FilterExpression(LogicalOperator.Or);
-            var domainFields = standardizedMetadata.GetDomainFields(masterRecord.LogicalName).Where(d => d.AttributeName.In(BaseFieldNames) && d.Active && d.ExcludeTld == ExcludeTLD).ToArray();
+            var domainFields = DomainField.GetDomainFields(org, masterRecord.LogicalName).Where(d => d.AttributeName.In(BaseFieldNames) && d.Active && d.ExcludeTld == ExcludeTLD).ToArray();
 
             foreach (var domainField in domainFields)
             {
@@ -75,13 +73,12 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                 columnset = null;
                 _values = new string[0];
                 _targetAttributeNames = new string[0];
-                contradiction = true;
                 return DeDupeRuleHelpers.CreateContradictionFilter(metadataCache, targetEntityName);
             }
 
             if (rtrElement)
             {
-                domainFields = standardizedMetadata.GetDomainFields(targetEntityName).Where(d => d.AttributeName.In(MatchingFieldNames) && d.Active && d.ExcludeTld == ExcludeTLD).ToArray(); ;
+                domainFields = DomainField.GetDomainFields(org, targetEntityName).Where(d => d.AttributeName.In(MatchingFieldNames) && d.Active && d.ExcludeTld == ExcludeTLD).ToArray(); ;
             }
 
             foreach (var domainField in domainFields)
@@ -99,10 +96,8 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
             return filter;
         }
 
-        public bool IsMatch(Entity masterRecord, Entity candidateRecord, out DedupeRuleMatchResult result)
+        public bool IsMatch(Entity masterRecord, Entity candidateRecord)
         {
-            result = new DedupeRuleMatchResult();
-
             foreach (var value in _values)
             {
                 if (value == null)
@@ -132,49 +127,12 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                         bool exactMatch = value == foundString;
                         if (exactMatch)
                         {
-                            result.MatchText = "domain match from " + targetAttributeName;
-                            result.BaseFields.Add(targetAttributeName);
                             return true;
                         }
                     }
                 }
             }
             return false;
-        }
-
-        public SearchFieldMapping[] GetSearchFieldMappings(StandardizedConfiguration standardizedMetadata, string entityName)
-        {
-            List<SearchFieldMapping> searchFieldMappings = new List<SearchFieldMapping>();
-            var fields = MatchingFieldNames ?? BaseFieldNames;
-            foreach (var baseFieldName in fields)
-            {
-                bool success = RelatedField.TryParse(baseFieldName, out RelatedField relatedField);
-
-                if (success)
-                {
-                    searchFieldMappings.Add(new SearchFieldMapping()
-                    {
-                        Name = relatedField.RelatedType + "_" + relatedField.RelatedAttribute,
-                        MapsTo = new Dictionary<string, string[]>()
-                        {
-                            { relatedField.RelatedType, new string[] { relatedField.RelatedAttribute } },
-                        }
-                    });
-                }
-                else
-                {
-                    searchFieldMappings.Add(new SearchFieldMapping()
-                    {
-                        Name = baseFieldName ?? "",
-                        MapsTo = new Dictionary<string, string[]>()
-                        {
-                            { entityName, new string[] { baseFieldName } },
-                        }
-                    });
-                }
-            }
-
-            return searchFieldMappings.ToArray();
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace Vellavia.DuplicateDetectionPlus.Model.Rules.DeDupeRules
+{
+    public class Not : DeDupePlusRule
+    {
+        public DeDupePlusRule Child { get; set; }
+    }
+}

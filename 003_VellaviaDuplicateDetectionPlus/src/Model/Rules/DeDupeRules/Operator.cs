@@ -1,0 +1,8 @@
+namespace Vellavia.DuplicateDetectionPlus.Model.Rules.DeDupeRules
+{
+    public enum Operator
+    {
+        And,
+        Or
+    }
+}
