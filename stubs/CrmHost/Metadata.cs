@@ -44,6 +44,7 @@ namespace CrmHost
                 AttributeTypeCode.State => new StateAttributeMetadata(),
                 AttributeTypeCode.Status => new StatusAttributeMetadata(),
                 AttributeTypeCode.Uniqueidentifier => new UniqueIdentifierAttributeMetadata(),
+                AttributeTypeCode.Virtual => new MultiSelectPicklistAttributeMetadata(), // a multi-select option set
                 _ => new LookupAttributeMetadata()
             };
             attribute.LogicalName = logicalName;

@@ -399,7 +399,7 @@ namespace Vellavia.Utilities.Reflection
                return o => o;
             if (from.IsClass && to.IsInterface && from.GetInterfaces().Contains(to))
                return o => o;
-            if (from.IsInterface && to.IsInterface && from.IsSubclassOf(to))
+            if (from.IsInterface && to.IsInterface && from.GetInterfaces().Contains(to))
                return o => o;
             if (from.IsArray && to.IsArray && from.GetArrayRank() == to.GetArrayRank() &&
                 !from.GetElementType().IsValueType && !to.GetElementType().IsValueType)

@@ -123,11 +123,11 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 
         private bool IsMatch(Entity candidateRecord, string attributeName)
         {
-            if (_parsedValue == null && !candidateRecord.Attributes.ContainsKey(attributeName))
+            if (_parsedValue == null && candidateRecord.GetAttributeValue<object>(attributeName) == null)
             {
                 return !Invert;
             }
-            else if (_parsedValue == null || !candidateRecord.Attributes.ContainsKey(attributeName))
+            else if (_parsedValue == null || candidateRecord.GetAttributeValue<object>(attributeName) == null)
             {
                 return Invert;
             }

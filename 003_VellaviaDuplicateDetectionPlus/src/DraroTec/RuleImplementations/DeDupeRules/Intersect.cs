@@ -23,7 +23,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
             _targetAttributeName = MatchingFieldName ?? BaseFieldName;
             columnset = new[] { _targetAttributeName };
             _value = null;
-            if (masterRecord.Contains(BaseFieldName))
+            if (masterRecord.Contains(BaseFieldName) && masterRecord[BaseFieldName] != null)
                 _value = new HashSet<int>(((DataCollection<OptionSetValue>)masterRecord[BaseFieldName]).Select(osv => osv.Value));
             return _value != null && _value.Count > 0
                 ? new FilterExpression

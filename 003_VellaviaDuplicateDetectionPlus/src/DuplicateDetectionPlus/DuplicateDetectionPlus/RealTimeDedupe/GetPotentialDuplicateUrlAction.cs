@@ -48,11 +48,6 @@ namespace Vellavia.DuplicateDetectionPlus
                 }
             }
 
-            if (!string.IsNullOrEmpty(id) && duplicatesFound.ContainsKey(entityType))
-            {
-                duplicatesFound[entityType].Add(new Guid(id));
-            }
-
             foreach (var entityConfig in duplicatesFound)
             {
 

@@ -58,13 +58,13 @@ namespace Vellavia.Utilities.Reflection
                     il.Emit(OpCodes.Ldarg_3);
                     break;
                 default:
-                    if (argIndex < short.MaxValue)
+                    if (argIndex <= byte.MaxValue)
                     {
-                        il.Emit(OpCodes.Ldarg_S, (short)argIndex);
+                        il.Emit(OpCodes.Ldarg_S, (byte)argIndex);
                     }
                     else
                     {
-                        il.Emit(OpCodes.Ldarg, argIndex);
+                        il.Emit(OpCodes.Ldarg, (short)argIndex);
                     }
                     break;
             }

@@ -86,7 +86,7 @@ namespace Vellavia.Utilities.Reflection
                 }
 
                 var genericTryParse = typeof(Enum).GetMethods()
-                                    .Single(m => m.Name == "TryParse" && m.GetParameters().Length == 2)
+                                    .Single(m => m.Name == "TryParse" && m.GetParameters().Length == 2 && m.GetParameters()[0].ParameterType == typeof(string))
                                     .MakeGenericMethod(type);
                 object[] args = new[] { value.Replace("|", ","), null };
                 if ((bool)genericTryParse.Invoke(null, args))

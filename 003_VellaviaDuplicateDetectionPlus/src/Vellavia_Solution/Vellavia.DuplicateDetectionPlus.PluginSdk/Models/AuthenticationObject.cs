@@ -44,7 +44,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models
 			{
 				authString = Encryption.DecryptString(authString, "");
 				string[] parts = authString.Split('|');
-				if (parts.Length < 3)
+				if (parts.Length < 8)
 				{
 					this.AuthorisedUntil = DateTime.MinValue;
 					return;

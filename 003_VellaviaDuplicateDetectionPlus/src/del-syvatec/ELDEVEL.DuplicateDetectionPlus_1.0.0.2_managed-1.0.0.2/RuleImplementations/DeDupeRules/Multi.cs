@@ -28,9 +28,9 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
             {
                 string[] cs;
                 var childexp = child.GetCandidateFilter(masterRecord, org, metadataCache, targetEntityName, out cs);
-                if (childexp != null)
+                if (childexp != null || Operator == Operator.Or)
                 {
-                    filterExpression.AddFilter(childexp);
+                    filterExpression.AddFilter(childexp ?? DeDupeRuleHelpers.CreateSatisfiedFilter(metadataCache, targetEntityName));
                 }
                 if (cs != null)
                 {
