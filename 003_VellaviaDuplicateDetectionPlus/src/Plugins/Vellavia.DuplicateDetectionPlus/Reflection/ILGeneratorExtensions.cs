@@ -58,13 +58,13 @@ namespace Vellavia.Utilities.Reflection
                     il.Emit(OpCodes.Ldarg_3);
                     break;
                 default:
-                    if (argIndex <= byte.MaxValue)
+                    if (argIndex < short.MaxValue)
                     {
-                        il.Emit(OpCodes.Ldarg_S, (byte)argIndex);
+                        il.Emit(OpCodes.Ldarg_S, (short)argIndex);
                     }
                     else
                     {
-                        il.Emit(OpCodes.Ldarg, (short)argIndex);
+                        il.Emit(OpCodes.Ldarg, argIndex);
                     }
                     break;
             }

@@ -88,7 +88,7 @@ namespace Vellavia.Utilities.Reflection
                 var genericTryParse = typeof(Enum).GetMethods()
                                     .Single(m => m.Name == "TryParse" && m.GetParameters().Length == 2 && m.GetParameters()[0].ParameterType == typeof(string))
                                     .MakeGenericMethod(type);
-                object[] args = new[] { value.Replace("|", ","), null };
+                object[] args = new object[] { value.Replace("|", ","), null };
                 if ((bool)genericTryParse.Invoke(null, args))
                 {
                     return args[1];
