@@ -18,10 +18,10 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
             { "metadata": [ { "logicalName": "contact", "primaryId": "contactid", "primaryName": "fullname", "attributes": {
                 "contactid": "Uniqueidentifier", "fullname": "String", "firstname": "String", "lastname": "String", "emailaddress1": "String",
                 "emailaddress2": "String", "telephone1": "String", "vellavia_telephone1std": "String", "vellavia_emaildomain": "String",
-                "vellavia_company": "String", "address1_country": "String", "donotemail": "Boolean", "vellavia_interests": "Virtual" } } ],
+                "vellavia_company": "String", "vellavia_companystd": "String", "address1_country": "String", "donotemail": "Boolean", "vellavia_interests": "Virtual" } } ],
               "records": [
                 { "logicalName": "contact", "attributes": { "fullname": "A", "firstname": "Jonathan", "lastname": "Smith", "emailaddress1": "jon.smith@googlemail.com",
-                  "telephone1": "01234 567890", "vellavia_telephone1std": "+441234567890", "vellavia_emaildomain": "acme.co.uk", "vellavia_company": "Acme Trading Ltd",
+                  "telephone1": "01234 567890", "vellavia_telephone1std": "+441234567890", "vellavia_emaildomain": "acme.co.uk", "vellavia_company": "Acme Trading Ltd", "vellavia_companystd": "ACME",
                   "address1_country": "UK", "donotemail": false, "vellavia_interests": { "options": [ 1, 2 ] } } },
                 { "logicalName": "contact", "attributes": { "fullname": "B", "firstname": "Jonathon", "lastname": "Smith", "emailaddress1": "info@acme.co.uk",
                   "vellavia_emaildomain": "acme.co.uk", "vellavia_company": "ACME TRADING LIMITED", "address1_country": "France", "donotemail": true,
@@ -30,6 +30,9 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
                 { "logicalName": "vellavia_phonenumberfield", "attributes": { "vellavia_entityname": "contact", "vellavia_attributename": "telephone1",
                   "vellavia_standardizedattributename": "vellavia_telephone1std", "vellavia_defaultcountrycode": 44, "vellavia_currentcountryformattype": { "option": 2 },
                   "vellavia_defaultformattype": { "option": 3 }, "statecode": { "option": 0 }, "statuscode": { "option": 1 } } },
+                { "logicalName": "vellavia_companynamefield", "attributes": { "vellavia_entityname": "contact", "vellavia_attributename": "vellavia_company",
+                  "vellavia_standardizedattributename": "vellavia_companystd", "vellavia_parseoptions": "Default", "vellavia_matchoptions": "MATCHOPTIONS",
+                  "vellavia_ignorespaces": false, "statuscode": { "option": 1 } } },
                 { "logicalName": "vellavia_domainfield", "attributes": { "vellavia_entityname": "contact", "vellavia_attributename": "emailaddress1",
                   "vellavia_standardizedattributename": "vellavia_emaildomain", "vellavia_excludetld": false, "statecode": { "option": 0 }, "statuscode": { "option": 1 } } } ] }
             """;
@@ -37,7 +40,7 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
         /// <summary>The names of the contacts the rule finds as duplicates of a contact with the given attributes.</summary>
         static string Duplicates(string rule, string master)
         {
-            var scenario = JObject.Parse(Organisation);
+            var scenario = JObject.Parse(Organisation.Replace("MATCHOPTIONS", new DuplicateDetectionPlus.Model.Rules.DeDupeRules.CHName().MatchOptions.ToString()));
             var org = Host.NewOrganisation();
             org.Initialize(scenario["records"].Select(r => Values.ReadEntity((JObject)r)).Select(e => { e.Id = System.Guid.NewGuid(); return e; }));
             org.InitializeMetadata(scenario["metadata"].Select(m => Metadata.Read((JObject)m)));
@@ -73,7 +76,9 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
         }
 
         [Theory]
-        [InlineData("""{ "$type": "CHName", "BaseFieldName": "vellavia_company" }""", """{ "vellavia_company": "Acme Trading Limited" }""", "A,B")]
+        // a company name found through the standardised name of its company name field, or compared with each record's name
+        [InlineData("""{ "$type": "CHName", "BaseFieldName": "vellavia_company" }""", """{ "vellavia_company": "Acme Trading Limited" }""", "A")]
+        [InlineData("""{ "$type": "CHName", "BaseFieldName": "vellavia_company", "IgnoreSpaces": true }""", """{ "vellavia_company": "Acme Trading Limited" }""", "A,B")]
         [InlineData("""{ "$type": "CHName", "BaseFieldName": "vellavia_company" }""", """{ "vellavia_company": "" }""", "")]
         [InlineData("""{ "$type": "FuzzyName", "BaseFirstNameAttribute": "firstname", "BaseLastNameAttribute": "lastname", "MatchLevel": "Forename" }""", """{ "firstname": "Jon", "lastname": "Smith" }""", "")]
         [InlineData("""{ "$type": "FuzzyName", "BaseFirstNameAttribute": "firstname", "BaseLastNameAttribute": "lastname", "MatchLevel": "Initial" }""", """{ "firstname": "Jon", "lastname": "Smith" }""", "A,B")]
