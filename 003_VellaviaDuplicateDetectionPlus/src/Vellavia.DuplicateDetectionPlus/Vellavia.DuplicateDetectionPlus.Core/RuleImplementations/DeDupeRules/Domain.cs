@@ -70,7 +70,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 
             if (values.Count == 0)
             {
-                columnset = null;
+                columnset = new string[0];
                 _values = new string[0];
                 _targetAttributeNames = new string[0];
                 return DeDupeRuleHelpers.CreateContradictionFilter(metadataCache, targetEntityName);
