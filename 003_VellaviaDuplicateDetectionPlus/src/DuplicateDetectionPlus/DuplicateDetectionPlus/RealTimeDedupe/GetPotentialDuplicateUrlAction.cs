@@ -2,7 +2,6 @@ using Vellavia.DuplicateDetectionPlus.Helpers;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Client;
 using Microsoft.Xrm.Sdk.Query;
-using Microsoft.Xrm.Sdk.Workflow;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,11 +46,6 @@ namespace Vellavia.DuplicateDetectionPlus
                 {
                     duplicatesFound.Add(config.GetAttributeValue<string>("vellavia_matchingentitytype"), new List<Guid>());
                 }
-            }
-
-            if (!string.IsNullOrEmpty(id) && duplicatesFound.ContainsKey(entityType))
-            {
-                duplicatesFound[entityType].Add(new Guid(id));
             }
 
             foreach (var entityConfig in duplicatesFound)
