@@ -150,7 +150,7 @@ namespace CrmHost
         }
 
         /// <summary>Sets a plug-in assembly's Properties.Settings value, such as a web service's URL, for this process.</summary>
-        static void SetSetting(string name, string value)
+        public static void SetSetting(string name, string value)
         {
             var settings = PluginAssemblies.Select(Assembly.Load).SelectMany(a => a.GetTypes())
                 .FirstOrDefault(t => typeof(ApplicationSettingsBase).IsAssignableFrom(t) && t.GetProperty(name) != null)

@@ -11,6 +11,7 @@ namespace VendorServices
             using (var server = new VendorServer(args.Length > 0 ? int.Parse(args[0]) : 0))
             {
                 Console.WriteLine("Vellavia_Crm_CompanyInformation_BusinessInformationWS_BusinessInformation " + server.BusinessInformationUrl);
+                Console.WriteLine("Vellavia_DuplicateDetectionPlus_PostcoderWS_Postcoder " + server.PostcoderUrl);
                 server.WaitForShutdown();
             }
         }

@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Vellavia.Crm.CompanyInformation.BusinessInformationWS;
+using Vellavia.DuplicateDetectionPlus.PostcoderWS;
 
 namespace VendorServices
 {
@@ -27,18 +28,25 @@ namespace VendorServices
         /// <summary>The value for the BusinessInformation client's setting.</summary>
         public string BusinessInformationUrl => Url + "businessinformation.asmx";
 
+        public PostcoderService Postcoder { get; }
+
+        /// <summary>The value for the Postcoder client's setting.</summary>
+        public string PostcoderUrl => Url + "postcoder.asmx";
+
         /// <param name="port">0 takes a free port.</param>
         /// <param name="dataDirectory">Where the data files are; by default next to this assembly.</param>
         public VendorServer(int port = 0, string dataDirectory = null)
         {
             dataDirectory ??= Path.GetDirectoryName(typeof(VendorServer).Assembly.Location);
             BusinessInformation = new BusinessInformationService(Path.Combine(dataDirectory, "companies.json"));
+            Postcoder = new PostcoderService(Path.Combine(dataDirectory, "addresses.json"));
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
             app = builder.Build();
             app.MapPost("/businessinformation.asmx", new SoapEndpoint(typeof(BusinessInformationSoap), BusinessInformation).Handle);
+            app.MapPost("/postcoder.asmx", new SoapEndpoint(typeof(PostcoderSoap), Postcoder).Handle);
             app.MapGet("/imagereports/{number}/{key}", (string number, string key) =>
                 BusinessInformation.GetDocument(number, key) is byte[] document ? Results.Bytes(document, "application/pdf") : Results.NotFound());
             app.Start();
