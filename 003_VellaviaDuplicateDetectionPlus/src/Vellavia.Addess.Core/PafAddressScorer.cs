@@ -90,7 +90,7 @@ namespace Vellavia.Address.Core
 			var postcodes = a.Postcode != "" && b.Postcode != "";
 			if (postcodes && a.Postcode != b.Postcode)
 				return false;
-			if (postcodes && !Allow(CheckLocalitiesMatch, PafAddressScorerOptions.CheckLocalitiesMatch, ref options))
+			if (postcodes && !CheckLocalitiesMatch)
 				return true;
 
 			var localities1 = new[] { a.DoubleDependantLocality, a.DependantLocality, a.Locality }.Where(l => l != "").ToArray();

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Vellavia.Address.Core
 {
 	/// <summary>
-	/// The relaxations a PafAddressScorer can be allowed, one flag each; ScoreAddresses gives back the ones a match needed.
+	/// The options of a PafAddressScorer, one flag each; ScoreAddresses gives back the relaxations among them that a match needed.
 	/// </summary>
 	[Flags]
 	[ComVisible(true)]
