@@ -51,6 +51,7 @@ namespace CrmHost
         public static IXrmFakedContext NewOrganisation() => MiddlewareBuilder.New()
             .AddCrud()
             .AddFakeMessageExecutors(Assembly.GetAssembly(typeof(FakeXrmEasy.FakeMessageExecutors.AddListMembersListRequestExecutor)))
+            .AddFakeMessageExecutors(typeof(Host).Assembly) // the executors of stubs/CrmHost for messages FakeXrmEasy lacks
             .UseMessages()
             .UseCrud()
             .SetLicense(FakeXrmEasyLicense.RPL_1_5)

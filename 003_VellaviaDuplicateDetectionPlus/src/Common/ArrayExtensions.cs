@@ -14,6 +14,31 @@ namespace Vellavia.Utilities.Common
             return values.Contains(value);
         }
 
+        /// <summary>Whether the value equals none of the values.</summary>
+        public static bool NotIn<T>(this T value, params T[] values)
+        {
+            return !values.Contains(value);
+        }
+
+        /// <summary>Whether the value equals one of the values: the plain static call (`using static`) of In.</summary>
+        public static bool In(string value, params string[] values)
+        {
+            return values.Contains(value);
+        }
+
+        /// <summary>Whether the value equals none of the values: the plain static call (`using static`) of NotIn.</summary>
+        public static bool NotIn(string value, params string[] values)
+        {
+            return !values.Contains(value);
+        }
+
+        /// <summary>Sorts the array in place, keeping the order of items that compare equal.</summary>
+        public static void StableSort<T>(this T[] array, Comparison<T> comparison)
+        {
+            var sorted = array.OrderBy(item => item, Comparer<T>.Create(comparison)).ToArray();
+            sorted.CopyTo(array, 0);
+        }
+
         /// <summary>Runs the action on each item now, and returns the items.</summary>
         public static IEnumerable<T> ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {

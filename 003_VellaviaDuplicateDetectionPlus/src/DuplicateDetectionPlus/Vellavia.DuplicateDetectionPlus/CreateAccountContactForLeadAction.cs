@@ -18,7 +18,7 @@ namespace Vellavia.DuplicateDetectionPlus
             Entity contactEntity = (Entity)context.InputParameters["Contact"];
             EntityReference contactReference = (EntityReference)context.InputParameters["ContactId"];
 
-            Guid[] leadIds = ((string)context.InputParameters["LeadIds"]).Split(',').Where(id => !String.IsNullOrEmpty(id)).Select(id => new Guid(id)).ToArray();
+            Guid[] leadIds = ((string)context.InputParameters["LeadIds"] ?? "").Split(',').Where(id => !String.IsNullOrEmpty(id)).Select(id => new Guid(id)).ToArray();
             Guid leadId = leadIds.FirstOrDefault();
 
             // Add entities

@@ -27,7 +27,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
             bool isQuick = options.QuickMergeCandidateIds?.Length > 0;
 
-            var result = new MultiRecordQuickMergeQueue().GetMultiRecordMergeQueue(context, org, system, metadataCache, options, isQuick: isQuick);
+            var result = new MultiRecordQuickMergeQueue().GetMultiRecordMergeQueue(context, org, system, metadataCache, options, null, isQuick);
 
             if (result.Warnings.Count > 0)
             {

@@ -292,7 +292,6 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return target;
         }
 
-#if MULTI_RECORD_MERGE_DETAILS // the legacy-mapping (OLM) helpers call MultiRecordMergeDetailsAction, which comes with the merge issue
         public static Entity CalculateBestGuessMaster(this IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping mapping, Entity dirtyEntity, List<Guid> recordIds, bool inCreate, Entity overrideEntity)
         {
             var logicalName = mapping.LegacyLogicalName;
@@ -379,7 +378,6 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return null;
         }
 
-#endif
         public static void MergeRecords(this IOrganizationService org, string logicalName, Guid target, Guid subordinate)
         {
             var mergeInstance = new MergeRuleMaster

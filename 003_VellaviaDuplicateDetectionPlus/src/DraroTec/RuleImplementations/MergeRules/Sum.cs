@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Vellavia.DuplicateDetectionPlus.Model.MergeRules;
+using Vellavia.DuplicateDetectionPlus.Model.Rules.MergeRules;
 
 namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
 {

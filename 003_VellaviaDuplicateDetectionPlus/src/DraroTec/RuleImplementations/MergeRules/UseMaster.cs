@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Vellavia.DuplicateDetectionPlus.Model.MergeRules;
+using Vellavia.DuplicateDetectionPlus.Model.Rules.MergeRules;
 
 namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Vellavia.DuplicateDetectionPlus.Model.MergeModels;
 using Vellavia.DuplicateDetectionPlus.Model.Rules.MergeRules;
 using Vellavia.Expressions;
+using Vellavia.Expressions.Model;
 using Vellavia.Utilities.D365.Metadata;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Metadata;

@@ -34,7 +34,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models
         private EntityMergeConfiguration(Entity config)
         {
             MasterSelectionRule = config?.GetAttributeValue<string>(MasterSelectionRuleAttribute) ?? DefaultMasterSelectionRule;
-            ShowOtherFields = config?.GetAttributeValue<bool>(ShowOtherFieldsAttribute) ?? DefaultShowOtherFields;
+            ShowOtherFields = config?.GetAttributeValue<bool?>(ShowOtherFieldsAttribute) ?? DefaultShowOtherFields;
             ExtensionLookupField = config?.GetAttributeValue<string>(ExtensionLookupFieldAttribute);
         }
 

@@ -38,6 +38,11 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
                 return StringComparer.GetHashCode(s);
             }
 
+            if (obj is DataCollection<OptionSetValue> d)
+            {
+                return d.GetSortedIds().GetHashCode();
+            }
+
             return DefaultComparer.GetHashCode(obj);
         }
     }

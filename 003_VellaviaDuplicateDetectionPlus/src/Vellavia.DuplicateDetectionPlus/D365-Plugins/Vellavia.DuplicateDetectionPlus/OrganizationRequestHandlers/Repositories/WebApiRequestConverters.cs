@@ -1,4 +1,3 @@
-using Vellavia.DuplicateDetectionPlus.Initializers;
 using Vellavia.Utilities.D365.Metadata;
 using System;
 using System.Collections.Generic;
