@@ -51,8 +51,8 @@ namespace Vellavia.Utilities.Merge
                 {
                     same = candidates.All(c1 =>
                                 candidates.Except(new[] { c1 })
-                                    .All(c2 => isConsistent(Attribute.GetPropertyValue(c1).ToString(),
-                                              Attribute.GetPropertyValue(c2).ToString())));
+                                    .All(c2 => isConsistent(Convert.ToString(Attribute.GetPropertyValue(c1)),
+                                              Convert.ToString(Attribute.GetPropertyValue(c2)))));
                 }
 
                 return candidates
