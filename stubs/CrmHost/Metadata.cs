@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using FakeXrmEasy.Extensions;
+using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Metadata;
 using Newtonsoft.Json.Linq;
 
@@ -18,6 +19,10 @@ namespace CrmHost
             entity.SetSealedPropertyValue("PrimaryNameAttribute", (string)o["primaryName"] ?? "name");
             entity.SetSealedPropertyValue("ObjectTypeCode", (int?)o["objectTypeCode"]);
             entity.SetSealedPropertyValue("MetadataId", Guid.NewGuid());
+            if (o["displayCollectionName"] != null)
+            {
+                entity.DisplayCollectionName = new Label(new LocalizedLabel((string)o["displayCollectionName"], 1033), new[] { new LocalizedLabel((string)o["displayCollectionName"], 1033) });
+            }
             entity.SetAttributeCollection(((JObject)o["attributes"] ?? new JObject()).Properties()
                 .Select(p => ReadAttribute(logicalName, p.Name, (string)p.Value)));
             entity.SetSealedPropertyValue("OneToManyRelationships", ReadRelationships(o["oneToMany"]));
