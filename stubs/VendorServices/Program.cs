@@ -12,6 +12,8 @@ namespace VendorServices
             {
                 Console.WriteLine("Vellavia_Crm_CompanyInformation_BusinessInformationWS_BusinessInformation " + server.BusinessInformationUrl);
                 Console.WriteLine("Vellavia_DuplicateDetectionPlus_PostcoderWS_Postcoder " + server.PostcoderUrl);
+                Console.WriteLine("Vellavia_DuplicateDetectionPlus_ValidateCrmConnectionWS_ValidateCrmConnection " + server.ValidateCrmConnectionUrl);
+                Console.WriteLine("Vellavia_DuplicateDetectionPlus_UserAdminWS_UserAdmin " + server.UserAdminUrl);
                 server.WaitForShutdown();
             }
         }

@@ -13,6 +13,8 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Vellavia.Crm.CompanyInformation.BusinessInformationWS;
 using Vellavia.DuplicateDetectionPlus.PostcoderWS;
+using Vellavia.DuplicateDetectionPlus.UserAdminWS;
+using Vellavia.DuplicateDetectionPlus.ValidateCrmConnectionWS;
 
 namespace VendorServices
 {
@@ -33,6 +35,16 @@ namespace VendorServices
         /// <summary>The value for the Postcoder client's setting.</summary>
         public string PostcoderUrl => Url + "postcoder.asmx";
 
+        public ValidateCrmConnectionService ValidateCrmConnection { get; }
+
+        /// <summary>The value for the ValidateCrmConnection client's setting.</summary>
+        public string ValidateCrmConnectionUrl => Url + "validatecrmconnection.asmx";
+
+        public UserAdminService UserAdmin { get; }
+
+        /// <summary>The value for the UserAdmin client's setting.</summary>
+        public string UserAdminUrl => Url + "useradmin.asmx";
+
         /// <param name="port">0 takes a free port.</param>
         /// <param name="dataDirectory">Where the data files are; by default next to this assembly.</param>
         public VendorServer(int port = 0, string dataDirectory = null)
@@ -40,6 +52,8 @@ namespace VendorServices
             dataDirectory ??= Path.GetDirectoryName(typeof(VendorServer).Assembly.Location);
             BusinessInformation = new BusinessInformationService(Path.Combine(dataDirectory, "companies.json"));
             Postcoder = new PostcoderService(Path.Combine(dataDirectory, "addresses.json"));
+            ValidateCrmConnection = new ValidateCrmConnectionService(Path.Combine(dataDirectory, "crmconnections.json"));
+            UserAdmin = new UserAdminService(Path.Combine(dataDirectory, "users.json"));
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
@@ -47,6 +61,8 @@ namespace VendorServices
             app = builder.Build();
             app.MapPost("/businessinformation.asmx", new SoapEndpoint(typeof(BusinessInformationSoap), BusinessInformation).Handle);
             app.MapPost("/postcoder.asmx", new SoapEndpoint(typeof(PostcoderSoap), Postcoder).Handle);
+            app.MapPost("/validatecrmconnection.asmx", new SoapEndpoint(typeof(ValidateCrmConnectionSoap), ValidateCrmConnection).Handle);
+            app.MapPost("/useradmin.asmx", new SoapEndpoint(typeof(UserAdminSoap), UserAdmin).Handle);
             app.MapGet("/imagereports/{number}/{key}", (string number, string key) =>
                 BusinessInformation.GetDocument(number, key) is byte[] document ? Results.Bytes(document, "application/pdf") : Results.NotFound());
             app.Start();

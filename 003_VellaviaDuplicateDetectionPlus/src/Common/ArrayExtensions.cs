@@ -20,6 +20,12 @@ namespace Vellavia.Utilities.Common
             return !values.Contains(value);
         }
 
+        /// <summary>A new array: the items of the array and then the value.</summary>
+        public static T[] Add<T>(this T[] array, T value)
+        {
+            return array.Concat(new[] { value }).ToArray();
+        }
+
         /// <summary>Whether the value equals one of the values: the plain static call (`using static`) of In.</summary>
         public static bool In(string value, params string[] values)
         {

@@ -1,7 +1,6 @@
 using System;
 using Vellavia.DuplicateDetectionPlus.Helpers;
 using Vellavia.DuplicateDetectionPlus.UserAdminWS;
-using Vellavia.Utilities.D365.Logging;
 using Microsoft.Xrm.Sdk;
 
 namespace Vellavia.DuplicateDetectionPlus

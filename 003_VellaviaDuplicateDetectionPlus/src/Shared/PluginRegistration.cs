@@ -42,7 +42,7 @@ namespace Vellavia.DuplicateDetectionPlus
             return type;
         }
 
-        public static Microsoft.Xrm.Sdk.DataCollection<Entity> GetPluginSteps<T>(IOrganizationService org, string entityType, string messageName)
+        public static EntityCollection GetPluginSteps<T>(IOrganizationService org, string entityType, string messageName)
         {
             var query = new QueryByAttribute("sdkmessageprocessingstep");
 
@@ -53,7 +53,7 @@ namespace Vellavia.DuplicateDetectionPlus
             query.AddAttributeValue("sdkmessagefilterid", GetMessageFilter(org, messageName, entityType).Id);
 
             var steps = org.RetrieveMultiple(query);
-            var ret = steps.Entities;
+            var ret = steps;
 
             return ret;
         }

@@ -8,6 +8,14 @@ namespace Vellavia.DuplicateDetectionPlus.ValidateCrmConnectionWS {
         [System.ServiceModel.OperationContractAttribute(Action="http://services.example/validatecrmconnection/AuthenticateCrmConnection", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         AuthenticationResult AuthenticateCrmConnection(string organizationId);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://services.example/validatecrmconnection/ValidateConnection", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        Status ValidateConnection(string organizationId, string token, bool isCreate);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://services.example/validatecrmconnection/PostBatchAction", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        Status PostBatchAction(string organizationId, string messageName, string entityName, string entityId);
     }
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -23,6 +31,14 @@ namespace Vellavia.DuplicateDetectionPlus.ValidateCrmConnectionWS {
         
         public AuthenticationResult AuthenticateCrmConnection(string organizationId) {
             return base.Channel.AuthenticateCrmConnection(organizationId);
+        }
+        
+        public Status ValidateConnection(string organizationId, string token, bool isCreate) {
+            return base.Channel.ValidateConnection(organizationId, token, isCreate);
+        }
+        
+        public Status PostBatchAction(string organizationId, string messageName, string entityName, string entityId) {
+            return base.Channel.PostBatchAction(organizationId, messageName, entityName, entityId);
         }
         
         private static System.ServiceModel.Channels.Binding GetBinding(string url) {

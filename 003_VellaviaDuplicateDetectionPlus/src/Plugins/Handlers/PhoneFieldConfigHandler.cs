@@ -220,7 +220,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
         private void CheckAuthorisation(IPluginExecutionContext context, IOrganizationService org)
         {
-            Entity globalConfig = OrganizationServiceHelper.GetGlobalConfig(org);
+            Entity globalConfig = OrganizationServiceHelper.GetGlobalConfig(org) ?? throw new InvalidPluginExecutionException("vellavia duplicare™ is not currently licensed. Please refer to the setup guide to complete your installation.");
             var authObj = new AuthenticationObject(context, org, globalConfig);
             if (!authObj.StandardizationAuthorised)
                 throw new InvalidPluginExecutionException("Your vellavia duplicare™ license doesn't include the ability to use standardization");

@@ -59,7 +59,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
         private void CheckAuthorisation(IPluginExecutionContext context, IOrganizationService org, string logicalName)
         {
-            var config = org.GetGlobalConfig();
+            var config = org.GetGlobalConfig() ?? throw new InvalidPluginExecutionException("vellavia duplicare™ is not currently licensed. Please refer to the setup guide to complete your installation.");
             var authObject = new AuthenticationObject(context, org, config);
             if (!authObject.MergeAuthorised)
             {

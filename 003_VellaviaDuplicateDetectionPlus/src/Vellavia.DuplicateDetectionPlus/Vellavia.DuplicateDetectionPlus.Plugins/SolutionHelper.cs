@@ -2,7 +2,6 @@ namespace Vellavia.DuplicateDetectionPlus
 {
 	using Vellavia.DuplicateDetectionPlus.Models;
 	using Vellavia.Utilities.Common;
-	using Vellavia.Utilities.D365.ExtensionMethods;
 	using Vellavia.Utilities.D365.Metadata;
 	using Microsoft.Crm.Sdk.Messages;
 	using Microsoft.Xrm.Sdk;
