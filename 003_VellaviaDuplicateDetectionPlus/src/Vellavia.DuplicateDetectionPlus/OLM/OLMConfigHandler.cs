@@ -131,7 +131,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 
         private void CheckAuthorisation(IPluginExecutionContext context, IOrganizationService org)
         {
-            var globalConfig = OrganizationServiceHelper.GetGlobalConfig(org);
+            var globalConfig = OrganizationServiceHelper.GetGlobalConfig(org) ?? throw new InvalidPluginExecutionException("vellavia duplicare™ is not currently licensed. Please refer to the setup guide to complete your installation.");
             var authTest = new AuthenticationObject(context, org, globalConfig);
             if (!authTest.OLMAuthorised)
             {
