@@ -100,16 +100,17 @@ namespace CrmHost
                 Changes = recorder
             };
 
+            var properties = new XrmFakedPluginContextProperties(org, recorder, tracing);
             var actions = ((JObject)scenario["actions"] ?? new JObject()).Properties().ToDictionary(p => p.Name, p => FindType((string)p.Value));
             recorder.CustomActions = request => actions.TryGetValue(request.RequestName, out Type handler)
-                ? RunAction(handler, request, context, new XrmFakedPluginContextProperties(org, recorder, tracing))
+                ? RunAction(handler, request, context, properties)
                 : null;
 
             foreach (var setting in (JObject)scenario["settings"] ?? new JObject())
             {
                 SetSetting(setting.Key, (string)setting.Value);
             }
-            var serviceProvider = new XrmFakedPluginContextProperties(org, recorder, tracing).GetServiceProvider(context);
+            var serviceProvider = properties.GetServiceProvider(context);
             var type = FindType((string)scenario["plugin"]);
             var plugin = WorkflowRun.IsActivity(type) ? new WorkflowRun(type, scenario["arguments"]) : (IPlugin)Activator.CreateInstance(type);
             try
