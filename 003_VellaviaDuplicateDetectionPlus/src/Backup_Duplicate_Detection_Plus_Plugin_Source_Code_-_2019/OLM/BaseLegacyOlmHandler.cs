@@ -78,6 +78,8 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 
             OrganizationRequest request = new OrganizationRequest("vellavia_CheckForDuplicateRecords")
             {
+                Parameters =
+                {
                 {"BaseEntityName", $"OLM:{legacyEntity.LogicalName}:{legacyMapping.MasterFieldName}"},
                 {"BaseEntityId", ""},
                 {
@@ -86,6 +88,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                         legacyEntity.ToDirtyFieldsForDuplicateCheck(metadataCache))
                 },
                 {"IncludeDuplicates", true}
+                }
             };
             var response = org.Execute(request);
             var duplicateCount = (int)response.Results["DuplicateCount"];

@@ -292,7 +292,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return target;
         }
 
-        public static Entity CalculateBestGuessMaster(this IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping mapping, Entity dirtyEntity, List<Guid> recordIds, bool inCreate, Entity overrideEntity)
+        public static Entity CalculateBestGuessMaster(this IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping mapping, Entity dirtyEntity, List<Guid> recordIds, bool inCreate = false, Entity overrideEntity = null)
         {
             var logicalName = mapping.LegacyLogicalName;
             var dirtyFields = new DirtyFields();
@@ -348,7 +348,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             return result;
         }
 
-        public static Entity RecalculateLegacyGroup(IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping legacyMapping, Entity dirtyLegacy, Guid thisMaster, Guid? changedId, bool? add, Entity overrideEntity)
+        public static Entity RecalculateLegacyGroup(IOrganizationService org, IPluginExecutionContext context, IOrganizationService systemOrg, MetadataCache metadataCache, LegacyMapping legacyMapping, Entity dirtyLegacy, Guid thisMaster, Guid? changedId = null, bool? add = null, Entity overrideEntity = null)
         {
             var query = new QueryExpression(legacyMapping.LegacyLogicalName);
             query.Criteria.AddCondition(new ConditionExpression(legacyMapping.MasterFieldName, ConditionOperator.Equal, thisMaster));

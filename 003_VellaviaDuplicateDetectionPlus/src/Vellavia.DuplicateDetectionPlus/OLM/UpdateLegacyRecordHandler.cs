@@ -123,7 +123,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                 Entity preImage = service.Retrieve(target.LogicalName, target.Id, new ColumnSet(legacyMapping.LookupAttrName));
                 Entity existingMaster = GetOverrideEntity(service, metadataCache, target.LogicalName, legacyMapping, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id);
                 Entity mergedMaster = OrganizationServiceHelper.ConvertToEntityType(OrganizationServiceHelper.RecalculateLegacyGroup(
-                    service, context, adminService, metadataCache, legacyMapping, target, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id, preImage: existingMaster), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id));
+                    service, context, adminService, metadataCache, legacyMapping, target, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id, overrideEntity: existingMaster), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id));
                 Entity masterUpdate = CalculateMasterUpdate(service, mergedMaster, metadataCache);
                 if (masterUpdate.Attributes.Any())
                 {
@@ -148,7 +148,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                     Entity mergedMaster =
                         OrganizationServiceHelper.ConvertToEntityType(
                             OrganizationServiceHelper.CalculateBestGuessMaster(service, context, adminService, metadataCache,
-                                legacyMapping, target, groupMembers, preImage: preImage), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, winningMaster.Value));
+                                legacyMapping, target, groupMembers, overrideEntity: preImage), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, winningMaster.Value));
 
                     Entity masterUpdate = CalculateMasterUpdate(service, mergedMaster, metadataCache);
                     if (masterUpdate.Attributes.Any())
@@ -191,7 +191,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                             Entity mergedMaster =
                                 OrganizationServiceHelper.ConvertToEntityType(
                                     OrganizationServiceHelper.RecalculateLegacyGroup(service, context, adminService, metadataCache, legacyMapping,
-                                        null, existingMasterRef.Id, target.Id, preImage: preImage), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, existingMasterRef.Id));
+                                        null, existingMasterRef.Id, target.Id, overrideEntity: preImage), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, existingMasterRef.Id));
 
                             Entity masterUpdate = CalculateMasterUpdate(service, mergedMaster, metadataCache);
                             if (masterUpdate.Attributes.Any())
@@ -242,7 +242,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                     Entity preImage = GetOverrideEntity(service, metadataCache, target.LogicalName, legacyMapping, existingMasterRef.Id);
                     Entity mergedMaster =
                         OrganizationServiceHelper.RecalculateLegacyGroup(service, context, adminService, metadataCache, legacyMapping, null,
-                            existingMasterRef.Id, target.Id, updateMaster: false, preImage: preImage);
+                            existingMasterRef.Id, target.Id, add: false, overrideEntity: preImage);
                     if (mergedMaster == null)
                     {
                         tracingService.TraceWithTimestamp($"Merging old master with new master");
