@@ -24,14 +24,14 @@ namespace CrmHost
                 entity.DisplayCollectionName = new Label(new LocalizedLabel((string)o["displayCollectionName"], 1033), new[] { new LocalizedLabel((string)o["displayCollectionName"], 1033) });
             }
             entity.SetAttributeCollection(((JObject)o["attributes"] ?? new JObject()).Properties()
-                .Select(p => ReadAttribute(logicalName, p.Name, (string)p.Value)));
+                .Select(p => ReadAttribute(logicalName, p.Name, (string)p.Value, entity.PrimaryIdAttribute)));
             entity.SetSealedPropertyValue("OneToManyRelationships", ReadRelationships(o["oneToMany"]));
             entity.SetSealedPropertyValue("ManyToOneRelationships", ReadRelationships(o["manyToOne"]));
             entity.SetSealedPropertyValue("ManyToManyRelationships", new ManyToManyRelationshipMetadata[0]);
             return entity;
         }
 
-        static AttributeMetadata ReadAttribute(string entityName, string logicalName, string type)
+        static AttributeMetadata ReadAttribute(string entityName, string logicalName, string type, string primaryId)
         {
             var typeCode = Enum.Parse<AttributeTypeCode>(type, true);
             AttributeMetadata attribute = typeCode switch
@@ -57,6 +57,8 @@ namespace CrmHost
             attribute.SetSealedPropertyValue("EntityLogicalName", entityName);
             attribute.SetSealedPropertyValue("AttributeType", typeCode);
             attribute.SetSealedPropertyValue("IsValidForRead", true);
+            attribute.SetSealedPropertyValue("IsValidForCreate", true);
+            attribute.SetSealedPropertyValue("IsValidForUpdate", logicalName != primaryId);
             attribute.SetSealedPropertyValue("MetadataId", Guid.NewGuid());
             return attribute;
         }

@@ -185,7 +185,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
                     else if (attributeMetadata is LookupAttributeMetadata)
                     {
                         var originalValue = entity.GetAttributeValue<EntityReference>(attributeMetadata.LogicalName);
-                        dirtyFields[attributeMetadata.LogicalName] = new[] { new { Id = originalValue.Id, Name = originalValue.Name, LogicalName = originalValue.LogicalName } };
+                        dirtyFields[attributeMetadata.LogicalName] = new[] { new { id = originalValue.Id, name = originalValue.Name, entityType = originalValue.LogicalName } };
                     }
                     else if (attributeMetadata.AttributeTypeName.Value == "MultiSelectPicklistType")
                     {
