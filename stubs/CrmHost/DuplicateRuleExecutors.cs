@@ -1,7 +1,8 @@
-// Host stand-in (Dynamics 365 can't be had here): PublishDuplicateRule and RetrieveDuplicates, which FakeXrmEasy does
-// not execute, on the organisation's duplicaterule and duplicaterulecondition records. Publishing makes a rule active
-// and published at once (CRM does it in a system job); the duplicates of a record are the records of the matching
-// entity that meet every condition of a published rule from the record's entity to that one.
+// Host stand-in (Dynamics 365 can't be had here): PublishDuplicateRule, UnpublishDuplicateRule and RetrieveDuplicates,
+// which FakeXrmEasy does not execute, on the organisation's duplicaterule and duplicaterulecondition records. Publishing
+// makes a rule active and published at once (CRM does it in a system job), unpublishing inactive and unpublished; the
+// duplicates of a record are the records of the matching entity that meet every condition of a published rule from the
+// record's entity to that one.
 using System;
 using System.Linq;
 using FakeXrmEasy.Abstractions;
@@ -23,6 +24,21 @@ namespace CrmHost
             var rule = new Entity("duplicaterule", ((PublishDuplicateRuleRequest)request).DuplicateRuleId) { ["statecode"] = new OptionSetValue(1), ["statuscode"] = new OptionSetValue(2) };
             ctx.GetOrganizationService().Update(rule);
             return new PublishDuplicateRuleResponse();
+        }
+    }
+
+    public class UnpublishDuplicateRuleExecutor : IFakeMessageExecutor
+    {
+        public bool CanExecute(OrganizationRequest request) => request is UnpublishDuplicateRuleRequest;
+
+        public Type GetResponsibleRequestType() => typeof(UnpublishDuplicateRuleRequest);
+
+        public OrganizationResponse Execute(OrganizationRequest request, IXrmFakedContext ctx)
+        {
+            // statecode 0 inactive, statuscode 0 unpublished
+            var rule = new Entity("duplicaterule", ((UnpublishDuplicateRuleRequest)request).DuplicateRuleId) { ["statecode"] = new OptionSetValue(0), ["statuscode"] = new OptionSetValue(0) };
+            ctx.GetOrganizationService().Update(rule);
+            return new UnpublishDuplicateRuleResponse();
         }
     }
 

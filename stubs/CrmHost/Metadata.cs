@@ -18,7 +18,11 @@ namespace CrmHost
             entity.SetSealedPropertyValue("PrimaryIdAttribute", (string)o["primaryId"] ?? logicalName + "id");
             entity.SetSealedPropertyValue("PrimaryNameAttribute", (string)o["primaryName"] ?? "name");
             entity.SetSealedPropertyValue("ObjectTypeCode", (int?)o["objectTypeCode"]);
-            entity.SetSealedPropertyValue("MetadataId", Guid.NewGuid());
+            entity.SetSealedPropertyValue("MetadataId", (Guid?)o["metadataId"] ?? Guid.NewGuid());
+            if (o["displayName"] != null)
+            {
+                entity.DisplayName = new Label(new LocalizedLabel((string)o["displayName"], 1033), new[] { new LocalizedLabel((string)o["displayName"], 1033) });
+            }
             if (o["displayCollectionName"] != null)
             {
                 entity.DisplayCollectionName = new Label(new LocalizedLabel((string)o["displayCollectionName"], 1033), new[] { new LocalizedLabel((string)o["displayCollectionName"], 1033) });
@@ -64,6 +68,7 @@ namespace CrmHost
         static OneToManyRelationshipMetadata[] ReadRelationships(JToken token) =>
             ((JArray)token ?? new JArray()).Select(r => new OneToManyRelationshipMetadata
             {
+                MetadataId = Guid.NewGuid(),
                 SchemaName = (string)r["schemaName"],
                 ReferencedEntity = (string)r["referencedEntity"],
                 ReferencedAttribute = (string)r["referencedAttribute"],
