@@ -41,7 +41,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 {
                     Parameters = context.InputParameters
                 };
-                var phoneField = org.Retrieve(request.EntityMoniker, new ColumnSet("vellavia_entityname", "vellavia_attributename", "statecode"));
+                var phoneField = org.Retrieve(request.EntityMoniker, new ColumnSet("vellavia_entityname", "vellavia_attributename", "vellavia_standardizedattributename", "statecode"));
                 if (request.State.Value == 1)
                 {
                     RemovePhoneFieldFunctionality(org, metadataCache, phoneField);

@@ -78,10 +78,10 @@ namespace Vellavia.Tests.DuplicateDetection.Configuration
 
         // removed or switched off: all of it; global search turned off: the button only
         [Theory]
-        [InlineData("Delete", "{ \"Target\": { \"logicalName\": \"vellavia_dedupeplusconfiguration\", \"id\": \"00000000-0000-0000-0000-0000000000d1\" } }", true)]
-        [InlineData("SetStateDynamicEntity", "1", true)]
-        [InlineData("Update", "{ \"Target\": { \"logicalName\": \"vellavia_dedupeplusconfiguration\", \"id\": \"00000000-0000-0000-0000-0000000000d1\", \"attributes\": { \"vellavia_globalsearchenabled\": false } } }", false)]
-        public void ConfigurationHandlerRemovesDuplicateDetection(string message, string inputs, bool all)
+        [InlineData("Delete", true)]
+        [InlineData("SetStateDynamicEntity", true)]
+        [InlineData("Update", false)]
+        public void ConfigurationHandlerRemovesDuplicateDetection(string message, bool all)
         {
             var records = DedupeConfiguration.Replace("STATE", "0") + ",\n" + RibbonInSolution.Replace("ENTITY", "contact").Replace("ACTION", "vellavia.contact.GlobalSearch.CustomAction") + """
                 { "logicalName": "sdkmessageprocessingstep", "id": "00000000-0000-0000-0000-000000000031", "attributes": { "name": "Prevent importing duplicate contact",
@@ -89,7 +89,8 @@ namespace Vellavia.Tests.DuplicateDetection.Configuration
                 { "logicalName": "duplicaterule", "id": "00000000-0000-0000-0000-000000000041", "attributes": { "name": "Vellavia DuplicateDetectionPlus contact to contact DeDupe rule",
                   "baseentityname": "contact", "matchingentityname": "contact", "statecode": { "option": 1 }, "statuscode": { "option": 2 } } },
                 """;
-            inputs = message == "SetStateDynamicEntity" ? SetState("vellavia_dedupeplusconfiguration", 1) : inputs;
+            var inputs = message == "SetStateDynamicEntity" ? SetState("vellavia_dedupeplusconfiguration", 1) : "{ \"Target\": { \"logicalName\": \"vellavia_dedupeplusconfiguration\", \"id\": \"00000000-0000-0000-0000-0000000000d1\""
+                + (message == "Update" ? ", \"attributes\": { \"vellavia_globalsearchenabled\": false }" : "") + " } }";
 
             var result = Run("ConfigurationHandler", message, inputs, records, Contact.Replace("FIELDS", ", \"vellavia_duplicatedetectedid\": \"String\""));
 
@@ -98,6 +99,66 @@ namespace Vellavia.Tests.DuplicateDetection.Configuration
             Assert.True(PublishAllRequired(result));
             Assert.Equal(all, result.Context.GetEntityMetadataByName("contact").Attributes.All(a => a.LogicalName != "vellavia_duplicatedetectedid"));
             Assert.Equal(all ? new[] { "sdkmessageprocessingstep", "duplicaterule" } : new string[0], result.Changes.Deleted.Select(d => d.LogicalName));
+        }
+
+        // a custom entity's merge: the unmerge step, the "Merged Into" relationship and its lookup, the Merge+ button
+        [Theory]
+        [InlineData("Delete")]
+        [InlineData("SetStateDynamicEntity")]
+        public void EntityMergeConfigHandlerRemovesMerge(string message)
+        {
+            var records = """
+                { "logicalName": "vellavia_entitymergeconfiguration", "id": "00000000-0000-0000-0000-0000000000d1", "attributes": { "vellavia_name": "vellavia_thing", "statecode": { "option": 0 } } },
+                { "logicalName": "sdkmessageprocessingstep", "id": "00000000-0000-0000-0000-000000000031", "attributes": { "name": "Unmerge vellavia_thing",
+                  "plugintypeid": { "logicalName": "plugintype", "id": "00000000-0000-0000-0000-000000000003" } } },
+                """ + RibbonInSolution.Replace("ENTITY", "vellavia_thing").Replace("ACTION", "vellavia.vellavia_thing.MergePlus.CustomAction");
+            var inputs = message == "Delete" ? "{ \"Target\": { \"logicalName\": \"vellavia_entitymergeconfiguration\", \"id\": \"00000000-0000-0000-0000-0000000000d1\" } }" : SetState("vellavia_entitymergeconfiguration", 1);
+            const string relationship = """
+                [ { "schemaName": "vellavia_masterid_vellavia_thing", "referencedEntity": "vellavia_thing", "referencedAttribute": "vellavia_thingid", "referencingEntity": "vellavia_thing", "referencingAttribute": "vellavia_masterid" } ]
+                """;
+
+            var result = Run("EntityMergeConfigHandler", message, inputs, records, """
+                { "logicalName": "vellavia_thing", "displayName": "Thing", "objectTypeCode": 10001, "metadataId": "00000000-0000-0000-0000-000000000061",
+                  "attributes": { "vellavia_thingid": "Uniqueidentifier", "vellavia_masterid": "Lookup", "statecode": "State" }, "oneToMany": RELATIONSHIP, "manyToOne": RELATIONSHIP }
+                """.Replace("RELATIONSHIP", relationship));
+
+            Assert.Null(result.Error);
+            Assert.Equal("00000000-0000-0000-0000-000000000031", Assert.Single(result.Changes.Deleted).Id.ToString());
+            var thing = result.Context.GetEntityMetadataByName("vellavia_thing");
+            Assert.Empty(thing.OneToManyRelationships.Concat(thing.ManyToOneRelationships));
+            Assert.Equal(new[] { "vellavia_thingid", "statecode" }, thing.Attributes.Select(a => a.LogicalName));
+            Assert.DoesNotContain("<CustomAction ", Ribbon(result).GetAttributeValue<string>("ribbondiffxml"));
+            Assert.True(PublishAllRequired(result));
+        }
+
+        // a phone field's standardising: its standardized field, and its steps, or its name in the update step's filter
+        // while another phone field of the entity stays
+        [Theory]
+        [InlineData("Delete", "", "")]
+        [InlineData("SetStateDynamicEntity", "telephone2", "Standardize Phone Numbers for contact (Update)")]
+        public void PhoneFieldConfigHandlerRemovesStandardizing(string message, string otherField, string updatedStep)
+        {
+            var records = """
+                { "logicalName": "vellavia_phonenumberfield", "id": "00000000-0000-0000-0000-0000000000d1", "attributes": { "vellavia_entityname": "contact", "vellavia_attributename": "telephone1",
+                  "vellavia_standardizedattributename": "vellavia_standardizedtelno_telephone1", "statecode": { "option": 0 } } },
+                { "logicalName": "sdkmessageprocessingstep", "id": "00000000-0000-0000-0000-000000000031", "attributes": { "name": "Standardize Phone Numbers for contact (Create)",
+                  "plugintypeid": { "logicalName": "plugintype", "id": "00000000-0000-0000-0000-000000000004" } } },
+                { "logicalName": "sdkmessageprocessingstep", "id": "00000000-0000-0000-0000-000000000032", "attributes": { "name": "Standardize Phone Numbers for contact (Update)",
+                  "plugintypeid": { "logicalName": "plugintype", "id": "00000000-0000-0000-0000-000000000004" }, "filteringattributes": "telephone1,OTHER" } },
+                """.Replace(",OTHER", otherField == "" ? "" : "," + otherField) + (otherField == "" ? "" : """
+                { "logicalName": "vellavia_phonenumberfield", "attributes": { "vellavia_entityname": "contact", "vellavia_attributename": "telephone2", "statecode": { "option": 0 } } },
+                """);
+            var inputs = message == "Delete" ? "{ \"Target\": { \"logicalName\": \"vellavia_phonenumberfield\", \"id\": \"00000000-0000-0000-0000-0000000000d1\" } }" : SetState("vellavia_phonenumberfield", 1);
+
+            var result = Run("PhoneFieldConfigHandler", message, inputs, records, """
+                { "logicalName": "contact", "attributes": { "telephone1": "String", "telephone2": "String", "vellavia_standardizedtelno_telephone1": "String" } }
+                """);
+
+            Assert.Null(result.Error);
+            Assert.Equal(new[] { "telephone1", "telephone2" }, result.Context.GetEntityMetadataByName("contact").Attributes.Select(a => a.LogicalName));
+            var steps = result.Context.CreateQuery("sdkmessageprocessingstep").ToList();
+            Assert.Equal(updatedStep == "" ? new string[0] : new[] { "Standardize Phone Numbers for contact (Create)", updatedStep }, steps.Select(s => s.GetAttributeValue<string>("name")));
+            Assert.All(steps.Where(s => s.GetAttributeValue<string>("name") == updatedStep), s => Assert.Equal(otherField, s.GetAttributeValue<string>("filteringattributes")));
         }
     }
 }
