@@ -7,7 +7,7 @@ namespace Vellavia.Tests.CompanyInformation
 {
     // Setting vellavia_download on an image report asks the BusinessInformation service (the replacement in
     // stubs/VendorServices) for the document's URL, downloads it and keeps it as a note on the report.
-    [Collection("BusinessInformation")]
+    [Collection("VendorServices")]
     public class DownloadImageReportPluginTests
     {
         const string Download = """
@@ -21,9 +21,9 @@ namespace Vellavia.Tests.CompanyInformation
 
         const string ApiKey = """{ "logicalName": "vellavia_companyinformationconfiguration", "attributes": { "vellavia_name": "ServerAjaxAPIKey", "vellavia_value": "key" } },""";
 
-        readonly BusinessInformationFixture fixture;
+        readonly VendorServicesFixture fixture;
 
-        public DownloadImageReportPluginTests(BusinessInformationFixture fixture)
+        public DownloadImageReportPluginTests(VendorServicesFixture fixture)
         {
             this.fixture = fixture;
         }

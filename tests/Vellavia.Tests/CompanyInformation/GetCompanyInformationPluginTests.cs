@@ -14,7 +14,7 @@ namespace Vellavia.Tests.CompanyInformation
     // A company record is filled from the BusinessInformation service (the replacement in stubs/VendorServices) in the
     // pre-operation stage of its Create or Update; the post-operation stage of the same plug-in writes its child records
     // from the details the pre-operation stage stored.
-    [Collection("BusinessInformation")]
+    [Collection("VendorServices")]
     public class GetCompanyInformationPluginTests
     {
         const string Currencies = """
@@ -30,9 +30,9 @@ namespace Vellavia.Tests.CompanyInformation
             { "logicalName": "vellavia_company", "id": "00000000-0000-0000-0000-0000000000a1", "attributes": { "vellavia_companynumber": "NUMBER", "vellavia_country": { "option": COUNTRY } } },
             """;
 
-        readonly BusinessInformationFixture fixture;
+        readonly VendorServicesFixture fixture;
 
-        public GetCompanyInformationPluginTests(BusinessInformationFixture fixture)
+        public GetCompanyInformationPluginTests(VendorServicesFixture fixture)
         {
             this.fixture = fixture;
         }

@@ -1,36 +1,13 @@
 using System;
 using CrmHost;
 using Microsoft.Xrm.Sdk;
-using VendorServices;
 using Xunit;
 
 namespace Vellavia.Tests.DuplicateDetection.Configuration
 {
-    /// <summary>
-    /// The ValidateCrmConnection (with the licence server) and UserAdmin replacements (stubs/VendorServices) on a free
-    /// loopback port, the clients' settings pointed at them for the rest of the process.
-    /// </summary>
-    public sealed class VendorConnectionFixture : IDisposable
-    {
-        public VendorServer Server { get; } = new VendorServer();
-
-        public VendorConnectionFixture()
-        {
-            Host.SetSetting("Vellavia_DuplicateDetectionPlus_ValidateCrmConnectionWS_ValidateCrmConnection", Server.ValidateCrmConnectionUrl);
-            Host.SetSetting("Vellavia_DuplicateDetectionPlus_UserAdminWS_UserAdmin", Server.UserAdminUrl);
-        }
-
-        public void Dispose() => Server.Dispose();
-    }
-
-    [CollectionDefinition("VendorConnection")]
-    public class VendorConnectionCollection : ICollectionFixture<VendorConnectionFixture>
-    {
-    }
-
     /// <summary>The configuration handlers and the batch sender, which ask the vendor's licence server (it always
     /// refuses), and the global configuration's sign-in through the vendor's connection and user services.</summary>
-    [Collection("VendorConnection")]
+    [Collection("VendorServices")]
     public class VendorConnectionTests
     {
         // the organisation with a CRM connection saved in stubs/VendorServices/crmconnections.json

@@ -9,35 +9,13 @@ using Vellavia.Address.Core.Model;
 using Vellavia.DuplicateDetectionPlus.Model;
 using Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules;
 using Vellavia.Utilities.D365.Metadata;
-using VendorServices;
 using Xunit;
 
 namespace Vellavia.Tests.DuplicateDetection.Dedupe
 {
-    /// <summary>
-    /// The Postcoder replacement (stubs/VendorServices) on a free loopback port, started once for the tests of the
-    /// collection, with the Postcoder client's setting pointed at it (for the rest of the process).
-    /// </summary>
-    public sealed class PostcoderFixture : IDisposable
-    {
-        public VendorServer Server { get; } = new VendorServer();
-
-        public PostcoderFixture()
-        {
-            Host.SetSetting("Vellavia_DuplicateDetectionPlus_PostcoderWS_Postcoder", Server.PostcoderUrl);
-        }
-
-        public void Dispose() => Server.Dispose();
-    }
-
-    [CollectionDefinition("Postcoder")]
-    public class PostcoderCollection : ICollectionFixture<PostcoderFixture>
-    {
-    }
-
     /// <summary>The FuzzyAddress dedupe rule: the master's address cleaned by the Postcoder service, each candidate's
     /// standardised address fields scored against it with PafAddressScorer.</summary>
-    [Collection("Postcoder")]
+    [Collection("VendorServices")]
     public class FuzzyAddressTests
     {
         const string Organisation = """
