@@ -1515,7 +1515,7 @@ namespace Vellavia.Expressions
         /// Gets the name of the function, as used within expression
         /// definitions.
         /// </summary>
-        public String Name
+        public virtual String Name
         {
             get 
             {
@@ -1532,7 +1532,7 @@ namespace Vellavia.Expressions
         /// <returns>
         /// The result of the function, of the type of the supplied numbers.
         /// </returns>
-        public Object Evaluate(params Object[] parameters)
+        public virtual Object Evaluate(params Object[] parameters)
         {
             if(parameters[0] != null)
             {
@@ -1556,7 +1556,7 @@ namespace Vellavia.Expressions
         /// <summary>
         /// Gets the System.Type's of the function parameters.
         /// </summary>
-        public Type[] ParameterTypes
+        public virtual Type[] ParameterTypes
         {
             get 
             {
@@ -1569,7 +1569,7 @@ namespace Vellavia.Expressions
         /// ensure that given these types a valid function signature will be 
         /// matched.
         /// </summary>
-        public Type[] SuppliedTypes
+        public virtual Type[] SuppliedTypes
         {
             get 
             {
@@ -1636,15 +1636,13 @@ namespace Vellavia.Expressions
     /// numbers for which the supplied condition is true.
     /// </summary>
     [ComVisible(true)]
-    public class SumIfFunction : IEnvironmentAggregateFunction
+    public class SumIfFunction : SumFunction
     {
-        #region IEnvironmentFunction Members
-
         /// <summary>
         /// Gets the name of the function, as used within expression
         /// definitions.
         /// </summary>
-        public String Name
+        public override String Name
         {
             get 
             {
@@ -1661,31 +1659,15 @@ namespace Vellavia.Expressions
         /// <returns>
         /// The result of the function, of the type of the supplied numbers.
         /// </returns>
-        public Object Evaluate(params Object[] parameters)
+        public override Object Evaluate(params Object[] parameters)
         {
-            if(parameters[0] != null && (Boolean)parameters[1])
-            {
-                _state.Sum += Convert.ToDecimal(parameters[0]);
-            }
-
-            return Convert.ChangeType(_state.Sum, _state.ReturnType);
-        }
-
-        /// <summary>
-        /// Gets the System.Type returned by the function.
-        /// </summary>
-        public Type ReturnType
-        {
-            get 
-            {
-                return _state?.ReturnType;
-            }
+            return base.Evaluate((Boolean)parameters[1] ? parameters[0] : null);
         }
 
         /// <summary>
         /// Gets the System.Type's of the function parameters.
         /// </summary>
-        public Type[] ParameterTypes
+        public override Type[] ParameterTypes
         {
             get 
             {
@@ -1698,66 +1680,18 @@ namespace Vellavia.Expressions
         /// ensure that given these types a valid function signature will be 
         /// matched.
         /// </summary>
-        public Type[] SuppliedTypes
+        public override Type[] SuppliedTypes
         {
             get 
             {
-                return new[] { _state.ReturnType, typeof(Boolean) };
+                return new[] { base.SuppliedTypes[0], typeof(Boolean) };
             }
 
             set 
             {
-                AvgFunction.AssertNumericType(Name, value[0]);
-                Reset();
-                _state.ReturnType = value[0];
+                base.SuppliedTypes = new[] { value[0] };
             }
         }
-
-        #endregion
-
-        #region IEnvironmentAggregateFunction Members
-
-        /// <summary>
-        /// Resets the function for evaluation in a new aggregation.
-        /// </summary>
-        public void Reset()
-        {
-            var state = new SumIfState();
-            if(_state != null)
-            {
-                state.ReturnType = _state.ReturnType;
-            }
-            _state = state;
-        }
-
-        /// <summary>
-        /// Gets the aggregation state.
-        /// </summary>
-        public Object State
-        {
-            get 
-            {
-                return _state;
-            }
-            set
-            {
-                _state = (SumIfState)value;
-            }
-        }
-
-        #endregion
-
-        #region Private State Class
-
-        private class SumIfState
-        {
-            public decimal Sum { get; set; }
-            public Type ReturnType { get; set; }
-        }
-
-        private SumIfState _state;
-
-        #endregion
     }
 
     /// <summary>
