@@ -64,13 +64,8 @@ namespace CrmHost
         public static HostResult Run(JObject scenario)
         {
             var org = NewOrganisation();
-            var service = org.GetOrganizationService();
-            Values.FetchToQuery = fetch =>
-            {
-                var query = ((FetchXmlToQueryExpressionResponse)service.Execute(new FetchXmlToQueryExpressionRequest { FetchXml = fetch })).Query;
-                query.Criteria ??= new FilterExpression(); // as CRM's converter leaves it
-                return query;
-            };
+            var recorder = new RecordingOrganizationService(org.GetOrganizationService());
+            Values.FetchToQuery = fetch => ((FetchXmlToQueryExpressionResponse)recorder.Execute(new FetchXmlToQueryExpressionRequest { FetchXml = fetch })).Query;
 
             var organisationId = ReadGuid(scenario["organizationId"]);
             var userId = ReadGuid(scenario["userId"]);
@@ -90,7 +85,6 @@ namespace CrmHost
 
             var context = ReadContext(scenario, organisationId, userId);
             var tracing = org.GetTracingService();
-            var recorder = new RecordingOrganizationService(service);
             var result = new HostResult
             {
                 Context = org,
@@ -103,8 +97,17 @@ namespace CrmHost
             var properties = new XrmFakedPluginContextProperties(org, recorder, tracing);
             var actions = ((JObject)scenario["actions"] ?? new JObject()).Properties().ToDictionary(p => p.Name, p => FindType((string)p.Value));
             recorder.CustomActions = request => actions.TryGetValue(request.RequestName, out Type handler)
-                ? RunAction(handler, request, context, properties)
+                ? RunStep(handler, request, 30, context, properties, new ParameterCollection())
                 : null;
+            var steps = ((JArray)scenario["steps"] ?? new JArray()).Select(s => (Message: (string)s["message"], Entity: (string)s["entity"], Stage: (int)s["stage"], Plugin: FindType((string)s["plugin"]))).OrderBy(s => s.Stage).ToList();
+            recorder.Steps = (request, response) =>
+            {
+                var target = request.Parameters.TryGetValue("Target", out object t) ? (t as Entity)?.LogicalName ?? (t as EntityReference)?.LogicalName : null;
+                foreach (var step in steps.Where(s => s.Message == request.RequestName && s.Entity == target && (s.Stage == 40) == (response != null)))
+                {
+                    RunStep(step.Plugin, request, step.Stage, context, properties, response?.Results ?? new ParameterCollection());
+                }
+            };
 
             foreach (var setting in (JObject)scenario["settings"] ?? new JObject())
             {
@@ -117,22 +120,22 @@ namespace CrmHost
             {
                 plugin.Execute(serviceProvider);
             }
-            catch (InvalidPluginExecutionException ex)
+            catch (Exception ex) // CRM returns any exception of a plug-in to its caller
             {
-                result.Error = ex.Message;
+                result.Error = ex is InvalidPluginExecutionException ? ex.Message : ex.GetType().FullName + ": " + ex.Message;
             }
             result.Trace = tracing.DumpTrace().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             return result;
         }
 
-        // A custom action the plug-in sends runs the plug-in class that handles it, in a child context.
-        static OrganizationResponse RunAction(Type handler, OrganizationRequest request, XrmFakedPluginExecutionContext parent, XrmFakedPluginContextProperties properties)
+        // A custom action the plug-in sends, or a message with a step registered for it, runs its plug-in class in a child context.
+        static OrganizationResponse RunStep(Type handler, OrganizationRequest request, int stage, XrmFakedPluginExecutionContext parent, XrmFakedPluginContextProperties properties, ParameterCollection outputs)
         {
-            var target = request.Parameters.TryGetValue("Target", out object t) ? t as EntityReference : null;
+            var target = request.Parameters.TryGetValue("Target", out object t) ? (t as Entity)?.ToEntityReference() ?? t as EntityReference : null;
             var context = new XrmFakedPluginExecutionContext
             {
                 MessageName = request.RequestName,
-                Stage = 30,
+                Stage = stage,
                 Depth = parent.Depth + 1,
                 PrimaryEntityName = target?.LogicalName ?? "none",
                 PrimaryEntityId = target?.Id ?? Guid.Empty,
@@ -141,7 +144,7 @@ namespace CrmHost
                 OrganizationId = parent.OrganizationId,
                 CorrelationId = parent.CorrelationId,
                 InputParameters = request.Parameters,
-                OutputParameters = new ParameterCollection(),
+                OutputParameters = outputs,
                 SharedVariables = new ParameterCollection(),
                 PreEntityImages = new EntityImageCollection(),
                 PostEntityImages = new EntityImageCollection(),

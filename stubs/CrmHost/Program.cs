@@ -1,5 +1,5 @@
 // Host stand-in (Dynamics 365 can't be had here): `dotnet run --project stubs/CrmHost -- scenario.json`
-// runs the scenario's plug-in and prints the result as JSON; a plug-in's InvalidPluginExecutionException exits 1.
+// runs the scenario's plug-in and prints the result as JSON; an exception of the plug-in is printed as its error and exits 1.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;

@@ -19,6 +19,9 @@ namespace CrmHost
         /// <summary>Answers the custom actions that a plug-in handles; null for any other request.</summary>
         public Func<OrganizationRequest, OrganizationResponse> CustomActions { get; set; }
 
+        /// <summary>Runs the steps registered for a request: called before it with no response, and after it with its response.</summary>
+        public Action<OrganizationRequest, OrganizationResponse> Steps { get; set; }
+
         public RecordingOrganizationService(IOrganizationService inner)
         {
             this.inner = inner;
@@ -56,19 +59,24 @@ namespace CrmHost
 
         public OrganizationResponse Execute(OrganizationRequest request)
         {
+            Steps?.Invoke(request, null);
             var response = CustomActions?.Invoke(request) ?? inner.Execute(request);
-            switch (request)
+            Steps?.Invoke(request, response);
+            switch (request.RequestName)
             {
-                case CreateRequest create:
-                    var created = new Entity(create.Target.LogicalName, ((CreateResponse)response).id);
-                    created.Attributes.AddRange(create.Target.Attributes);
+                case "Create":
+                    var created = new Entity(((Entity)request["Target"]).LogicalName, (Guid)response["id"]);
+                    created.Attributes.AddRange(((Entity)request["Target"]).Attributes);
                     Created.Add(created);
                     break;
-                case UpdateRequest update:
-                    Updated.Add(update.Target);
+                case "Update":
+                    Updated.Add((Entity)request["Target"]);
                     break;
-                case DeleteRequest delete:
-                    Deleted.Add(delete.Target);
+                case "Delete":
+                    Deleted.Add((EntityReference)request["Target"]);
+                    break;
+                case "FetchXmlToQueryExpression":
+                    ((QueryExpression)response["Query"]).Criteria ??= new FilterExpression(); // as CRM's converter leaves it
                     break;
             }
             return response;

@@ -10,14 +10,19 @@ using Xunit;
 namespace Vellavia.Tests.CompanyInformation
 {
     // Linking a record to a company copies the company's fields and report values (vellavia_fulldetails, read through
-    // the FieldNameToXPath mappings) into the record's fields named by the configuration.
+    // the FieldNameToXPath mappings) into the record's fields named by the configuration; a company without them is
+    // refreshed first by GetCompanyInformationPlugin's step, from the BusinessInformation service (stubs/VendorServices).
+    [Collection("VendorServices")]
     public class CopyNewCompanyInformationPluginTests
     {
         const string Link = """
-            { "plugin": "Vellavia.Crm.CompanyInformation.CopyNewCompanyInformationPlugin", "message": "Update", "stage": 20,
+            { "plugin": "Vellavia.Crm.CompanyInformation.CopyNewCompanyInformationPlugin", "message": "Update", "stage": 20, FIXTURE,
+              "steps": [ { "message": "Update", "entity": "vellavia_company", "stage": 20, "plugin": "Vellavia.Crm.CompanyInformation.GetCompanyInformationPlugin" } ],
               "records": [ SETTINGS
+                { "logicalName": "transactioncurrency", "id": "00000000-0000-0000-0000-0000000000c1", "attributes": { "isocurrencycode": "GBP" } },
+                { "logicalName": "vellavia_companyinformationconfiguration", "attributes": { "vellavia_name": "ServerAjaxAPIKey", "vellavia_value": "key" } },
                 { "logicalName": "vellavia_companyinformationconfiguration", "attributes": { "vellavia_name": "accountCompanyNameField", "vellavia_value": "name" } },
-                { "logicalName": "vellavia_company", "id": "00000000-0000-0000-0000-0000000000a1", "attributes": { "vellavia_name": "Acme Ltd", DETAILS
+                { "logicalName": "vellavia_company", "id": "00000000-0000-0000-0000-0000000000a1", "attributes": { "vellavia_name": "Acme Ltd", "vellavia_companynumber": "01234567", DETAILS
                   "transactioncurrencyid": { "logicalName": "transactioncurrency", "id": "00000000-0000-0000-0000-0000000000c1" } } },
                 { "logicalName": "vellavia_director", "id": "00000000-0000-0000-0000-0000000000d1", "attributes": { "vellavia_createcontact": true,
                   "vellavia_companyid": { "logicalName": "vellavia_company", "id": "00000000-0000-0000-0000-0000000000a1" } } } ],
@@ -52,7 +57,14 @@ namespace Vellavia.Tests.CompanyInformation
             }
         }
 
-        static CrmHost.HostResult Run(string settings, bool details = true) => Scenario.Run(Link
+        readonly VendorServicesFixture fixture;
+
+        public CopyNewCompanyInformationPluginTests(VendorServicesFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        CrmHost.HostResult Run(string settings, bool details = true) => Scenario.Run(Link.Replace("FIXTURE", fixture.Settings)
             .Replace("SETTINGS", string.Join("", Array.ConvertAll(settings.Split(' '), s => $$"""{ "logicalName": "vellavia_companyinformationconfiguration", "attributes": { "vellavia_name": "account{{s.Split('=')[0]}}", "vellavia_value": "{{s.Split('=')[1]}}" } },""")))
             .Replace("DETAILS", details ? "\"vellavia_fulldetails\": " + JsonConvert.ToString(FullDetails()) + "," : ""));
 
@@ -71,9 +83,11 @@ namespace Vellavia.Tests.CompanyInformation
         [Fact]
         public void AsksForARefreshOfACompanyWithoutDetails()
         {
-            // The update of vellavia_refreshnow is what makes CRM run GetCompanyInformationPlugin, which fetches the
-            // details from the BusinessInformation service; with no such step here the details stay empty, and loading them fails.
-            Assert.Throws<ArgumentNullException>(() => Run("vellavia_name=name", details: false));
+            var result = Run("vellavia_name=name BaseInformation/Telephone=telephone1", details: false);
+
+            Assert.Null(result.Error);
+            var account = (Entity)result.Target;
+            Assert.Equal(("Acme Widgets Limited", "0113 496 0000"), (account["name"], account["telephone1"]));
         }
 
         [Theory]

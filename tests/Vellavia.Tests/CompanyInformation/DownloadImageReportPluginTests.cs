@@ -56,9 +56,7 @@ namespace Vellavia.Tests.CompanyInformation
         [Fact]
         public void FailsOnAReportTheServiceDoesNotKnow()
         {
-            var error = Assert.Throws<ApplicationException>(() => Run(ApiKey, "XX-0"));
-
-            Assert.Equal("No image report 'XX-0' for company 01234567", error.Message);
+            Assert.Equal("System.ApplicationException: No image report 'XX-0' for company 01234567", Run(ApiKey, "XX-0").Error);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Vellavia.Tests.ConsentManager
     {
         const string User = "00000000-0000-0000-0000-0000000000e1";
 
-        static string[] RunQuery(string config, string fetchXml, string records = "")
+        static string[] RunQuery(string config, string fetchXml, string records = "", string queryKind = "queryExpression")
         {
             var result = Scenario.Run($$"""
                 { "plugin": "Vellavia.ConsentManager.RetriveMultipleInterceptionPlugin", "message": "RetrieveMultiple", "stage": 20, "userId": "{{User}}",
@@ -20,7 +20,7 @@ namespace Vellavia.Tests.ConsentManager
                     { "logicalName": "contact", "id": "00000000-0000-0000-0000-0000000000c3", "attributes": { "fullname": "Erased", "statuscode": { "option": 888880000 } } },
                     { "logicalName": "vellavia_userconsentconfiguration", "attributes": { {{config}},
                       "vellavia_user": { "logicalName": "systemuser", "id": "{{User}}" } } } ],
-                  "inputs": { "Query": { "queryExpression": "{{fetchXml}}" } } }
+                  "inputs": { "Query": { "{{queryKind}}": "{{fetchXml}}" } } }
                 """);
 
             Assert.Null(result.Error);
@@ -49,12 +49,14 @@ namespace Vellavia.Tests.ConsentManager
         }
 
         // Two marketing lists: one whose processing grounds need consent, one whose grounds don't.
-        // A list that needs consent makes the query legal only for the opted-in, whichever list comes last.
+        // A list that needs consent makes the query legal only for the opted-in, whichever list comes last;
+        // a FetchXML query is converted by the plug-in itself.
         [Theory]
-        [InlineData("888880000", "888880001", new[] { "Opted In" })]
-        [InlineData("888880001", "888880000", new[] { "Opted In" })]
-        [InlineData("888880001", "888880001", new[] { "Erased", "Never Asked", "Opted In" })]
-        public void MarketingListQueriesKeepTheContactsTheListsGroundsAllow(string firstGrounds, string secondGrounds, string[] expected)
+        [InlineData("888880000", "888880001", new[] { "Opted In" }, "queryExpression")]
+        [InlineData("888880001", "888880000", new[] { "Opted In" }, "queryExpression")]
+        [InlineData("888880001", "888880001", new[] { "Erased", "Never Asked", "Opted In" }, "queryExpression")]
+        [InlineData("888880001", "888880000", new[] { "Opted In" }, "fetchXml")]
+        public void MarketingListQueriesKeepTheContactsTheListsGroundsAllow(string firstGrounds, string secondGrounds, string[] expected, string queryKind)
         {
             var records = $$"""
                 { "logicalName": "vellavia_consentable", "id": "00000000-0000-0000-0000-0000000000b1", "attributes": { "vellavia_name": "Newsletter" } },
@@ -83,7 +85,7 @@ namespace Vellavia.Tests.ConsentManager
                 + "<link-entity name='listmember' from='entityid' to='contactid'><filter type='or'>"
                 + "<condition attribute='listid' operator='eq' value='00000000-0000-0000-0000-0000000000a1' />"
                 + "<condition attribute='listid' operator='eq' value='00000000-0000-0000-0000-0000000000a2' />"
-                + "</filter></link-entity></entity></fetch>", records);
+                + "</filter></link-entity></entity></fetch>", records, queryKind);
 
             Assert.Equal(expected, names);
         }
