@@ -102,7 +102,7 @@ namespace CrmHost
             var steps = ((JArray)scenario["steps"] ?? new JArray()).Select(s => (Message: (string)s["message"], Entity: (string)s["entity"], Stage: (int)s["stage"], Plugin: FindType((string)s["plugin"]))).OrderBy(s => s.Stage).ToList();
             recorder.Steps = (request, response) =>
             {
-                var target = request.Parameters.TryGetValue("Target", out object t) ? (t as Entity)?.LogicalName ?? (t as EntityReference)?.LogicalName : null;
+                var target = TargetOf(request.Parameters)?.LogicalName;
                 foreach (var step in steps.Where(s => s.Message == request.RequestName && s.Entity == target && (s.Stage == 40) == (response != null)))
                 {
                     RunStep(step.Plugin, request, step.Stage, context, properties, response?.Results ?? new ParameterCollection());
@@ -131,7 +131,7 @@ namespace CrmHost
         // A custom action the plug-in sends, or a message with a step registered for it, runs its plug-in class in a child context.
         static OrganizationResponse RunStep(Type handler, OrganizationRequest request, int stage, XrmFakedPluginExecutionContext parent, XrmFakedPluginContextProperties properties, ParameterCollection outputs)
         {
-            var target = request.Parameters.TryGetValue("Target", out object t) ? (t as Entity)?.ToEntityReference() ?? t as EntityReference : null;
+            var target = TargetOf(request.Parameters);
             var context = new XrmFakedPluginExecutionContext
             {
                 MessageName = request.RequestName,
@@ -166,15 +166,15 @@ namespace CrmHost
         static XrmFakedPluginExecutionContext ReadContext(JObject scenario, Guid organisationId, Guid userId)
         {
             var inputs = Values.ReadParameters(scenario["inputs"]);
-            var target = inputs.TryGetValue("Target", out object t) ? t : null;
+            var target = TargetOf(inputs);
             var context = new XrmFakedPluginExecutionContext
             {
                 MessageName = (string)scenario["message"],
                 Stage = (int?)scenario["stage"] ?? 40,
                 Mode = (int?)scenario["mode"] ?? 0,
                 Depth = (int?)scenario["depth"] ?? 1,
-                PrimaryEntityName = (string)scenario["primaryEntity"] ?? (target as Entity)?.LogicalName ?? (target as EntityReference)?.LogicalName ?? "none",
-                PrimaryEntityId = (target as Entity)?.Id ?? (target as EntityReference)?.Id ?? Guid.Empty,
+                PrimaryEntityName = (string)scenario["primaryEntity"] ?? target?.LogicalName ?? "none",
+                PrimaryEntityId = target?.Id ?? Guid.Empty,
                 UserId = userId,
                 InitiatingUserId = scenario["initiatingUserId"] == null ? userId : ReadGuid(scenario["initiatingUserId"]),
                 OrganizationId = organisationId,
@@ -206,6 +206,10 @@ namespace CrmHost
             }
             return context;
         }
+
+        // The Target input parameter, an entity or a reference, as a reference.
+        static EntityReference TargetOf(ParameterCollection parameters) =>
+            parameters.TryGetValue("Target", out object t) ? (t as Entity)?.ToEntityReference() ?? t as EntityReference : null;
 
         static EntityImageCollection ReadImages(JToken token)
         {
