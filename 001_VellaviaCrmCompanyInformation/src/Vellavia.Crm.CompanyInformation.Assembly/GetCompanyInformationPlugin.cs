@@ -497,13 +497,14 @@ namespace Vellavia.Crm.CompanyInformation
                     director = new Entity("vellavia_director");
                 }
 
+                var directorLines = d.Address?.Address?.Lines;
                 director.Attributes["vellavia_fullname"] = MaxLength(d.Name.Forename + " " + d.Name.Surname, 100);
-                director.Attributes["vellavia_address1_street1"] = MaxLength(d.Address.Address.Lines[0], 100);
-                director.Attributes["vellavia_address1_street2"] = MaxLength(d.Address.Address.Lines[1], 100);
-                director.Attributes["vellavia_address1_street3"] = MaxLength(d.Address.Address.Lines[2], 100);
-                director.Attributes["vellavia_address1_city"] = MaxLength(d.Address.Address.Lines[3], 100);
-                director.Attributes["vellavia_address1_stateorprovince"] = MaxLength(d.Address.Address.Lines[4], 100);
-                director.Attributes["vellavia_address1_postalcode"] = MaxLength(d.Address.Address.Lines[5], 100);
+                director.Attributes["vellavia_address1_street1"] = MaxLength(AddressLine(directorLines, 0), 100);
+                director.Attributes["vellavia_address1_street2"] = MaxLength(AddressLine(directorLines, 1), 100);
+                director.Attributes["vellavia_address1_street3"] = MaxLength(AddressLine(directorLines, 2), 100);
+                director.Attributes["vellavia_address1_city"] = MaxLength(AddressLine(directorLines, 3), 100);
+                director.Attributes["vellavia_address1_stateorprovince"] = MaxLength(AddressLine(directorLines, 4), 100);
+                director.Attributes["vellavia_address1_postalcode"] = MaxLength(AddressLine(directorLines, 5), 100);
                 director.Attributes["vellavia_birthdate"] = SafeDateTime(d.BirthDate);
                 director.Attributes["vellavia_salutation"] = MaxLength(d.Name.Title, 100);
                 director.Attributes["vellavia_firstname"] = MaxLength(d.Name.Forename, 100);
@@ -680,13 +681,14 @@ namespace Vellavia.Crm.CompanyInformation
             foreach (var ta in report.TradingAddresses)
             {
                 var address = new Entity("vellavia_tradingaddress");
-                address.Attributes["vellavia_name"] = MaxLength(string.Join(", ", ta.Address.Address.Lines.Where(s => !string.IsNullOrEmpty(s))), 100);
-                address.Attributes["vellavia_address1_line1"] = MaxLength(ta.Address.Address.Lines[0], 100);
-                address.Attributes["vellavia_address1_line2"] = MaxLength(ta.Address.Address.Lines[1], 100);
-                address.Attributes["vellavia_address1_line3"] = MaxLength(ta.Address.Address.Lines[2], 100);
-                address.Attributes["vellavia_address1_city"] = MaxLength(ta.Address.Address.Lines[3], 100);
-                address.Attributes["vellavia_address1_stateorprovince"] = MaxLength(ta.Address.Address.Lines[4], 100);
-                address.Attributes["vellavia_address1_postalcode"] = MaxLength(ta.Address.Address.Lines[5], 100);
+                var tradingLines = ta.Address?.Address?.Lines ?? new string[0];
+                address.Attributes["vellavia_name"] = MaxLength(string.Join(", ", tradingLines.Where(s => !string.IsNullOrEmpty(s))), 100);
+                address.Attributes["vellavia_address1_line1"] = MaxLength(AddressLine(tradingLines, 0), 100);
+                address.Attributes["vellavia_address1_line2"] = MaxLength(AddressLine(tradingLines, 1), 100);
+                address.Attributes["vellavia_address1_line3"] = MaxLength(AddressLine(tradingLines, 2), 100);
+                address.Attributes["vellavia_address1_city"] = MaxLength(AddressLine(tradingLines, 3), 100);
+                address.Attributes["vellavia_address1_stateorprovince"] = MaxLength(AddressLine(tradingLines, 4), 100);
+                address.Attributes["vellavia_address1_postalcode"] = MaxLength(AddressLine(tradingLines, 5), 100);
                 address.Attributes["vellavia_companyid"] = target.ToEntityReference();
                 org.Create(address);
             }
@@ -1151,6 +1153,11 @@ namespace Vellavia.Crm.CompanyInformation
             }
 
             return s.Substring(0, maxLength);
+        }
+
+        private static string AddressLine(string[] lines, int index)
+        {
+            return lines != null && index < lines.Length ? lines[index] : null;
         }
 
         private static DateTime? SafeDateTime(DateTime? value)

@@ -175,6 +175,28 @@ namespace Vellavia.Tests.CompanyInformation
         }
 
         [Fact]
+        public void PostOperationWritesADirectorAndATradingAddressThatHaveNoAddress()
+        {
+            fixture.Server.BusinessInformation.Companies.Add(new BusinessInformationService.Company
+            {
+                Country = "UK",
+                Report = new Vellavia.Crm.CompanyInformation.LeadCaptureWS.CompanyInformation
+                {
+                    BaseInformation = new BaseInformation { Number = "NOADDR01", Name = "No Address Limited" },
+                    Directors = new[] { new Director { Name = new Name { Forename = "Sam", Surname = "Jones" }, Directorships = new Directorship[0] } },
+                    TradingAddresses = new[] { new TradingAddress() }
+                }
+            });
+
+            var result = RunBothStages(""" "vellavia_companynumber": "NOADDR01" """, Currencies + ApiKey);
+
+            Assert.Null(result.Error);
+            var director = Assert.Single(result.Changes.Created, e => e.LogicalName == "vellavia_director");
+            Assert.Equal(("Sam Jones", null), (director["vellavia_fullname"], director["vellavia_address1_street1"]));
+            Assert.Single(result.Changes.Created, e => e.LogicalName == "vellavia_tradingaddress");
+        }
+
+        [Fact]
         public void PostOperationOfAnUpdateReplacesTheListsAndAddsOnlyNewDatedRecords()
         {
             const string Child = """{ "logicalName": "ENTITY", "id": "ID", "attributes": { ATTRIBUTES, "vellavia_companyid": { "logicalName": "vellavia_company", "id": "00000000-0000-0000-0000-0000000000a1" } } },""";
