@@ -66,12 +66,20 @@ namespace Vellavia.Crm.CompanyInformation
                             using (var imageStream = webResponse.GetResponseStream())
                             {
                                 var length = (int)webResponse.ContentLength;
-                                var data = new byte[length];
+                                var data = new byte[Math.Max(length, 0)];
                                 int bytesRead = 0;
                                 while (bytesRead < length)
                                 {
                                     var n = imageStream.Read(data, bytesRead, Math.Min(length - bytesRead, 1024));
                                     bytesRead += n;
+                                }
+                                if (length < 0)
+                                {
+                                    using (var ms = new MemoryStream())
+                                    {
+                                        imageStream.CopyTo(ms);
+                                        data = ms.ToArray();
+                                    }
                                 }
                                 var annotation = new Entity("annotation");
                                 annotation.Attributes["subject"] = "Report";
