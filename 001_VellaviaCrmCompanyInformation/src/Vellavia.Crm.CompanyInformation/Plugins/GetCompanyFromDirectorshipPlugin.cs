@@ -20,14 +20,15 @@ namespace Vellavia.Crm.CompanyInformation
                 {
                     Entity entity = (Entity)context.OutputParameters["BusinessEntity"];
                     var directorship = entity;
+                    ColumnSet requestedColumns = context.InputParameters.Contains("ColumnSet") ? context.InputParameters["ColumnSet"] as ColumnSet : null;
 
-                    if (directorship.GetAttributeValue<EntityReference>("vellavia_companyid") == null)
+                    if (directorship.GetAttributeValue<EntityReference>("vellavia_companyid") == null && (requestedColumns == null || requestedColumns.AllColumns || requestedColumns.Columns.Contains("vellavia_companyid")))
                     {
                         //Get Country for new company.
                         QueryExpression queryCountry = new QueryExpression("vellavia_company");
                         queryCountry.ColumnSet.AddColumn("vellavia_country");
                         queryCountry.AddLink("vellavia_director", "vellavia_companyid", "vellavia_companyid").LinkCriteria.AddCondition("vellavia_directorid", ConditionOperator.Equal, directorship.GetAttributeValue<EntityReference>("vellavia_directorid").Id);
-                        OptionSetValue country = service.RetrieveMultiple(queryCountry).Entities.Single().GetAttributeValue<OptionSetValue>("vellavia_country");
+                        OptionSetValue country = service.RetrieveMultiple(queryCountry).Entities.Select(e => e.GetAttributeValue<OptionSetValue>("vellavia_country")).FirstOrDefault();
                         if (country == null)
                         {
                             country = new OptionSetValue(181820000);
