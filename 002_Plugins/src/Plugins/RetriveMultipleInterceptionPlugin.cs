@@ -92,7 +92,7 @@ namespace Vellavia.ConsentManager {
                 var list = systemOrg.Retrieve("list", listId, new ColumnSet("vellavia_dataprocessinggrounds"));
                 if(list.GetAttributeValue<EntityReference>("vellavia_dataprocessinggrounds") != null) {
                     var processingGrounds = systemOrg.Retrieve("vellavia_dataprocessinggrounds", list.GetAttributeValue<EntityReference>("vellavia_dataprocessinggrounds").Id, new ColumnSet("vellavia_processinggrounds", "vellavia_requiredconsentable"));
-                    illegal |= processingGrounds.GetAttributeValue<OptionSetValue>("vellavia_processinggrounds").Value == 888880000;
+                    illegal |= processingGrounds.GetAttributeValue<OptionSetValue>("vellavia_processinggrounds")?.Value == 888880000;
                     if(processingGrounds.GetAttributeValue<EntityReference>("vellavia_requiredconsentable") != null) {
                         var consentableId = processingGrounds.GetAttributeValue<EntityReference>("vellavia_requiredconsentable").Id;
                         consentablesInUse.Add(consentableId);
