@@ -19,11 +19,14 @@ namespace Vellavia.Utilities.Common
             if (word.Length > 0)
             {
                 result[0] = word[0];
+                var last = Transform(word[0]);
                 for (int j = 1, k = 1; k < word.Length && j < 4; k++)
                 {
                     var found = Transform(word[k]);
-                    if (!found.Equals(result[j - 1]) && found != 'A' && found != 'S' && found != ' ')
-                        result[j++] = found;
+                    if (found == 'A')
+                        last = found;
+                    else if (!found.Equals(last) && found != 'S' && found != ' ')
+                        result[j++] = last = found;
                 }
             }
 
