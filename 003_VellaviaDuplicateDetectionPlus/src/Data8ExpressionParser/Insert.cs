@@ -99,6 +99,7 @@ namespace Vellavia.Query.Engine
 			insert.Columns = (string[])Columns.Clone();
 			foreach (var val in Values)
 				insert.Values.Add((IExpression)val.Clone());
+			insert.SelectQueryValues = (ISelectQuery)SelectQueryValues?.Clone();
 			insert.Formatter = Formatter;
 
 			return insert;
