@@ -108,7 +108,7 @@ namespace Vellavia.Query.Engine
 				}
 			}
 
-			if (query.Limit != Int32.MaxValue)
+			if (query.Limit != Int32.MaxValue || query.Skip != 0)
 			{
 				builder.Append(" LIMIT ");
 				if (query.Skip != 0)
