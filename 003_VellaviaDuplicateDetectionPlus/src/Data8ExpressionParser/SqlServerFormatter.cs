@@ -81,7 +81,7 @@ namespace Vellavia.Query.Engine
 					builder.Append(entry.ToString(this));
 				}
 				builder.Append(", ROW_NUMBER() OVER (ORDER BY");
-				builder.Append(Format(query.Sorts));
+				builder.Append(query.Sorts.Count > 0 ? Format(query.Sorts) : " (SELECT NULL)");
 				builder.Append(") AS rownum");
 			}
 
@@ -147,7 +147,7 @@ namespace Vellavia.Query.Engine
 				}
 			}
 
-			if (query.Sorts.Count > 0)
+			if (query.Sorts.Count > 0 && query.Skip == 0)
 			{
 				if (Pretty)
 					builder.AppendLine();
@@ -158,7 +158,7 @@ namespace Vellavia.Query.Engine
 			}
 
 			if (query.Skip != 0)
-				builder.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", query.Skip + 1, query.Skip + query.Limit);
+				builder.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", (long)query.Skip + 1, (long)query.Skip + query.Limit);
 
 			if (query.Union != null)
 			{
