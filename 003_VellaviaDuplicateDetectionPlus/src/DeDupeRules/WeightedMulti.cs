@@ -26,15 +26,15 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 
         public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)
         {
-            var overallFilter = new FilterExpression(LogicalOperator.And);
+            var overallFilter = new FilterExpression(LogicalOperator.Or);
             HashSet<string> columns = new HashSet<string>();
 
-            foreach (var child in Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>())
+            foreach (var weighted in Children)
             {
-                var filter = child.GetCandidateFilter(masterRecord, org, metadataCache, targetEntityName, out string[] childColumns);
-                if (filter != null)
+                var filter = ((IDeDupeRuleImplementation)weighted.Rule).GetCandidateFilter(masterRecord, org, metadataCache, targetEntityName, out string[] childColumns);
+                if (filter != null || weighted.Weight > 0)
                 {
-                    overallFilter.AddFilter(filter);
+                    overallFilter.AddFilter(filter ?? DeDupeRuleHelpers.CreateSatisfiedFilter(metadataCache, targetEntityName));
                 }
 
                 if (childColumns != null)

@@ -105,6 +105,9 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
         // Not inverts its child; a negative weight counts only when its rule matches
         [InlineData("""{ "$type": "Not", "Child": { "$type": "ExactMatch", "BaseFieldName": "lastname" } }""", """{ "lastname": "Smith" }""", "C")]
         [InlineData("""{ "$type": "WeightedMulti", "MinimumThreshold": 10, "Children": [ { "Weight": 10, "Rule": { "$type": "ExactMatch", "BaseFieldName": "lastname" } }, { "Weight": -5, "Rule": { "$type": "Not", "Child": { "$type": "ExactMatch", "BaseFieldName": "firstname" } } } ] }""", """{ "lastname": "Smith", "firstname": "Jonathan" }""", "A")]
+        // the threshold reached by some of the children, also by one without a filter (Not)
+        [InlineData("""{ "$type": "WeightedMulti", "MinimumThreshold": 10, "Children": [ { "Weight": 10, "Rule": { "$type": "ExactMatch", "BaseFieldName": "lastname" } }, { "Weight": 10, "Rule": { "$type": "ExactMatch", "BaseFieldName": "firstname" } } ] }""", """{ "lastname": "Jones", "firstname": "Jonathan" }""", "A,C")]
+        [InlineData("""{ "$type": "WeightedMulti", "MinimumThreshold": 5, "Children": [ { "Weight": 10, "Rule": { "$type": "ExactMatch", "BaseFieldName": "lastname" } }, { "Weight": 5, "Rule": { "$type": "Not", "Child": { "$type": "ExactMatch", "BaseFieldName": "firstname" } } } ] }""", """{ "lastname": "Jones", "firstname": "Jonathan" }""", "B,C")]
         [InlineData("""{ "$type": "WeightedMulti", "MinimumThreshold": 15, "Children": [ { "Weight": 10, "Rule": { "$type": "ExactMatch", "BaseFieldName": "lastname" } }, { "Weight": 5, "Rule": { "$type": "NoConflict", "BaseFieldName": "address1_country" } } ] }""", """{ "lastname": "Smith", "address1_country": "France" }""", "B")]
         public void CompositeRulesCombineTheirChildren(string rule, string master, string duplicates)
         {
