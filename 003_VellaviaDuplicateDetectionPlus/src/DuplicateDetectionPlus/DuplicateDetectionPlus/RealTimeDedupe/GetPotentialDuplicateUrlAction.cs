@@ -42,7 +42,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
             foreach (var config in configs.Entities)
             {
-                if (!duplicatesFound.ContainsKey(config.GetAttributeValue<string>("vellavia_matchingentitytype")))
+                if (!string.IsNullOrEmpty(config.GetAttributeValue<string>("vellavia_matchingentitytype")) && !duplicatesFound.ContainsKey(config.GetAttributeValue<string>("vellavia_matchingentitytype")))
                 {
                     duplicatesFound.Add(config.GetAttributeValue<string>("vellavia_matchingentitytype"), new List<Guid>());
                 }
