@@ -99,7 +99,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
                         if (relatedField != null)
                         {
-                            foreach (var mapping in searchConfig.FieldMapping)
+                            foreach (var mapping in searchConfig.FieldMapping ?? Enumerable.Empty<GlobalSearchMapping>())
                             {
                                 if (mapping.MapsTo.ContainsKey(relatedField.RelatedType) && mapping.MapsTo[relatedField.RelatedType].Contains(relatedField.RelatedAttribute))
                                 {
@@ -121,7 +121,7 @@ namespace Vellavia.DuplicateDetectionPlus
                     }
                 }
 
-                searchConfig.EntityTypes = searchConfig.FieldMapping.SelectMany(f => f.MapsTo.Keys).Distinct().ToArray();
+                searchConfig.EntityTypes = (searchConfig.FieldMapping ?? Enumerable.Empty<GlobalSearchMapping>()).SelectMany(f => f.MapsTo.Keys).Distinct().ToArray();
 
                 context.OutputParameters["JsonResponse"] = JsonConvert.SerializeObject(searchConfig);
             }
