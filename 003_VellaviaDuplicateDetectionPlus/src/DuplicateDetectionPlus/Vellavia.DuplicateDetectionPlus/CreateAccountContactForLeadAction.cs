@@ -49,7 +49,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 }
                 contactEntity.Id = service.Create(contactEntity);
             }
-            else if (contactReference != null)
+            else if (contactReference != null && accountReferenceToSet != null)
             {
                 Entity contactToUpdate = new Entity("contact", contactReference.Id);
                 contactToUpdate["parentcustomerid"] = accountReferenceToSet;
