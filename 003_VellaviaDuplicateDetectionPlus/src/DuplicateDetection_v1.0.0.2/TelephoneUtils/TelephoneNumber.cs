@@ -658,13 +658,13 @@ namespace Vellavia.Utilities.Telephone
 
         public static bool IsValidUK(string telephoneNumber)
         {
+            telephoneNumber = CleanseForUK(telephoneNumber);
+
             //*16 is the longest UK number I've ever heard of
-            if (telephoneNumber.Length >= 16)
+            if (telephoneNumber.Length > 16)
             {
                 return false;
             }
-
-            telephoneNumber = CleanseForUK(telephoneNumber);
 
             Match m = ValidRegex.Match(telephoneNumber);
 
