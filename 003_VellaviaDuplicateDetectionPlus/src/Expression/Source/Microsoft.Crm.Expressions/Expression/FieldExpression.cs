@@ -175,6 +175,8 @@ namespace Vellavia.Expressions
 
             if (Children.Count == 0)
                 return field.Value;
+            else if (field.Value == null)
+                return null;
             else
                 return ((Model.IMemberAccessExpression)Children[0]).Evaluate(field.Value, env);
         }
