@@ -64,6 +64,7 @@ namespace Vellavia.Tests.DuplicateDetection.Expressions
         [InlineData("x NOT IN (1, 2)", false)]
         [InlineData("name LIKE 'sm%'", true)]
         [InlineData("NAME like 'S_ith'", true)]
+        [InlineData("'High St\\nLeeds' LIKE '%Leeds'", true)]
         [InlineData("name NOT LIKE '%th'", false)]
         [InlineData("nothing IS NULL AND name IS NOT NULL", true)]
         public void InLikeAndNullTests(string expression, bool expected)

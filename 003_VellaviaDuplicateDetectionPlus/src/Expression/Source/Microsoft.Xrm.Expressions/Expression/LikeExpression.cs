@@ -41,7 +41,7 @@ namespace Vellavia.Expressions
         /// <returns>True if value matches the specified pattern; otherwise, false.</returns>
         public static bool Invoke(string value, string pattern)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(value, GetRegex(pattern), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return System.Text.RegularExpressions.Regex.IsMatch(value, GetRegex(pattern), System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
         }
 
         /// <summary>
@@ -49,12 +49,21 @@ namespace Vellavia.Expressions
         /// </summary>
         public static string GetRegex(string pattern)
         {
-            return
-                "^" +
-                System.Text.RegularExpressions.Regex.Escape(pattern)
-                    .Replace("%", ".*")
-                    .Replace("_", ".") +
-                "$";
+            var sb = new System.Text.StringBuilder("^");
+            for (int i = 0; i < pattern.Length; i++)
+            {
+                char c = pattern[i];
+                if (c == '\\' && i + 1 < pattern.Length)
+                    sb.Append(System.Text.RegularExpressions.Regex.Escape(pattern[++i].ToString()));
+                else if (c == '%')
+                    sb.Append(".*");
+                else if (c == '_')
+                    sb.Append('.');
+                else
+                    sb.Append(System.Text.RegularExpressions.Regex.Escape(c.ToString()));
+            }
+            sb.Append('$');
+            return sb.ToString();
         }
 
         /// <summary>
