@@ -106,7 +106,7 @@ namespace Vellavia.Utilities.Person
             {
                 builder.Append(Title);
             }
-            if (this.HasTitle() && this.HasForename() || this.HasTitle() && !this.HasForename() && !this.HasSurname())
+            if (this.HasTitle() && (this.HasForename() || this.HasSurname()))
             {
                 builder.Append(" ");
             }
