@@ -65,7 +65,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 output = GetMultiRecordMergeQueue(context, org, adminOrg, metadataCache, null, mergeRuleMaster, quickMerge);
                 #endregion
             }
-            context.OutputParameters["JsonResponse"] = output.Reformat(outputFormat, metadataCache, context.UserId);
+            context.OutputParameters["JsonResponse"] = (output ?? new QueueMultiRecordMergeDetails()).Reformat(outputFormat, metadataCache, context.UserId);
         }
 
         internal QueueMultiRecordMergeDetails GetMultiRecordMergeQueue(IPluginExecutionContext context, IOrganizationService org, IOrganizationService systemOrg, MetadataCache metadataCache, MergeRuleMaster mergeDetails, LeadToContactAccountModel advancedMergeDetails, bool quickMerge)
@@ -313,7 +313,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 //create contact if none are selected and a new name is specified
                 var contact = new Entity(Contact.EntityLogicalName);
                 OrganizationServiceHelper.MapEntity(org, metadataCache, "lead", contact, advancedMergeDetails.FormattedDirtyFields.Values);
-                if (advancedMergeDetails.AccountDetails != null)
+                if (advancedMergeDetails.AccountDetails != null && advancedMergeDetails.AccountDetails.RecordId != Guid.Empty)
                 {
                     var accountEntity = new Entity("account", advancedMergeDetails.AccountDetails.RecordId);
                     contact["parentcustomerid"] = accountEntity.ToEntityReference();
@@ -493,6 +493,13 @@ namespace Vellavia.DuplicateDetectionPlus
                             new EntityReference(entityMergeDetails.LogicalName,
                                 entityMergeDetails.MasterRecordId),
                             entityMergeDetails.Rows);
+                        if (entityMergeDetails.UpdatedEntity.Attributes.Count > 0)
+                        {
+                            output.AddRequest(new UpdateRequest
+                            {
+                                Target = entityMergeDetails.UpdatedEntity
+                            }, false);
+                        }
                     }
                     //remove the info from the origin merge
                     var originMergeInfo = mergeDetails.Rows.Where(r => !r.Key.Contains(".")).ToList();
