@@ -31,7 +31,7 @@ namespace Vellavia.Utilities.Reflection
 
             _getter = (GetterDelegate) getter.CreateDelegate(typeof (GetterDelegate));
 
-            var setter = new DynamicMethod("", null, new[] { typeof(object), typeof(object) }, GetType());
+            var setter = new DynamicMethod("", null, new[] { typeof(object), typeof(object) }, field.DeclaringType);
             var il2 = setter.GetILGenerator();
 
             il2.LoadParameter(0);
