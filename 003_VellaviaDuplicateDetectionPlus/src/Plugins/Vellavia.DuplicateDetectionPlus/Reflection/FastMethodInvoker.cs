@@ -109,7 +109,7 @@ namespace Vellavia.Utilities.Reflection
             {
                 foreach (var interfaceType in type.GetInterfaces())
                 {
-                    method = interfaceType.GetMethod(name);
+                    method = interfaceType.GetMethod(name, parameters);
                     if (method != null)
                     {
                         break;
