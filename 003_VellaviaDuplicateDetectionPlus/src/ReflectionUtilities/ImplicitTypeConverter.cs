@@ -216,8 +216,8 @@ namespace Vellavia.Utilities.Reflection
          var specificConversions =
             allCandidates
                .Where(m =>
-                  m.GetParameters()[0].ParameterType.IsAssignableFrom(matchingInputType) &&
-                  matchingOutputType.IsAssignableFrom(m.ReturnType)
+                  m.GetParameters()[0].ParameterType == matchingInputType &&
+                  m.ReturnType == matchingOutputType
                )
                .ToList();
 
@@ -448,7 +448,7 @@ namespace Vellavia.Utilities.Reflection
                return o => o;
          }
 
-         if (isLiteral && literal == null && !to.IsValueType)
+         if (isLiteral && literal == null && (!to.IsValueType || Nullable.GetUnderlyingType(to) != null))
             return o => o;
 
          return null;
