@@ -101,7 +101,7 @@ namespace Vellavia.Utilities.Reflection
 
       public object Clone ()
       {
-         var output = new NestedPropertyDescriptor();
+         var output = new NestedPropertyDescriptor(PropertyType);
          foreach (var item in _properties)
          {
             output._properties.Add(item);
