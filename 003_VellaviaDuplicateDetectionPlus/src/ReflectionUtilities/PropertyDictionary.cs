@@ -93,7 +93,7 @@ namespace Vellavia.Utilities.Reflection {
       public bool Contains(KeyValuePair<string, object> item) {
          object value;
          if (!TryGetValue(item.Key, out value)) return false;
-         return value == item.Value;
+         return object.Equals(value, item.Value);
       }
 
       public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) {
