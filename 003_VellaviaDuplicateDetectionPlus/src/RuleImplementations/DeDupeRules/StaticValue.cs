@@ -86,7 +86,9 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                     }
                     else
                     {
+                        filter.FilterOperator = LogicalOperator.Or;
                         filter.AddCondition(MatchingFieldName ?? BaseFieldName, ConditionOperator.NotEqual, _parsedValue);
+                        filter.AddCondition(MatchingFieldName ?? BaseFieldName, ConditionOperator.Null);
                     }
                 }
                 else
