@@ -134,7 +134,13 @@ namespace Vellavia.DuplicateDetectionPlus
             qe.Criteria.AddCondition("vellavia_realtimeenabled", ConditionOperator.Equal, true);
             var entities = org.RetrieveMultiple(qe).Entities;
 
-            if (!entities.Any(e => e.GetAttributeValue<bool>("vellavia_realtimeenabled")))
+            var stepQe = new QueryExpression("vellavia_dedupeplusconfiguration");
+            stepQe.NoLock = true;
+            stepQe.Criteria.AddCondition("vellavia_baseentitytype", ConditionOperator.Equal, baseEntity);
+            stepQe.Criteria.AddCondition("vellavia_dedupeplusconfigurationid", ConditionOperator.NotEqual, target.Id);
+            stepQe.Criteria.AddCondition("statecode", ConditionOperator.Equal, (int)dedupeconfiguration_statecode.Active);
+            stepQe.Criteria.AddCondition("vellavia_realtimeenabled", ConditionOperator.Equal, true);
+            if (!org.RetrieveMultiple(stepQe).Entities.Any())
             {
                 DeletePluginStep(org, baseEntity);
             }
