@@ -112,7 +112,7 @@ namespace Vellavia.Query.Engine
 
             if (Skip != 0)
             {
-                sb.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", Skip + 1, Skip + Limit);
+                sb.AppendFormat(") AS seq WHERE seq.rownum BETWEEN {0} and {1}", Skip + 1, (long)Skip + Limit);
             }
 
             if (Union != null)
