@@ -41,8 +41,8 @@ namespace Vellavia.Utilities.Merge
                 throw new MissingMethodException("Cannot find predicate method " + Attribute.Predicate);
 
             // param => predicate(param)
-            var param = Expression.Parameter(Attribute.PredicateType);
-            var body = Expression.Call(null, method, param);
+            var param = Expression.Parameter(typeof(TInput));
+            var body = Expression.Call(null, method, Expression.Convert(param, method.GetParameters()[0].ParameterType));
             var lambda = Expression.Lambda<Func<TInput, bool>>(body, param);
             _predicate = lambda.Compile();
             PredicateCache[Attribute] = _predicate;
