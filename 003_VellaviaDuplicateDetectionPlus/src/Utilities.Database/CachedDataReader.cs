@@ -93,8 +93,9 @@ namespace Vellavia.Utilities.Database
             var value = (byte[])GetValue(i);
             if (buffer == null)
                 return value.Length;
-            Array.Copy(value, fieldOffset, buffer, bufferoffset, length);
-            return length;
+            var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldOffset));
+            Array.Copy(value, fieldOffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public char GetChar(int i)
@@ -107,8 +108,9 @@ namespace Vellavia.Utilities.Database
             var value = ((char[])GetValue(i));
             if (buffer == null)
                 return value.Length;
-            Array.Copy(value, fieldoffset, buffer, bufferoffset, length);
-            return length;
+            var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldoffset));
+            Array.Copy(value, fieldoffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public IDataReader GetData(int i)
