@@ -423,7 +423,7 @@ namespace Vellavia.Address.Core.Formatting
                 parts.ForEach(line => line.Remove(bnaPart));
 
                 var bnaBnuLines = new[] { subPart, bnaPart, bnuPart }
-                    .Where(part => !String.IsNullOrEmpty(part.Text))
+                    .Where(part => part.Location != null && !String.IsNullOrEmpty(part.Text))
                     .OrderBy(part => part.Location.Line)
                     .ThenBy(part => part.Location.Position)
                     .ToList();
