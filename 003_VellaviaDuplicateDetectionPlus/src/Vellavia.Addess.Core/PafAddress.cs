@@ -85,14 +85,15 @@ namespace Vellavia.Address.Core
 
 		public override int GetHashCode()
 		{
-			return (this.Department ?? "").GetHashCode() ^ (this.Organisation ?? "").GetHashCode()
-				^ (this.SubBuildingName ?? "").GetHashCode() ^ (this.BuildingName ?? "").GetHashCode()
-				^ (this.BuildingNo ?? "").GetHashCode() ^ (this.PoBox ?? "").GetHashCode()
-				^ (this.DependantThorofare ?? "").GetHashCode() ^ (this.Thorofare ?? "").GetHashCode()
-				^ (this.DoubleDependantLocality ?? "").GetHashCode() ^ (this.DependantLocality ?? "").GetHashCode()
-				^ (this.Locality ?? "").GetHashCode() ^ (this.County ?? "").GetHashCode()
-				^ (this.Postcode ?? "").GetHashCode() ^ (this.Dps ?? "").GetHashCode()
-				^ (this.CountryISO2 ?? "").GetHashCode();
+			StringComparer c = StringComparer.InvariantCultureIgnoreCase;
+			return c.GetHashCode(this.Department ?? "") ^ c.GetHashCode(this.Organisation ?? "")
+				^ c.GetHashCode(this.SubBuildingName ?? "") ^ c.GetHashCode(this.BuildingName ?? "")
+				^ c.GetHashCode(this.BuildingNo ?? "") ^ c.GetHashCode(this.PoBox ?? "")
+				^ c.GetHashCode(this.DependantThorofare ?? "") ^ c.GetHashCode(this.Thorofare ?? "")
+				^ c.GetHashCode(this.DoubleDependantLocality ?? "") ^ c.GetHashCode(this.DependantLocality ?? "")
+				^ c.GetHashCode(this.Locality ?? "") ^ c.GetHashCode(this.County ?? "")
+				^ c.GetHashCode(this.Postcode ?? "") ^ c.GetHashCode(this.Dps ?? "")
+				^ c.GetHashCode(this.CountryISO2 ?? "");
 		}
 	}
 }
