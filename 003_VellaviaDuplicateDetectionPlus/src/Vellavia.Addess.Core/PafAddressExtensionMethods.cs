@@ -158,6 +158,7 @@ namespace Vellavia.Address.Core
 			address.SubBuildingName = address.SubBuildingName ?? "";
 			address.BuildingName = address.BuildingName ?? "";
 			address.BuildingNo = address.BuildingNo ?? "";
+			address.PoBox = address.PoBox ?? "";
 			address.DependantThorofare = address.DependantThorofare ?? "";
 			address.Thorofare = address.Thorofare ?? "";
 			address.DoubleDependantLocality = address.DoubleDependantLocality ?? "";
