@@ -67,7 +67,7 @@ namespace Vellavia.Address.Core
 			var b = NormaliseAddress(address2);
 
 			// the same delivery point of the same postcode is the same premise on the same street
-			var deliveryPoints = a.Postcode != "" && a.Dps != "" && b.Dps != "";
+			var deliveryPoints = a.Postcode != "" && b.Postcode != "" && a.Dps != "" && b.Dps != "";
 			if (deliveryPoints && !PostcodeDpsComparer.Instance.Equals(a, b))
 			{
 				options = PafAddressScorerOptions.None;

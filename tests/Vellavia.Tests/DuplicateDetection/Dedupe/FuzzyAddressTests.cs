@@ -163,6 +163,7 @@ namespace Vellavia.Tests.DuplicateDetection.Dedupe
         [InlineData("", "|||12|High Street|Leeds|LS6 2AB", "|||12|High Street|Bradford|LS6 2AB", 100, "None")]
         [InlineData("", "|||12|High Street|Headingley/Leeds|", "|||12|High Street|Leeds|LS6 2AB", 100, "None")]
         [InlineData("", "|||12|High Street|Bradford|", "|||12|High Street|Leeds|LS6 2AB", 0, "None")]
+        [InlineData("", "|||12|High Street|Leeds|LS6 2AB|1A", "|||12|High Street|Leeds||1A", 100, "None")]
         // the same delivery point of the same postcode needs no premise or street
         [InlineData("", "|||20|Mill Lane|Leeds|LS6 2CD|2A", "||Acme House|||Leeds|LS6 2CD|2A", 100, "None")]
         // each relaxation allowed, and then counted
