@@ -603,6 +603,9 @@ namespace Vellavia.Address.Core
             if (string.IsNullOrEmpty(SubBuildingName) && !string.IsNullOrEmpty(address.SubBuildingName))
                 merged.SubBuildingName = address.SubBuildingName;
 
+            if (string.IsNullOrEmpty(BuildingName) && !string.IsNullOrEmpty(address.BuildingName))
+                merged.BuildingName = address.BuildingName;
+
             if (string.IsNullOrEmpty(DependentThoroughfareName) && !string.IsNullOrEmpty(address.DependentThoroughfareName))
                 merged.DependentThoroughfareName = address.DependentThoroughfareName;
 
