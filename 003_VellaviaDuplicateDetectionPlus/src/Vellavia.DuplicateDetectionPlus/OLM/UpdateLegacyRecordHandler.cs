@@ -121,6 +121,11 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             {
                 tracingService.TraceWithTimestamp("No impacted dedupe rules, recalculating existing master");
                 Entity preImage = service.Retrieve(target.LogicalName, target.Id, new ColumnSet(legacyMapping.LookupAttrName));
+                if (preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName) == null)
+                {
+                    tracingService.TraceWithTimestamp("No existing master - nothing to do");
+                    return;
+                }
                 Entity existingMaster = GetOverrideEntity(service, metadataCache, target.LogicalName, legacyMapping, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id);
                 Entity mergedMaster = OrganizationServiceHelper.ConvertToEntityType(OrganizationServiceHelper.RecalculateLegacyGroup(
                     service, context, adminService, metadataCache, legacyMapping, target, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id, overrideEntity: existingMaster), service, metadataCache, new Entity(legacyMapping.ModernLogicalName, preImage.GetAttributeValue<EntityReference>(legacyMapping.LookupAttrName).Id));

@@ -135,9 +135,11 @@ namespace Vellavia.Tests.DuplicateDetection.Olm
 
         [Theory]
         // a change to no rule's field recalculates the master of the group; a recalculation of f1 finds its own group:
-        // both go on to the best-guess master, which the licence refuses
+        // both go on to the best-guess master, which the licence refuses; such a change to a record with no master yet is left
         [InlineData("Update", """{ "Target": { "logicalName": "vellavia_legacycontact", "id": "00000000-0000-0000-0000-0000000000f1", "attributes": { "lastname": "Smyth" } } }""",
             Refusal, "No impacted dedupe rules, recalculating existing master")]
+        [InlineData("Update", """{ "Target": { "logicalName": "vellavia_legacycontact", "id": "00000000-0000-0000-0000-0000000000f2", "attributes": { "lastname": "Jonas" } } }""",
+            null, "No existing master - nothing to do")]
         [InlineData("vellavia_TriggerRecalculation", """{ "RecordId": "00000000-0000-0000-0000-0000000000f1", "LogicalName": "vellavia_legacycontact" }""",
             Refusal, "Found single group 00000000-0000-0000-0000-0000000000c1, recalculating master")]
         [InlineData("Update", """{ "Target": { "logicalName": "vellavia_legacycontact", "id": "00000000-0000-0000-0000-0000000000f1", "attributes": { "vellavia_duplicatedetectedid": "D1" } } }""",
