@@ -79,7 +79,7 @@ namespace Vellavia.Address.Core.Comparer
                 differentFields |= AddressFields.Postcode;
 
                 if (string.IsNullOrEmpty(baseAddress.Postcode) || string.IsNullOrEmpty(newAddress.Postcode) ||
-                    !calcCommonPostcode)
+                    !calcCommonPostcode || serializer == null)
                 {
                     common.Postcode = "";
                 }
@@ -250,7 +250,7 @@ namespace Vellavia.Address.Core.Comparer
                 differentFields |= AddressFields.Postcode;
 
                 if (string.IsNullOrEmpty(baseAddress.Postcode) || string.IsNullOrEmpty(newAddress.Postcode) ||
-                    !calcCommonPostcode)
+                    !calcCommonPostcode || serializer == null)
                 {
                     common.Postcode = "";
                 }
