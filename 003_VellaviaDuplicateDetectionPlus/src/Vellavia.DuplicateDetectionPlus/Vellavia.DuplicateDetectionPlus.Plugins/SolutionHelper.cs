@@ -466,8 +466,10 @@ namespace Vellavia.DuplicateDetectionPlus
 					steps.Remove(updateFilter);
 					if (filteringAttributes != step.GetAttributeValue<string>("filteringattributes"))
 					{
-						step["filteringattributes"] = filteringAttributes;
-						org.Update(step);
+						org.Update(new Entity(step.LogicalName, step.Id)
+						{
+							["filteringattributes"] = filteringAttributes,
+						});
 					}
 				}
 				else
