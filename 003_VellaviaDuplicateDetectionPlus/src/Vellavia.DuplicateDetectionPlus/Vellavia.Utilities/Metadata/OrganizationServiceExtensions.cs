@@ -8,9 +8,12 @@ namespace Vellavia.Utilities.D365.Metadata {
         private static readonly IDictionary<IOrganizationService, MetadataCache> MetaDataCache = new Dictionary<IOrganizationService, MetadataCache>();
 
         public static EntityMetadata GetEntityMetaData(this IOrganizationService org, string logicalName) {
-            if (!MetaDataCache.TryGetValue(org, out var cache)) {
-                cache = new MetadataCache(org);
-                MetaDataCache.Add(org, cache);
+            MetadataCache cache;
+            lock (MetaDataCache) {
+                if (!MetaDataCache.TryGetValue(org, out cache)) {
+                    cache = new MetadataCache(org);
+                    MetaDataCache.Add(org, cache);
+                }
             }
 
             return cache.GetEntityMetadata(logicalName);
