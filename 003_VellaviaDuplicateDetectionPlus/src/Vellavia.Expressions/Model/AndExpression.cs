@@ -25,7 +25,7 @@ namespace Vellavia.Expressions
 		/// <summary />
 		public override bool ShortcutEvaluation(object lhs, out object result)
 		{
-			if (!(bool)lhs)
+			if (lhs != null && !(bool)lhs)
 			{
 				result = false;
 				return true;

@@ -53,6 +53,7 @@ namespace Vellavia.Tests.DuplicateDetection.Expressions
         [InlineData("CASE WHEN x > 1 THEN 'big' ELSE 'small' END", "big")]
         [InlineData("CASE x WHEN 1 THEN 'one' WHEN 2 THEN 'two' END", "two")]
         [InlineData("case x when 5 then 'five' end", null)]
+        [InlineData("CASE WHEN x > 5 THEN true END AND x = 2", null)]
         [InlineData("CASE WHEN x > 5 THEN 1.5 ELSE 1 END", 1.0)]
         public void CaseTakesTheFirstMatchingWhen(string expression, object expected)
         {
