@@ -36,7 +36,7 @@ namespace Vellavia.Expressions
 		{
 			return (
 				(double)Value)
-				.ToString("0.0###########################");
+				.ToString("0.0###########################", System.Globalization.CultureInfo.InvariantCulture);
 		}
 	
 		/// <summary />
