@@ -91,7 +91,7 @@ namespace Vellavia.Utilities.IO
 
             if (maxStreamSize > 0)
             {
-                _writer.BaseStream.Flush();
+                _writer.Flush();
 
                 if (_writer.BaseStream.Length + _writer.Encoding.GetByteCount(line) > maxStreamSize)
                     return false;
