@@ -111,7 +111,7 @@ namespace Vellavia.Utilities.IO
             {
                 var field = doc.CreateElement("field" + (i + 1));
 
-                if (XmlFields == null || Array.BinarySearch(XmlFields, i) < 0)
+                if (XmlFields == null || Array.IndexOf(XmlFields, i) < 0)
                 {
                     field.InnerText = values[i];
                 }
