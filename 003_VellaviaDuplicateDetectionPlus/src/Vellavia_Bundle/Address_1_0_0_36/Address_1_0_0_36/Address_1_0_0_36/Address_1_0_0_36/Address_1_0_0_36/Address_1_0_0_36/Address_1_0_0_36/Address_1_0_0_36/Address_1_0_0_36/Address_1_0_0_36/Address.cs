@@ -106,7 +106,7 @@ namespace Vellavia.Address.Core
 
         public override bool Equals(object obj)
         {
-            return (this.ToString() == obj.ToString());
+            return ((obj != null) && (this.ToString() == obj.ToString()));
         }
 
         public static Match FindPostcode(string text)
@@ -161,12 +161,12 @@ namespace Vellavia.Address.Core
         public Postcode GetCommonSubPostcode(Postcode postcode)
         {
             Postcode postcode2 = new Postcode();
-            if (this.Area != postcode.Area)
+            if (!string.Equals(this.Area, postcode.Area, StringComparison.OrdinalIgnoreCase))
             {
                 return postcode2;
             }
             postcode2.Area = this.Area;
-            if (this.District != postcode.District)
+            if (!string.Equals(this.District, postcode.District, StringComparison.OrdinalIgnoreCase))
             {
                 return postcode2;
             }
@@ -176,7 +176,7 @@ namespace Vellavia.Address.Core
                 return postcode2;
             }
             postcode2.Sector = this.Sector;
-            if (this.Walk != postcode.Walk)
+            if (!string.Equals(this.Walk, postcode.Walk, StringComparison.OrdinalIgnoreCase))
             {
                 return postcode2;
             }
@@ -190,7 +190,7 @@ namespace Vellavia.Address.Core
             {
                 return false;
             }
-            if (this.Area != postcode.Area)
+            if (!string.Equals(this.Area, postcode.Area, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -198,7 +198,7 @@ namespace Vellavia.Address.Core
             {
                 return true;
             }
-            if (this.District != postcode.District)
+            if (!string.Equals(this.District, postcode.District, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -214,7 +214,7 @@ namespace Vellavia.Address.Core
             {
                 return true;
             }
-            return (this.Walk == postcode.Walk);
+            return string.Equals(this.Walk, postcode.Walk, StringComparison.OrdinalIgnoreCase);
         }
 
         public bool IsInRange(string range)
