@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 using Vellavia.Expressions;
@@ -62,7 +63,10 @@ namespace Vellavia.Query.Engine.Formatter
 			if (s != null)
 				return s.Literal().ToString();
 
-			return value.ToString();
+			if (value is DateTime)
+				return ((DateTime)value).Literal().ToString();
+
+			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 
 		public virtual string EscapeObjectName(string name)
