@@ -39,10 +39,13 @@ namespace Vellavia.Expressions
         /// </returns>
         public Object Evaluate(params Object[] parameters)
         {
-            _state.Sum += Convert.ToDecimal(parameters[0]);
-            _state.Count++;
+            if(parameters[0] != null)
+            {
+                _state.Sum += Convert.ToDecimal(parameters[0]);
+                _state.Count++;
+            }
 
-            return Convert.ChangeType(_state.Sum / _state.Count, _state.ReturnType);
+            return _state.Count == 0 ? null : Convert.ChangeType(_state.Sum / _state.Count, _state.ReturnType);
         }
         
         /// <summary>
