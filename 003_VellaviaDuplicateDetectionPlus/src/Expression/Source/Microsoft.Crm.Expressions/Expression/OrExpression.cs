@@ -36,7 +36,7 @@ namespace Vellavia.Expressions
         /// <returns>True if shortcut evaluation is defined for the expression; otherwise, false.</returns>
         public override bool ShortcutEvaluation(object lhs, out object result)
         {
-            if ((bool)lhs)
+            if (lhs != null && (bool)lhs)
             {
                 result = true;
                 return true;
