@@ -46,7 +46,7 @@ namespace Vellavia.Expressions
         /// <returns>True if value does not match the specified pattern; otherwise, false.</returns>
         public static bool Invoke(string value, string pattern)
         {
-            return !System.Text.RegularExpressions.Regex.IsMatch(value, LikeExpression.GetRegex(pattern), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return !System.Text.RegularExpressions.Regex.IsMatch(value, LikeExpression.GetRegex(pattern), System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
         }
     }
 }
