@@ -83,8 +83,10 @@ namespace Vellavia.Utilities.IO
 
         public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
         {
-            Array.Copy(((byte[])this[i]), fieldOffset, buffer, bufferoffset, length);
-            return length;
+            var value = (byte[])this[i];
+            var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldOffset));
+            Array.Copy(value, fieldOffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public char GetChar(int i)
@@ -94,8 +96,10 @@ namespace Vellavia.Utilities.IO
 
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
         {
-            Array.Copy(((char[]) this[i]), fieldoffset, buffer, bufferoffset, length);
-            return length;
+            var value = (char[])this[i];
+            var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldoffset));
+            Array.Copy(value, fieldoffset, buffer, bufferoffset, count);
+            return count;
         }
 
         public IDataReader GetData(int i)
