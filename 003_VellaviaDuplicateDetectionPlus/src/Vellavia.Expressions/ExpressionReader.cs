@@ -92,8 +92,10 @@ namespace Vellavia.Expressions
 		/// <summary />
 		public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
 		{
-			Array.Copy((byte[]) _values[i], fieldOffset, buffer, bufferoffset, length);
-			return length;
+			var value = (byte[]) _values[i];
+			var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldOffset));
+			Array.Copy(value, fieldOffset, buffer, bufferoffset, count);
+			return count;
 		}
 
 		/// <summary />
@@ -105,8 +107,10 @@ namespace Vellavia.Expressions
 		/// <summary />
 		public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
 		{
-			Array.Copy((char[]) _values[i], fieldoffset, buffer, bufferoffset, length);
-			return length;
+			var value = (char[]) _values[i];
+			var count = (int)Math.Max(0, Math.Min(length, value.Length - fieldoffset));
+			Array.Copy(value, fieldoffset, buffer, bufferoffset, count);
+			return count;
 		}
 
 		/// <summary />
