@@ -37,7 +37,7 @@ namespace Vellavia.Utilities.Merge
             /// <inheritdoc />
             protected override bool IsValid(IGrouping<object, TInput>[] orderedGroups)
             {
-                return true;
+                return orderedGroups.Length > 0;
             }
 
             /// <inheritdoc />
