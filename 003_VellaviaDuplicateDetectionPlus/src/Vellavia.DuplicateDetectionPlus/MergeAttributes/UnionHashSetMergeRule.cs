@@ -47,7 +47,7 @@ namespace Vellavia.Utilities.Merge
 
             protected override bool IsValid(IGrouping<object, TInput>[] orderedGroups)
             {
-                return true;
+                return orderedGroups.Length > 0;
             }
 
             protected override object GetMergedValue(IGrouping<object, TInput> candidates)
