@@ -27,7 +27,7 @@ namespace Vellavia.Utilities.Person
             Suffix = suffix;
         }
 
-        [TitleHeirarchyMerge(0, typeof(IName))]
+        [TitleHierarchyMerge(0, typeof(IName))]
         [MostPopularMerge(1, typeof(IName))]
         [TakeFirstMerge(2, typeof(IName))]
         public string Title { get; set; }

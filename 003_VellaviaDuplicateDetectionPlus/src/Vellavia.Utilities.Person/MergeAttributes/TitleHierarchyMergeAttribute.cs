@@ -5,12 +5,12 @@ using Vellavia.Utilities.Merge;
 
 namespace Vellavia.Utilities.Person.MergeAttributes
 {
-    class TitleHeirarchyMergeAttribute : MergeAttribute
+    class TitleHierarchyMergeAttribute : MergeAttribute
     {
-        public TitleHeirarchyMergeAttribute(int order, Type mergeableType)
+        public TitleHierarchyMergeAttribute(int order, Type mergeableType)
             : base(order, mergeableType)
         {
-            _mergeRuleType = new Lazy<Type>(() => typeof (TitleHeirarchyMergeRule<>).MakeGenericType(MergeableType));
+            _mergeRuleType = new Lazy<Type>(() => typeof (TitleHierarchyMergeRule<>).MakeGenericType(MergeableType));
         }
 
         private readonly Lazy<Type> _mergeRuleType;
@@ -19,11 +19,11 @@ namespace Vellavia.Utilities.Person.MergeAttributes
             get { return _mergeRuleType.Value; }
         }
 
-        private class TitleHeirarchyMergeRule<TInput> : MergeRule<TInput>
+        private class TitleHierarchyMergeRule<TInput> : MergeRule<TInput>
         {
             private static readonly IDictionary<string, int> _titlePriorities;
 
-            static TitleHeirarchyMergeRule()
+            static TitleHierarchyMergeRule()
             {
                 _titlePriorities = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
                 _titlePriorities["DOCTOR"] = 4;
@@ -45,7 +45,7 @@ namespace Vellavia.Utilities.Person.MergeAttributes
                 _titlePriorities["MAJOR"] = 5;
             }
 
-            public TitleHeirarchyMergeRule(MergeAttribute attr)
+            public TitleHierarchyMergeRule(MergeAttribute attr)
                 : base(attr)
             {
             }
