@@ -18,7 +18,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models
 		public string LookupAttrName => MappingEntity.GetAttributeValue<string>("vellavia_masterrecordlookupname");
 		public string MasterFieldName => MappingEntity.GetAttributeValue<string>("vellavia_masterrecordlookupname");
 		public string LegacySourceLocationAttrName => MappingEntity.GetAttributeValue<string>("vellavia_sourcelocationfield");
-		public int DynamicsSourcAttrValue => MappingEntity.GetAttributeValue<int>("vellavia_dynamicssourcelocationfieldvalue");
+		public int DynamicsSourceAttrValue => MappingEntity.GetAttributeValue<int>("vellavia_dynamicssourcelocationfieldvalue");
 		public EntityReference ParentLegacyMapping => MappingEntity.GetAttributeValue<EntityReference>("vellavia_parentlegacymapping");
 		public string ParentLegacyLookupField => MappingEntity.GetAttributeValue<string>("vellavia_parentlegacylookupfield");
 		public string MasterParentLookupField => MappingEntity.GetAttributeValue<string>("vellavia_masterparentlookupfield");

@@ -30,10 +30,10 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                 if (valuesAreOptionSetCollections)
                 {
                     var encodeOptionSetCollection = fieldValue as DataCollection<OptionSetValue>;
-                    var encodeOPtionSetCollectionOlm = otherFieldValue as DataCollection<OptionSetValue>;
+                    var encodeOptionSetCollectionOlm = otherFieldValue as DataCollection<OptionSetValue>;
 
                     var encode = String.Join<OptionSetValue>(",", encodeOptionSetCollection.OrderBy(o => o.Value));
-                    var encodeOlm = String.Join<OptionSetValue>(",", encodeOPtionSetCollectionOlm.OrderBy(o => o.Value));
+                    var encodeOlm = String.Join<OptionSetValue>(",", encodeOptionSetCollectionOlm.OrderBy(o => o.Value));
                     if (encode != encodeOlm)
                     {
                         update[attr.Key] = fieldValue;
@@ -113,7 +113,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                             <attribute name='{legacyMapping.MasterFieldName}' alias='count' aggregate='count' />
                             <filter>
                                 <condition attribute='{legacyMapping.MasterFieldName}' operator='eq' value='{match.Key}' />
-                                <condition attribute='{legacyMapping.LegacySourceLocationAttrName}' operator='ne' value='{SecurityElement.Escape(Convert.ToString(legacyMapping.DynamicsSourcAttrValue))}' /> 
+                                <condition attribute='{legacyMapping.LegacySourceLocationAttrName}' operator='ne' value='{SecurityElement.Escape(Convert.ToString(legacyMapping.DynamicsSourceAttrValue))}' /> 
                             </filter>
                           </entity>
                         </fetch>";
@@ -163,24 +163,24 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                 return null;
             }
 
-            var querydemo = new QueryExpression(logicalName)
+            var overrideQuery = new QueryExpression(logicalName)
             {
                 ColumnSet = new ColumnSet(metadataCache.GetEntityMetadata(logicalName).Attributes
                     .Where(a => a.IsValidForUpdate != null && a.IsValidForUpdate.Value).Select(a => a.LogicalName).ToArray())
             };
 
-            querydemo.Criteria.AddCondition(legacyMapping.DynamicsOverrideField, ConditionOperator.NotNull);
-            querydemo.Criteria.AddCondition(legacyMapping.LegacySourceLocationAttrName, ConditionOperator.Equal, legacyMapping.DynamicsSourcAttrValue);
-            querydemo.Criteria.AddCondition(legacyMapping.LookupAttrName, ConditionOperator.Equal, id);
+            overrideQuery.Criteria.AddCondition(legacyMapping.DynamicsOverrideField, ConditionOperator.NotNull);
+            overrideQuery.Criteria.AddCondition(legacyMapping.LegacySourceLocationAttrName, ConditionOperator.Equal, legacyMapping.DynamicsSourceAttrValue);
+            overrideQuery.Criteria.AddCondition(legacyMapping.LookupAttrName, ConditionOperator.Equal, id);
 
-            var dynamicsOverideResults = org.RetrieveAll(querydemo).ToList();
-            if (dynamicsOverideResults.Count > 1)
+            var dynamicsOverrideResults = org.RetrieveAll(overrideQuery).ToList();
+            if (dynamicsOverrideResults.Count > 1)
             {
                 throw new InvalidPluginExecutionException("Duplicate Dynamics source records. Please contact Vellavia support.");
             }
-            else if (dynamicsOverideResults.Count == 1)
+            else if (dynamicsOverrideResults.Count == 1)
             {
-                return dynamicsOverideResults[0];
+                return dynamicsOverrideResults[0];
             }
             else
             {

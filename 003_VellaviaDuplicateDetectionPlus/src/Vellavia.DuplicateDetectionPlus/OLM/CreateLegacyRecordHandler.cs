@@ -28,7 +28,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             if (request.Target.Contains(legacyHandling.LegacySourceLocationAttrName))
             {
                 var val = request.Target.GetAttributeValue<OptionSetValue>(legacyHandling.LegacySourceLocationAttrName);
-                if (val != null && val.Equals(new OptionSetValue(legacyHandling.DynamicsSourcAttrValue))) // If it came from Dynamics, we don't want to "create it twice".
+                if (val != null && val.Equals(new OptionSetValue(legacyHandling.DynamicsSourceAttrValue))) // If it came from Dynamics, we don't want to "create it twice".
                 {
                     return;
                 }

@@ -45,7 +45,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 					ColumnSet = new ColumnSet(lm.DynamicsOverrideField)
 				};
 
-				query.Criteria.AddCondition(lm.LegacySourceLocationAttrName, ConditionOperator.Equal, lm.DynamicsSourcAttrValue);
+				query.Criteria.AddCondition(lm.LegacySourceLocationAttrName, ConditionOperator.Equal, lm.DynamicsSourceAttrValue);
 				query.Criteria.AddCondition(lm.LookupAttrName, ConditionOperator.Equal, target.Id);
 
 				trace.TraceWithTimestamp("Retrieving Dynamics source entities...");
@@ -95,7 +95,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 						if (lm.UniqueIdField != null)
 							dynamicsSource[lm.UniqueIdField] = Guid.NewGuid().ToString();
 
-						dynamicsSource[lm.LegacySourceLocationAttrName] = new OptionSetValue(lm.DynamicsSourcAttrValue);
+						dynamicsSource[lm.LegacySourceLocationAttrName] = new OptionSetValue(lm.DynamicsSourceAttrValue);
 						dynamicsSource[lm.LookupAttrName] = target.ToEntityReference();
 
 						trace.TraceWithTimestamp("Creating new Dynamics source entity");

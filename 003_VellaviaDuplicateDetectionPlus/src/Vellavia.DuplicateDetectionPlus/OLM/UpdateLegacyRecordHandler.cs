@@ -80,7 +80,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                 target[legacyMapping.LegacySourceLocationAttrName] = preImage.GetAttributeValue<OptionSetValue>(legacyMapping.LegacySourceLocationAttrName);
             }
             OptionSetValue source = target.GetAttributeValue<OptionSetValue>(legacyMapping.LegacySourceLocationAttrName);
-            if (source != null && source.Equals(new OptionSetValue(legacyMapping.DynamicsSourcAttrValue)))
+            if (source != null && source.Equals(new OptionSetValue(legacyMapping.DynamicsSourceAttrValue)))
             {
                 tracingService.TraceWithTimestamp("Source is Dynamics - nothing to do");
                 return;
