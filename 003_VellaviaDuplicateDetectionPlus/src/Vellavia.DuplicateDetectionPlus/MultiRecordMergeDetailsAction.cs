@@ -124,12 +124,12 @@ namespace Vellavia.DuplicateDetectionPlus
                 var accountAttributes = accountMetadata.Attributes.ToDictionary(attr => attr.LogicalName);
                 var secondaryMetadata = secondaryEntityTypeInput == "contact" ? contactMetadata : accountMetadata;
                 var secondaryAttributes = secondaryMetadata.Attributes.ToDictionary(attr => attr.LogicalName);
-                var fieldInformation = GetFieldsForUse(org, context.InitiatingUserId, contactMetadata, out var accountFields, out var contactFields);
-                var accountFieldInformation = GetFieldsForUse(org, context.InitiatingUserId, accountMetadata, out var accountFieldsToRetrieve, out var accountFieldsToRetrieveSecondary);
+                var contactFieldInformation = GetFieldsForUse(org, context.InitiatingUserId, contactMetadata, out var contactVisibleFields, out var contactFieldsToRetrieve);
+                var accountFieldInformation = GetFieldsForUse(org, context.InitiatingUserId, accountMetadata, out var accountVisibleFields, out var accountFieldsToRetrieve);
 
-                var selectedFieldInformation = secondaryEntityTypeInput == "contact" ? fieldInformation : accountFieldInformation;
-                var selectedFieldsToRetrieve = secondaryEntityTypeInput == "contact" ? contactFields : accountFieldsToRetrieveSecondary;
-                var selectedAccountVisibleFields = secondaryEntityTypeInput == "contact" ? accountFields : accountFieldsToRetrieve;
+                var selectedFieldInformation = secondaryEntityTypeInput == "contact" ? contactFieldInformation : accountFieldInformation;
+                var selectedFieldsToRetrieve = secondaryEntityTypeInput == "contact" ? contactFieldsToRetrieve : accountFieldsToRetrieve;
+                var selectedVisibleFields = secondaryEntityTypeInput == "contact" ? contactVisibleFields : accountVisibleFields;
                 var secondaryEntityTypeDetails = new EntityMergeConfiguration(systemOrg, secondaryEntityTypeInput);
 
                 if (useLayout)
@@ -137,11 +137,11 @@ namespace Vellavia.DuplicateDetectionPlus
                     multiRecordDetails.MetaData = new MetadataInformation()
                     {
                         PageTitle = CreatePageTitle(inputIds, leadMetadata, secondaryInputIds, secondaryMetadata, dirty != null ? !dirty.RecordId.HasValue : false),
-                        Icons = GetIcons(org, new[] { entityTypeInput, secondaryEntityTypeInput }, selectedAccountVisibleFields),
+                        Icons = GetIcons(org, new[] { entityTypeInput, secondaryEntityTypeInput }, selectedVisibleFields),
                         Formats = GetUserFormatInformation(org, userIdContext)
                     };
                     bool showOther = secondaryEntityTypeDetails.ShowOtherFields;
-                    multiRecordDetails.Structure = GetFormLayout(org, systemOrg, secondaryEntityTypeInput, userIdContext, secondaryMetadata, selectedAccountVisibleFields, showOther, false, null);
+                    multiRecordDetails.Structure = GetFormLayout(org, systemOrg, secondaryEntityTypeInput, userIdContext, secondaryMetadata, selectedVisibleFields, showOther, false, null);
                     if (secondaryEntityTypeInput == "contact")
                     {
                         foreach (var fieldInfo in accountFieldInformation)
@@ -150,7 +150,7 @@ namespace Vellavia.DuplicateDetectionPlus
                         }
 
                         var accountStructure = GetFormLayout(org, systemOrg, "account", userIdContext, accountMetadata,
-                            accountFieldsToRetrieve, false, true, null);
+                            accountVisibleFields, false, true, null);
                         var accountFormatInfo = accountStructure.FirstOrDefault(a => a.SectionName != "Header") ?? new StructureInformation();
                         accountFormatInfo.SectionName = "Account Information";
                         accountFormatInfo.ReadOnly = true;
@@ -183,7 +183,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
                         if (secondaryEntityTypeInput == "contact" && (secondaryEntity.GetAttributeValue<EntityReference>("parentcustomerid")?.LogicalName == "account"))
                         {
-                            var accountEntity = org.Retrieve("account", secondaryEntity.GetAttributeValue<EntityReference>("parentcustomerid").Id, new ColumnSet(accountFieldsToRetrieveSecondary));
+                            var accountEntity = org.Retrieve("account", secondaryEntity.GetAttributeValue<EntityReference>("parentcustomerid").Id, new ColumnSet(accountFieldsToRetrieve));
                             var accountMergingRecord = CreateMergeRecord(org, dirty, useLayout, accountEntity, accountMetadata, accountFieldInformation, multiRecordDetails, "account");
 
                             foreach (KeyValuePair<string, object> row in accountMergingRecord.Rows)
@@ -303,7 +303,7 @@ namespace Vellavia.DuplicateDetectionPlus
                     r.RecordId != Guid.Empty && !r.CannotBeMaster) ?? mergeCandidateRecords.First();
 
                 List<MergeField> mergeRules = GetMergeRules(systemOrg, metadataCache, secondaryEntityTypeInput,
-                    selectedAccountVisibleFields, false);
+                    selectedVisibleFields, false);
 
                 UseBaseCurrencyForMerging(secondaryMetadata, mergeRules);
 
@@ -681,13 +681,13 @@ namespace Vellavia.DuplicateDetectionPlus
             }
             else
             {
-                var count = secondaryInputIds.Length == 1 ? secondaryMetadata.DisplayName : secondaryMetadata.DisplayCollectionName;
-                pageTitle = $"Merging {secondaryInputIds.Length} {count.UserLocalizedLabel.Label} with ";
+                var label = secondaryInputIds.Length == 1 ? secondaryMetadata.DisplayName : secondaryMetadata.DisplayCollectionName;
+                pageTitle = $"Merging {secondaryInputIds.Length} {label.UserLocalizedLabel.Label} with ";
             }
             if (inputIds.Length > 0)
             {
-                var count = inputIds.Length == 1 ? leadMetadata.DisplayName : leadMetadata.DisplayCollectionName;
-                pageTitle += $"{inputIds.Length} {count.UserLocalizedLabel.Label}";
+                var label = inputIds.Length == 1 ? leadMetadata.DisplayName : leadMetadata.DisplayCollectionName;
+                pageTitle += $"{inputIds.Length} {label.UserLocalizedLabel.Label}";
             }
             if (ghost)
             {
@@ -732,7 +732,7 @@ namespace Vellavia.DuplicateDetectionPlus
             if (isSecuredFields.Count == 0)
                 return;
 
-            var retrieveUserPriviliges = (RetrievePrincipalAttributePrivilegesResponse)org.Execute(
+            var retrieveUserPrivileges = (RetrievePrincipalAttributePrivilegesResponse)org.Execute(
                 new RetrievePrincipalAttributePrivilegesRequest
                 {
                     Principal = new EntityReference("systemuser", userId)
@@ -740,11 +740,11 @@ namespace Vellavia.DuplicateDetectionPlus
 
             foreach (var field in isSecuredFields)
             {
-                var priviliges = retrieveUserPriviliges.AttributePrivileges.SingleOrDefault(p => p.AttributeId == field.Metadata.MetadataId);
+                var privileges = retrieveUserPrivileges.AttributePrivileges.SingleOrDefault(p => p.AttributeId == field.Metadata.MetadataId);
 
-                field.IsValidForRead = priviliges?.CanRead == AttributePrivilegeAllowed;
-                field.IsValidForUpdate = priviliges?.CanUpdate == AttributePrivilegeAllowed;
-                field.IsSecuredForRead = priviliges?.CanRead != AttributePrivilegeAllowed;
+                field.IsValidForRead = privileges?.CanRead == AttributePrivilegeAllowed;
+                field.IsValidForUpdate = privileges?.CanUpdate == AttributePrivilegeAllowed;
+                field.IsSecuredForRead = privileges?.CanRead != AttributePrivilegeAllowed;
             }
         }
 
@@ -779,8 +779,7 @@ namespace Vellavia.DuplicateDetectionPlus
             {
                 Query = entityQueryExpression
             });
-            var entity = response.EntityMetadata[0];
-            return entity;
+            return response.EntityMetadata[0];
         }
 
         private static MergingRecord CreateMergeRecord(IOrganizationService org, DirtyFields dirty, bool useLayout, Entity entity, EntityMetadata metadata, List<FieldInformation> fieldInformation, MultiRecordMergeDetails multiRecordDetails, string extensionLookupLogicalName)
@@ -868,9 +867,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 Query = query
             });
 
-            var result = response.EntityMetadata.ToDictionary(e => e.LogicalName, GetIconUrl);
-
-            return result;
+            return response.EntityMetadata.ToDictionary(e => e.LogicalName, GetIconUrl);
         }
 
         private string GetIconUrl(EntityMetadata metadata)
@@ -885,14 +882,13 @@ namespace Vellavia.DuplicateDetectionPlus
             userSettingsQuery.ColumnSet = new ColumnSet("dateformatstring", "timeformatstring", "timezonecode");
             Entity userSettings = org.RetrieveMultiple(userSettingsQuery).Entities.SingleOrDefault();
             var tzCode = userSettings?.GetAttributeValue<int>("timezonecode") ?? 0;
-            var result = new FormatInformation
+            return new FormatInformation
             {
                 DateOnly = userSettings?.GetAttributeValue<string>("dateformatstring"),
                 DateAndTime = userSettings?.GetAttributeValue<string>("dateformatstring") + " " + userSettings?.GetAttributeValue<string>("timeformatstring"),
                 TimeZoneCode = tzCode,
                 CurrencySymbols = GetCurrencies(org)
             };
-            return result;
         }
 
         private static IDictionary<Guid, string> GetCurrencies(IOrganizationService org)
@@ -1210,9 +1206,9 @@ namespace Vellavia.DuplicateDetectionPlus
 
             foreach (var field in visibleFields.Select(f => f.LogicalName))
             {
-                var entityconfigfree = result.Any(r => r.FieldName == field);
+                var hasMergeRule = result.Any(r => r.FieldName == field);
 
-                if (entityconfigfree) continue;
+                if (hasMergeRule) continue;
 
                 result.Add(new MergeField
                 {
