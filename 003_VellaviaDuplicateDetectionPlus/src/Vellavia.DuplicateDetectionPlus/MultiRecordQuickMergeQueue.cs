@@ -55,14 +55,14 @@ namespace Vellavia.DuplicateDetectionPlus
             {
                 #region V2 API
                 //use the V2 parse to LeadToContactAccountModel
-                var mergeRuleMaster = json.ToObject<LeadToContactAccountModel>();
-                var convertLead = !string.IsNullOrEmpty(mergeRuleMaster.LeadDirtyFields) && mergeRuleMaster.LeadDirtyFields != "undefined";
+                var advancedMergeDetails = json.ToObject<LeadToContactAccountModel>();
+                var convertLead = !string.IsNullOrEmpty(advancedMergeDetails.LeadDirtyFields) && advancedMergeDetails.LeadDirtyFields != "undefined";
                 if (convertLead)
                 {
-                    mergeRuleMaster.FormattedDirtyFields = JsonConvert.DeserializeObject<DirtyFields>(mergeRuleMaster.LeadDirtyFields);
-                    Serialization.FormToSdkTypes(org, metadataCache, "lead", mergeRuleMaster.FormattedDirtyFields.Values);
+                    advancedMergeDetails.FormattedDirtyFields = JsonConvert.DeserializeObject<DirtyFields>(advancedMergeDetails.LeadDirtyFields);
+                    Serialization.FormToSdkTypes(org, metadataCache, "lead", advancedMergeDetails.FormattedDirtyFields.Values);
                 }
-                output = GetMultiRecordMergeQueue(context, org, adminOrg, metadataCache, null, mergeRuleMaster, quickMerge);
+                output = GetMultiRecordMergeQueue(context, org, adminOrg, metadataCache, null, advancedMergeDetails, quickMerge);
                 #endregion
             }
             context.OutputParameters["JsonResponse"] = (output ?? new QueueMultiRecordMergeDetails()).Reformat(outputFormat, metadataCache, context.UserId);
@@ -419,17 +419,17 @@ namespace Vellavia.DuplicateDetectionPlus
             var entityMergeDetails = new ExtensionEntityMergeDetails();
             if (!mergeDetails.IgnoreExclusions)
             {
-                var mergingRecordheirachy = mergeDetails.SubordinateIds.Union(new[] { mergeDetails.RecordId }).ToList();
-                foreach (var id in mergingRecordheirachy)
+                var mergingRecordIds = mergeDetails.SubordinateIds.Union(new[] { mergeDetails.RecordId }).ToList();
+                foreach (var id in mergingRecordIds)
                 {
                     var exclusions = DeDupePlusRulesHelper.GetDuplicateExclusions(systemOrg, id.ToString());
                     if (exclusions.Any())
                     {
-                        var notMerging = mergingRecordheirachy.Where(i => i != id).ToList();
+                        var notMerging = mergingRecordIds.Where(i => i != id).ToList();
                         foreach (var otherId in notMerging)
                         {
-                            var notMatching = exclusions.Any(e => e.Equals(otherId.ToString(), StringComparison.InvariantCultureIgnoreCase));
-                            if (notMatching)
+                            var isExcluded = exclusions.Any(e => e.Equals(otherId.ToString(), StringComparison.InvariantCultureIgnoreCase));
+                            if (isExcluded)
                             {
                                 output.Warnings.Add("This group contains an existing exclusion");
                             }
@@ -447,7 +447,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 }
                 mergeDetails.Rows[vellavia_duplicatedetectedid] = null;
             }
-            Entity targetmergeEntity = null;
+            Entity targetMergeEntity = null;
             if (mergeDetails.Rows != null && mergeDetails.Rows.Any())
             {
                 var isExtensionEntity = !string.IsNullOrEmpty(mergeDetails.ExtensionEntityLookupField) && mergeDetails.Rows.Any(r => r.Key.Contains("."));
@@ -507,7 +507,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
                 }
 
-                targetmergeEntity = ParseUpdateContent(
+                targetMergeEntity = ParseUpdateContent(
                     org,
                     context.UserId,
                     metadataCache.GetEntityMetadata(mergeDetails.LogicalName),
@@ -520,19 +520,19 @@ namespace Vellavia.DuplicateDetectionPlus
             //in cases where only the master record is receiving an update then make sure to
             //send the update even though there are no actual merges being done
             //e.g. account/contact merges
-            if (!mergeDetails.SubordinateIds.Any() && targetmergeEntity != null &&
-                targetmergeEntity.Attributes.Any())
+            if (!mergeDetails.SubordinateIds.Any() && targetMergeEntity != null &&
+                targetMergeEntity.Attributes.Any())
             {
                 mergeDetails.SubordinateIds = new[]
                 {
                     Guid.Empty
                 };
             }
-            var targetEntity = metadataCache.GetEntityMetadata(mergeDetails.LogicalName);
+            var targetMetadata = metadataCache.GetEntityMetadata(mergeDetails.LogicalName);
             var fieldsToRetrieve = new List<string>();
             foreach (var field in minimalFieldsForMerging)
             {
-                if (targetEntity.Attributes.Any(a => a.LogicalName == field))
+                if (targetMetadata.Attributes.Any(a => a.LogicalName == field))
                 {
                     fieldsToRetrieve.Add(field);
                 }
@@ -558,14 +558,14 @@ namespace Vellavia.DuplicateDetectionPlus
                     mergeDetails.LogicalName, 
                     mergeDetails.RecordId, 
                     subordinateId, 
-                    targetmergeEntity,
+                    targetMergeEntity,
                     mergedStateCode,
                     mergedStatusCode,
                     privileges.RolePrivileges,null,null,
                     output,
                     targetMerge,
                     subordinateEntity);
-                targetmergeEntity = new Entity(mergeDetails.LogicalName)
+                targetMergeEntity = new Entity(mergeDetails.LogicalName)
                 {
                     Id = mergeDetails.RecordId
                 };
@@ -978,13 +978,12 @@ namespace Vellavia.DuplicateDetectionPlus
             privilege.Criteria.AddCondition("name", ConditionOperator.Equal, "prvWrite" + otherEntityName);
             privilege.Criteria.AddCondition("name", ConditionOperator.Equal, "prvAppend" + otherEntityName);
             var privileges = org.RetrieveMultiple(privilege).Entities.Select(prv => prv.Id).ToArray();
-            var otherOrg = privileges.All(prv => 
+            return privileges.All(prv => 
                 rolePrivileges.Any(rp =>
                     rp.PrivilegeId == prv && 
                     rp.Depth == PrivilegeDepth.Global))
                 ? org
                 : systemOrg;
-            return otherOrg;
         }
 
         private void BlankDuplicateDetectedId(string logicalName, Guid id, QueueMultiRecordMergeDetails output)
@@ -1176,10 +1175,10 @@ namespace Vellavia.DuplicateDetectionPlus
             var timeEntity = org.RetrieveMultiple(timeQuery).Entities.SingleOrDefault();
             int timeZoneCode = timeEntity != null ? timeEntity.GetAttributeValue<int>("timezonecode") : 0; //localtimezone
 
-            foreach (var key in updateContent)
+            foreach (var entry in updateContent)
             {
-                var name = key.Key;
-                var value = key.Value;
+                var name = entry.Key;
+                var value = entry.Value;
 
                 var attribute = metadata.Attributes.SingleOrDefault(a => a.LogicalName == name);
                 if (attribute == null)
@@ -1291,9 +1290,9 @@ namespace Vellavia.DuplicateDetectionPlus
                     {
                         continue;
                     }
-                    var value2 = attr.Value;
-                    var same = (value2 == null && value == null)
-                               || (value2 != null && value != null && value2.Equals(value));
+                    var currentValue = attr.Value;
+                    var same = (currentValue == null && value == null)
+                               || (currentValue != null && value != null && currentValue.Equals(value));
                     if (same)
                     {
                         //remove the attribute because it's the same
@@ -1330,7 +1329,7 @@ namespace Vellavia.DuplicateDetectionPlus
                     var reopenEntity = new Entity(e.LogicalName)
                     {
                         Id = e.Id,
-                        ["statecode"] = new OptionSetValue(0),
+                        ["statecode"] = new OptionSetValue((int)CompletedActivitiesState.Open),
                         ["statuscode"] = new OptionSetValue(-1)
                     };
                     output.AddRequest(new UpdateRequest
