@@ -244,29 +244,29 @@ namespace Vellavia.Utilities.Reflection
       static Type GetMostEncompassedType (Type[] types)
       {
          // This is an O(n^2) algorithm
-         var results1 = new List<Type>();
+         var results = new List<Type>();
 
          foreach(var type in types)
          {
             if (types.Except(new []{type}).All(t => t.IsAssignableFrom(type)))
-               results1.Add(type);
+               results.Add(type);
          }
-         if (results1.Count == 1) return results1[0];
+         if (results.Count == 1) return results[0];
          return null;
       }
 
       static Type GetMostEncompassingType (Type[] types)
       {
          // This is an O(n^2) algorithm
-         var results2 = new List<Type>();
+         var results = new List<Type>();
 
          foreach (var type in types)
          {
             if (types.Except(new[] { type }).All(t => type.IsAssignableFrom(t)))
-               results2.Add(type);
+               results.Add(type);
          }
 
-         if (results2.Count == 1) return results2[0];
+         if (results.Count == 1) return results[0];
          return null;
       }
 
@@ -275,13 +275,13 @@ namespace Vellavia.Utilities.Reflection
          if (isLiteral && @from == typeof(int)){
             var integer = (int)literal;
 
-            if (to == typeof(sbyte) && integer >= -128 && integer <= 127)
+            if (to == typeof(sbyte) && integer >= sbyte.MinValue && integer <= sbyte.MaxValue)
                return i => (sbyte)(int)i;
-            if (to == typeof(byte) && integer >= 0 && integer <= 255)
+            if (to == typeof(byte) && integer >= 0 && integer <= byte.MaxValue)
                return i => (byte)(int)i;
-            if (to == typeof(short) && integer >= -32768 && integer <= 32767)
+            if (to == typeof(short) && integer >= short.MinValue && integer <= short.MaxValue)
                return i => (short)(int)i;
-            if (to == typeof(ushort) && integer >= 0 && integer <= 65535)
+            if (to == typeof(ushort) && integer >= 0 && integer <= ushort.MaxValue)
                return i => (ushort)(int)i;
             if (to == typeof(uint) && integer >= 0)
                return i => (uint)(int)i;
@@ -302,7 +302,7 @@ namespace Vellavia.Utilities.Reflection
 
       static Func<object,object> GetImplicitBoxingConversion (Type from, Type to)
       {
-         if (from.IsValueType && to == typeof(object))       return o => (object)o;
+         if (from.IsValueType && to == typeof(object))       return o => o;
          if (from.IsValueType && to == typeof(ValueType))    return o => (ValueType)o;
          if (from.IsValueType && to.IsInterface && from.GetInterfaces().Contains(to))
                                                              return o => o;
