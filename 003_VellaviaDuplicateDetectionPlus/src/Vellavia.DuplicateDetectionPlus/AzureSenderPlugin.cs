@@ -10,7 +10,7 @@ namespace Vellavia.DuplicateDetectionPlus
 {
     public class AzureSenderPlugin : IPlugin
     {
-        static string[] MergableEntities = new string[] { "account", "contact", "lead", "incident" };
+        static string[] MergeableEntities = new string[] { "account", "contact", "lead", "incident" };
 
         public void Execute(IServiceProvider serviceProvider)
         {
@@ -36,7 +36,7 @@ namespace Vellavia.DuplicateDetectionPlus
                     Entity ruleConfig = service.Retrieve("vellavia_dedupeplusconfiguration", deduperuleset.Id, new ColumnSet("vellavia_matchingentitytype"));
 
                     // if the matching entity isn't one of the natively mergeable entities
-                    if (!MergableEntities.Contains(ruleConfig.GetAttributeValue<string>("vellavia_matchingentitytype")))
+                    if (!MergeableEntities.Contains(ruleConfig.GetAttributeValue<string>("vellavia_matchingentitytype")))
                     {
                         QueryExpression getMergeConfiguration = new QueryExpression("vellavia_entitymergeconfiguration");
                         getMergeConfiguration.Criteria.AddCondition("vellavia_name", ConditionOperator.Equal, ruleConfig.GetAttributeValue<string>("vellavia_matchingentitytype"));

@@ -82,8 +82,8 @@ namespace Vellavia.DuplicateDetectionPlus
                     throw new InvalidOperationException("Across entity merging is not supported for your current configuration");
                 }
 
-                var primaryEntityType = duplicatesFound["lead"];
-                url += $"logicalName=lead&ids={string.Join(",", primaryEntityType)}";
+                var leadIds = duplicatesFound["lead"];
+                url += $"logicalName=lead&ids={string.Join(",", leadIds)}";
 
                 duplicatesFound.Remove("lead");
                 foreach (var configuredEntity in duplicatesFound)

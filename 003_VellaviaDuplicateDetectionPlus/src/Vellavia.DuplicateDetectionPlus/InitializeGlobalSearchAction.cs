@@ -29,11 +29,11 @@ namespace Vellavia.DuplicateDetectionPlus
 
             if (isConfigForm)
             {
-                Guid? globalConfig;
+                Guid? globalConfigId;
                 var globalSearchConfig = new GlobalSearchConfig
                 {
-                    GlobalSearchMappings = LoadGlobalSearchMappings(asAdmin, out globalConfig),
-                    GlobalId = globalConfig
+                    GlobalSearchMappings = LoadGlobalSearchMappings(asAdmin, out globalConfigId),
+                    GlobalId = globalConfigId
                 };
 
                 var rules = Helpers.DeDupePlusRulesHelper.GetDeDupePlusRules(asAdmin, new DedupeRuleBinder()).Where(r => r.GlobalSearchEnabled);
@@ -84,8 +84,8 @@ namespace Vellavia.DuplicateDetectionPlus
             else
             {
                 var rules = Helpers.DeDupePlusRulesHelper.GetDeDupePlusRules(asAdmin, new DedupeRuleBinder()).Where(d => d.GlobalSearchEnabled).ToList();
-                Guid? globalConfig;
-                var searchConfig = new GlobalSearchMetadata { FieldMapping = LoadGlobalSearchMappings(asAdmin, out globalConfig) };
+                Guid? globalConfigId;
+                var searchConfig = new GlobalSearchMetadata { FieldMapping = LoadGlobalSearchMappings(asAdmin, out globalConfigId) };
 
                 foreach (var rule in rules)
                 {

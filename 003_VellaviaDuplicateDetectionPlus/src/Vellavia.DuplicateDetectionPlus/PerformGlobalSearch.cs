@@ -20,7 +20,7 @@ namespace Vellavia.DuplicateDetectionPlus
             IOrganizationServiceFactory organizationServiceFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
             IOrganizationService service = organizationServiceFactory.CreateOrganizationService(context.UserId);
 
-            var EMC = new MetadataCache(service);
+            var metadataCache = new MetadataCache(service);
 
             string json = context.InputParameters["DirtyFields"] as string;
             Dictionary<string, object> dirtyFields = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
@@ -46,18 +46,18 @@ namespace Vellavia.DuplicateDetectionPlus
                 {
                     if (RelatedField.TryParse(mapping, out var field))
                     {
-                        Entity query = new Entity(field.RelatedType);
+                        Entity relatedRecord = new Entity(field.RelatedType);
                         if (searchData.ContainsKey(field.LookupField) && 
-                            searchData[field.LookupField] is Entity column)
+                            searchData[field.LookupField] is Entity existingRecord)
                         {
-                            if (column.LogicalName == field.RelatedType)
+                            if (existingRecord.LogicalName == field.RelatedType)
                             { 
-                                query = (Entity)searchData[field.LookupField];
+                                relatedRecord = (Entity)searchData[field.LookupField];
                             }
                         }
 
-                        query[field.RelatedAttribute] = dirtyField.Value;
-                        searchData[field.LookupField] = query;
+                        relatedRecord[field.RelatedAttribute] = dirtyField.Value;
+                        searchData[field.LookupField] = relatedRecord;
 
                     }
                     else
@@ -98,7 +98,7 @@ namespace Vellavia.DuplicateDetectionPlus
                 foreach (var duplicateGroup in recordGroups)
                 {
                     DuplicateGroups found = results.Results.SingleOrDefault(m => m.LogicalName == duplicateGroup.LogicalName);
-                    var entityMetadata = EMC.GetEntityMetadata(duplicateGroup.LogicalName);
+                    var entityMetadata = metadataCache.GetEntityMetadata(duplicateGroup.LogicalName);
 
                     if (found == null)
                     {

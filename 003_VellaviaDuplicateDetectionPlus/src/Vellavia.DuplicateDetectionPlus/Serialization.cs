@@ -17,11 +17,11 @@ namespace Vellavia.DuplicateDetectionPlus
                 return;
             }
 
-            var entityMetada = metadataCache.GetEntityMetadata(entityName);
+            var entityMetadata = metadataCache.GetEntityMetadata(entityName);
 
             foreach (var kvp in values.Where(f=>f.Value!=null).ToArray())
             {
-                var attribute = entityMetada.GetAttribute(kvp.Key);
+                var attribute = entityMetadata.GetAttribute(kvp.Key);
                 if (attribute == null)
                 {
                     continue;
@@ -34,8 +34,8 @@ namespace Vellavia.DuplicateDetectionPlus
                     if (kvp.Value is Newtonsoft.Json.Linq.JObject)
                     {
                         var lookupSource = (Newtonsoft.Json.Linq.JObject) kvp.Value;
-                        var entityName2 = lookupSource["LogicalName"].Value<string>();
-                        var lookupValue = new Entity(entityName2);
+                        var lookupEntityName = lookupSource["LogicalName"].Value<string>();
+                        var lookupValue = new Entity(lookupEntityName);
                         var attributes = lookupSource["Attributes"].Value<Newtonsoft.Json.Linq.JArray>();
                         foreach (var attributeField in attributes)
                         {

@@ -78,11 +78,11 @@ namespace Vellavia.Query.Engine
 			{
 				builder.Append(" VALUES ");
 				builder.Append("(");
-				bool first = false;
+				bool afterFirst = false;
 				foreach (var val in Values)
 				{
-					if (first) { builder.Append(", "); }
-					else { first = true; }
+					if (afterFirst) { builder.Append(", "); }
+					else { afterFirst = true; }
 
 					builder.Append(val.ToString(Formatter));
 				}

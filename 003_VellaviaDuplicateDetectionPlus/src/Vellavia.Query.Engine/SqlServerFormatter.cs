@@ -36,10 +36,10 @@ namespace Vellavia.Query.Engine
 
 		public string Format(ISelectQuery query)
 		{
-			string query2 = FormatQuery(query);
+			string sql = FormatQuery(query);
 			if (!string.IsNullOrEmpty(CustomOptions))
-				query2 += " " + CustomOptions;
-			return query2;
+				sql += " " + CustomOptions;
+			return sql;
 		}
 
 		private string FormatQuery(ISelectQuery query)

@@ -91,30 +91,30 @@ namespace Vellavia.Expressions.Formatters
                 var value = (String)literalExpression.Value;
                 var indexes = RetrieveLikeIndexes(value, new List<Int32>());
 
-                var comparision = " matches ";
+                var comparison = " matches ";
                 if (indexes.Count == 1)
                 {
                     if (indexes[0] == 0)
                     {
-                        comparision = " ends with ";
+                        comparison = " ends with ";
                     }
                     else if (indexes[0] == value.Length - 1)
                     {
-                        comparision = " begins with ";
+                        comparison = " begins with ";
                     }
                 }
                 else if (indexes.Count == 2)
                 {
                     if (indexes[0] == 0 && indexes[1] == value.Length - 1)
                     {
-                        comparision = " contains ";
+                        comparison = " contains ";
                     }
                 }
 
                 var lhs = likeExpression.LHS.ToString(this);
                 var rhs = likeExpression.RHS.ToString(this).Replace("_", String.Empty).Replace("%", String.Empty);
 
-                return lhs + comparision + rhs;
+                return lhs + comparison + rhs;
             }
 
             return likeExpression.ToString();

@@ -97,21 +97,21 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
             // Else we do have string values
             if (_stringValues != null)
             {
-                var stringValue2 = (string)candidateValue;
+                var candidateString = (string)candidateValue;
 
                 // See if the reason that the find was successful is genericness - in which case - fail to match
-                if (IgnoreEmailGenerics && (EmailUtilities.IsGeneric(_stringValues[0]) || EmailUtilities.IsGeneric(stringValue2))) return false;
+                if (IgnoreEmailGenerics && (EmailUtilities.IsGeneric(_stringValues[0]) || EmailUtilities.IsGeneric(candidateString))) return false;
 
                 // See if the minimum length is set or that the other value is matchable with less than the minimum - if so the minimum must be correct
                 if (MinimumPrefixLength != null && _stringValues[0].Length >= MinimumPrefixLength.Value)
                 {
                     var prefix = _stringValues[0].Substring(0, MinimumPrefixLength.Value);
-                    if (!stringValue2.StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase)) return false;
+                    if (!candidateString.StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase)) return false;
                     if (MisspellingRate == 0) return true;
                 }
                 if (MisspellingRate == 0)
                 {
-                    var simpleEqual = EmailUtilities.GetAlternativeEmails(stringValue2, true);
+                    var simpleEqual = EmailUtilities.GetAlternativeEmails(candidateString, true);
                     return _stringValues
                         .SelectMany(v => simpleEqual, (v, c) => new {v, c})
                         .Where(a => a.v.Equals(a.c, System.StringComparison.OrdinalIgnoreCase))
@@ -119,7 +119,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                 }
                 var ratio = _stringValues[0].Length * MisspellingRate / 100;
                 StringInstructions breakdown;
-                return Utilities.Common.Levenshtein.Compare(_stringValues[0], stringValue2, System.StringComparer.OrdinalIgnoreCase, out breakdown) <= ratio;
+                return Utilities.Common.Levenshtein.Compare(_stringValues[0], candidateString, System.StringComparer.OrdinalIgnoreCase, out breakdown) <= ratio;
             }
             {
                 return _value.Equals(candidateValue);

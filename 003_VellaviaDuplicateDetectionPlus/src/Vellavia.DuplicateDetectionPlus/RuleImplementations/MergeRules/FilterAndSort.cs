@@ -49,34 +49,34 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
             if (_sorts != null)
                 rows = rows.OrderBy(_sorts, obj => obj.ExpressionEnvironment);
 
-            var engines = rows.ToArray();
+            var sortedRecords = rows.ToArray();
 
             records.Clear();
-            records.AddRange(engines);
+            records.AddRange(sortedRecords);
 
-            if (engines.Length == 0)
+            if (sortedRecords.Length == 0)
                 return null;
             
-            var firstEngine = engines[0];
-            if (!firstEngine.Fields.TryGetValue(SourceField, out var firstValue))
+            var firstRecord = sortedRecords[0];
+            if (!firstRecord.Fields.TryGetValue(SourceField, out var firstValue))
                 throw new InvalidOperationException("Field missing from data set: " + SourceField);
 
-            if (AllowDrawConflicts || engines.Length == 1)
+            if (AllowDrawConflicts || sortedRecords.Length == 1)
                 return firstValue;
             
             var comparer = new SortComparer<MergeCandidateRecord>(_sorts, obj => obj.ExpressionEnvironment);
 
             // Allow draws when all records have the same field value
 
-            for (var c = 1; c < engines.Length; c++)
+            for (var c = 1; c < sortedRecords.Length; c++)
             {
-                var value = engines[c].Fields[SourceField];
+                var value = sortedRecords[c].Fields[SourceField];
                 if (object.Equals(firstValue, value))
                     continue;
 
                 // Check that this sort value is the same as the first, since if it's not, the first value differs
 
-                var comparisonResult = comparer.Compare(firstEngine, engines[c]);
+                var comparisonResult = comparer.Compare(firstRecord, sortedRecords[c]);
                 if (comparisonResult == 0)
                     return null;
 
