@@ -375,9 +375,7 @@ namespace Vellavia.Address.Core
 
 		private string RemovePunctuation(string working, ref string genericBusinessIdentifiers)
 		{
-			working = RemovePunctuationChars(working);
-
-			return working;
+			return RemovePunctuationChars(working);
 		}
 
 		private static string RemovePunctuationChars(string working)

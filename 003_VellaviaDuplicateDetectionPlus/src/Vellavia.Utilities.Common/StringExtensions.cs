@@ -780,9 +780,7 @@ namespace Vellavia.Utilities.Common
                 j++;
                 }
 
-            var q = r.Slice(0, j);
-
-            return q.ToString();
+            return r.Slice(0, j).ToString();
             }
 
         public static string RemoveDiacritics(this string input)

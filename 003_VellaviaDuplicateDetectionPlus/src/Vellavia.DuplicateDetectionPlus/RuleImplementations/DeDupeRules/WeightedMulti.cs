@@ -14,14 +14,12 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
     {
         public string[] GetBaseAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var baseAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetBaseAttributeNames(org, masterEntityName)).Distinct().ToArray();
-            return baseAttributeNames;
+            return Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetBaseAttributeNames(org, masterEntityName)).Distinct().ToArray();
         }
 
         public string[] GetMatchingAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var matchingAttributeNames = Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetMatchingAttributeNames(org, masterEntityName)).Distinct().ToArray();
-            return matchingAttributeNames;
+            return Children.Select(c => c.Rule).Cast<IDeDupeRuleImplementation>().SelectMany(c => c.GetMatchingAttributeNames(org, masterEntityName)).Distinct().ToArray();
         }
 
         public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)

@@ -34,9 +34,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
             var result = (output ?? new HashSet<int>()).Select(i => new OptionSetValue(i)).ToList();
 
             var type = typeof(OptionSetValue).Assembly.GetType("Microsoft.Xrm.Sdk.OptionSetValueCollection");
-            var dataCollection = Activator.CreateInstance(type, new object[] { result });
-
-            return dataCollection;
+            return Activator.CreateInstance(type, new object[] { result });
         }
 
         public void SwitchFieldNames(IDictionary<string, string> fieldMappings)

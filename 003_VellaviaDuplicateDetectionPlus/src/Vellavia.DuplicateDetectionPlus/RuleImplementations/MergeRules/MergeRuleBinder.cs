@@ -10,8 +10,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
         /// </remarks>
         public override Type BindToType(string assemblyName, string typeName)
         {
-            var type = Type.GetType(GetType().Namespace + "." + typeName);
-            return type;
+            return Type.GetType(GetType().Namespace + "." + typeName);
         }
     }
 }

@@ -28,9 +28,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.MergeRules
             var result = output.Select(i => new OptionSetValue(i)).ToList();
 
             var type = typeof(OptionSetValue).Assembly.GetType("Microsoft.Xrm.Sdk.OptionSetValueCollection");
-            var dataCollection = Activator.CreateInstance(type, new object[] { result });
-
-            return dataCollection;
+            return Activator.CreateInstance(type, new object[] { result });
         }
 
         public void SwitchFieldNames(IDictionary<string, string> fieldMappings)
