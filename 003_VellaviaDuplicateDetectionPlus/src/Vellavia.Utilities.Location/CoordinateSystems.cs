@@ -5,7 +5,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO.Compression;
-using ICoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
 using ProjNet.CoordinateSystems;
 using System.Runtime.InteropServices;
 
@@ -19,25 +18,25 @@ namespace Vellavia.Utilities.Location
     {
         private static Dictionary<string, string> _srIdToWkt;
 
-        private static readonly ConcurrentDictionary<string, ICoordinateSystem> WktInstances = 
-            new ConcurrentDictionary<string, ICoordinateSystem>();
+        private static readonly ConcurrentDictionary<string, CoordinateSystem> WktInstances = 
+            new ConcurrentDictionary<string, CoordinateSystem>();
 
         private static readonly CoordinateSystemFactory CoordSysFac
             = new CoordinateSystemFactory();
 
-        private static readonly Lazy<ICoordinateSystem> _wgs1984
-            = new Lazy<ICoordinateSystem>(() => CoordSysFromEpsg("4326"));
+        private static readonly Lazy<CoordinateSystem> _wgs1984
+            = new Lazy<CoordinateSystem>(() => CoordSysFromEpsg("4326"));
 
-        private static readonly Lazy<ICoordinateSystem> _osgb1936
-            = new Lazy<ICoordinateSystem>(() => CoordSysFromEpsg("27700"));
+        private static readonly Lazy<CoordinateSystem> _osgb1936
+            = new Lazy<CoordinateSystem>(() => CoordSysFromEpsg("27700"));
         
-        private static readonly Lazy<ICoordinateSystem> _osni1952
-            = new Lazy<ICoordinateSystem>(() => CoordSysFromEpsg("29901"));
+        private static readonly Lazy<CoordinateSystem> _osni1952
+            = new Lazy<CoordinateSystem>(() => CoordSysFromEpsg("29901"));
 
         /// <summary>
         /// Returns a known coordinate system from its EPSG Code
         /// </summary>
-        public static ICoordinateSystem CoordSysFromEpsg(string epsg)
+        public static CoordinateSystem CoordSysFromEpsg(string epsg)
         {
             var wkt = GetWktFromEpsg(epsg);
 
@@ -74,17 +73,17 @@ namespace Vellavia.Utilities.Location
         /// <summary>
         /// Gets the World Geodetic System WGS84 coordinate system
         /// </summary>
-        public static ICoordinateSystem Wgs1984 => _wgs1984.Value;
+        public static CoordinateSystem Wgs1984 => _wgs1984.Value;
 
         /// <summary>
         /// Gets the Ordnance Survey Great Britain 1936 ETRS89 coordinate system
         /// </summary>
-        public static ICoordinateSystem Osgb1936 => _osgb1936.Value;
+        public static CoordinateSystem Osgb1936 => _osgb1936.Value;
 
         /// <summary>
         /// Gets the Ordnance Survey Northern Ireland 1952 ETRS89 coordinate system
         /// </summary>
-        public static ICoordinateSystem Osni1952 => _osni1952.Value;
+        public static CoordinateSystem Osni1952 => _osni1952.Value;
 
         static CoordinateSystems()
         {

@@ -1,12 +1,11 @@
 namespace Vellavia.Utilities.Location
 {
     using System;
-    using ICoordinateSystem = ProjNet.CoordinateSystems.CoordinateSystem;
-    using ICoordinateTransformationFactory = ProjNet.CoordinateSystems.Transformations.CoordinateTransformationFactory;
+    using ProjNet.CoordinateSystems;
     using ProjNet.CoordinateSystems.Transformations;
 
     /// <summary>
-    /// A 2-dimensional point with an associated <see cref="ICoordinateSystem"/>.
+    /// A 2-dimensional point with an associated <see cref="CoordinateSystem"/>.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true)]
     public class Point : IEquatable<Point>
@@ -17,9 +16,9 @@ namespace Vellavia.Utilities.Location
 
         public Point(double[] points) : this(points[0], points[1], CoordinateSystems.Wgs1984) { }
 
-        public Point(double[] points, ICoordinateSystem coord) : this(points[0], points[1], coord) { }
+        public Point(double[] points, CoordinateSystem coord) : this(points[0], points[1], coord) { }
 
-        public Point(double x, double y, ICoordinateSystem coord)
+        public Point(double x, double y, CoordinateSystem coord)
         {
             X = x;
             Y = y;
@@ -39,19 +38,19 @@ namespace Vellavia.Utilities.Location
 
         private static readonly CoordinateTransformationFactory Ctfac = new CoordinateTransformationFactory();
 
-        public ICoordinateSystem CoordinateSystem { get; }
+        public CoordinateSystem CoordinateSystem { get; }
 
         /// <summary>
-        /// Transform the coordinates of the point to a different <see cref="ICoordinateSystem"/>
+        /// Transform the coordinates of the point to a different <see cref="CoordinateSystem"/>
         /// </summary>
-        /// <param name="toCoordSys">The <see cref="ICoordinateSystem"/> to transform to</param>
+        /// <param name="toCoordSys">The <see cref="CoordinateSystem"/> to transform to</param>
         /// <returns></returns>
-        public Point TransformTo(ICoordinateSystem toCoordSys)
+        public Point TransformTo(CoordinateSystem toCoordSys)
         {
             return TransformTo(toCoordSys, Ctfac);
         }
 
-        public Point TransformTo(ICoordinateSystem toCoordSys, ICoordinateTransformationFactory transformationFactory)
+        public Point TransformTo(CoordinateSystem toCoordSys, CoordinateTransformationFactory transformationFactory)
         {
             if (ReferenceEquals(CoordinateSystem, toCoordSys))
             {
