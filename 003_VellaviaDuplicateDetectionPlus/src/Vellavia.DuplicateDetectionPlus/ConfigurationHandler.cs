@@ -320,7 +320,7 @@ namespace Vellavia.DuplicateDetectionPlus
             step["rank"] = 1;
             step["sdkmessageid"] = PluginRegistration.GetMessage(org, "Create").ToEntityReference();
             step["sdkmessagefilterid"] = PluginRegistration.GetMessageFilter(org, "Create", logicalName).ToEntityReference();
-            step["stage"] = new OptionSetValue(20);
+            step["stage"] = new OptionSetValue(PluginRegistration.PreOperationStage);
             step["supporteddeployment"] = new OptionSetValue(0);
 
             step.Id = org.Create(step);

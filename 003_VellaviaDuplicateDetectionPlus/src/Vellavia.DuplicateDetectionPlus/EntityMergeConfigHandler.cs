@@ -124,7 +124,7 @@ namespace Vellavia.DuplicateDetectionPlus
                     ["sdkmessageid"] = PluginRegistration.GetMessage(org, "Update").ToEntityReference(),
                     ["sdkmessagefilterid"] = PluginRegistration.GetMessageFilter(org, "Update", logicalName).ToEntityReference(),
                     ["filteringattributes"] = "statecode",
-                    ["stage"] = new OptionSetValue(20), //pre op
+                    ["stage"] = new OptionSetValue(PluginRegistration.PreOperationStage), //pre op
                     ["supporteddeployment"] = new OptionSetValue(0) //server only
                 };
                 stepConfig.Id = org.Create(stepConfig);

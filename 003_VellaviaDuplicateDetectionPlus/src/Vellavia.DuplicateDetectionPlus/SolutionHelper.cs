@@ -96,7 +96,7 @@ namespace Vellavia.DuplicateDetectionPlus
 				entities = new HashSet<string>();
 				//SetEntitiesWithDedupePlus
 				QueryByAttribute query = new QueryByAttribute("vellavia_dedupeplusconfiguration");
-				query.AddAttributeValue("statecode", 0);
+				query.AddAttributeValue("statecode", (int)dedupeconfiguration_statecode.Active);
 				query.AddAttributeValue("vellavia_globalsearchenabled", true);
 				query.ColumnSet = new ColumnSet("vellavia_baseentitytype", "vellavia_matchingentitytype");
 				foreach (Entity e in org.RetrieveMultiple(query).Entities)
@@ -446,7 +446,7 @@ namespace Vellavia.DuplicateDetectionPlus
 						["rank"] = 1,
 						["sdkmessageid"] = createMessage,
 						["sdkmessagefilterid"] = createFilter,
-						["stage"] = new OptionSetValue(40), //Post-Commit
+						["stage"] = new OptionSetValue(PluginRegistration.PostOperationStage), //Post-Commit
 						["supporteddeployment"] = new OptionSetValue(0), //Server Only
 					};
 					step.Id = org.Create(step);
@@ -484,7 +484,7 @@ namespace Vellavia.DuplicateDetectionPlus
 						["rank"] = 1,
 						["sdkmessageid"] = updateMessage,
 						["sdkmessagefilterid"] = updateFilter,
-						["stage"] = new OptionSetValue(40), //Post-Commit
+						["stage"] = new OptionSetValue(PluginRegistration.PostOperationStage), //Post-Commit
 						["supporteddeployment"] = new OptionSetValue(0), //Server Only
 						["filteringattributes"] = filteringAttributes,
 					};

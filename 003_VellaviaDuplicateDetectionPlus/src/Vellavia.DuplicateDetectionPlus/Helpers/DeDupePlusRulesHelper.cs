@@ -27,7 +27,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
             {
                 ColumnSet = new ColumnSet("vellavia_definition", "vellavia_baseentitytype", "vellavia_matchingentitytype", "vellavia_realtimeenabled", "vellavia_globalsearchenabled", "vellavia_searchallenabled")
             };
-            query.Criteria.AddCondition("statecode", ConditionOperator.Equal, 0);
+            query.Criteria.AddCondition("statecode", ConditionOperator.Equal, (int)dedupeconfiguration_statecode.Active);
             if (entityName != null)
             {
                 query.Criteria.AddCondition("vellavia_baseentitytype", ConditionOperator.Equal, entityName);

@@ -43,7 +43,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                     HandleStep(org, null, null, "Prevent importing duplicate " + setting.LegacyLogicalName, PluginRegistration.GetPluginType<DuplicateDetectionAction>(org).Id, StepAction.Disable);
                     HandleStep(org, "Create", setting.LegacyLogicalName, null, PluginRegistration.GetPluginType<CreateLegacyRecordHandler>(org).Id, StepAction.Add);
                     HandleStep(org, "Update", setting.LegacyLogicalName, null, PluginRegistration.GetPluginType<UpdateLegacyRecordHandler>(org).Id, StepAction.Add);
-                    HandleStep(org, "Create", setting.ModernLogicalName, null, PluginRegistration.GetPluginType<CreateOrUpdateMasterRecordHandler>(org).Id, StepAction.Add, 40);
+                    HandleStep(org, "Create", setting.ModernLogicalName, null, PluginRegistration.GetPluginType<CreateOrUpdateMasterRecordHandler>(org).Id, StepAction.Add, PluginRegistration.PostOperationStage);
                     HandleStep(org, "Update", setting.ModernLogicalName, null, PluginRegistration.GetPluginType<CreateOrUpdateMasterRecordHandler>(org).Id, StepAction.Add);
                     HandleStep(org, "Delete", setting.LegacyLogicalName, null, PluginRegistration.GetPluginType<DeletePreventionHandler>(org).Id, StepAction.Add);
                     HandleStep(org, "Delete", setting.ModernLogicalName, null, PluginRegistration.GetPluginType<DeletePreventionHandler>(org).Id, StepAction.Add);
@@ -83,7 +83,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             }
         }
 
-        private void HandleStep(IOrganizationService org, string actionName, string entityLogicalName, string stepName, Guid pluginId, StepAction action, int stage = 20)
+        private void HandleStep(IOrganizationService org, string actionName, string entityLogicalName, string stepName, Guid pluginId, StepAction action, int stage = PluginRegistration.PreOperationStage)
         {
             if (String.IsNullOrEmpty(stepName))
             {
