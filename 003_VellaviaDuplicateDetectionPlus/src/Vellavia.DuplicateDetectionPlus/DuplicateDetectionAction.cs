@@ -21,10 +21,10 @@ namespace Vellavia.DuplicateDetectionPlus
         {
             var context = (IPluginExecutionContext) serviceProvider.GetService(typeof(IPluginExecutionContext));
 
-            var service = (IOrganizationServiceFactory) serviceProvider.GetService(typeof(IOrganizationServiceFactory));
-            var org = service.CreateOrganizationService(context.UserId);
+            var serviceFactory = (IOrganizationServiceFactory) serviceProvider.GetService(typeof(IOrganizationServiceFactory));
+            var org = serviceFactory.CreateOrganizationService(context.UserId);
 
-            var systemOrg = service.CreateOrganizationService(null);
+            var systemOrg = serviceFactory.CreateOrganizationService(null);
 
             var metadataCache = new MetadataCache(org);
             HashSet<string> existingDupeExclusions = null;

@@ -57,21 +57,21 @@ namespace Vellavia.Query.Engine
 
         public override object Clone()
         {
-            var service = new Update(TableName);
+            var update = new Update(TableName);
 
             foreach (var v in Values)
             {
-                service.Values.Add((IColumnValue)v.Clone());
+                update.Values.Add((IColumnValue)v.Clone());
             }
 
             if (Filter != null)
             {
-                service.Filter = (IExpression)Filter.Clone();
+                update.Filter = (IExpression)Filter.Clone();
             }
 
-            service.Formatter = Formatter;
+            update.Formatter = Formatter;
 
-            return service;
+            return update;
         }
     }
 }

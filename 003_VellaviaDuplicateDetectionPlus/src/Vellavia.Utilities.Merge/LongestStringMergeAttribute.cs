@@ -22,7 +22,7 @@ namespace Vellavia.Utilities.Merge
         /// <inheritdoc />
         public LongestStringMergeAttribute(int order, Type mergeableType) : base(order, mergeableType)
         {
-            _mergeRuleType = new Lazy<Type>(() => typeof(LongestStringMergeMergeRule<>).MakeGenericType(MergeableType));
+            _mergeRuleType = new Lazy<Type>(() => typeof(LongestStringMergeRule<>).MakeGenericType(MergeableType));
         }
 
         /// <inheritdoc />
@@ -30,9 +30,9 @@ namespace Vellavia.Utilities.Merge
 
         private readonly Lazy<Type> _mergeRuleType;
 
-        private class LongestStringMergeMergeRule<TInput> : MergeRule<TInput>
+        private class LongestStringMergeRule<TInput> : MergeRule<TInput>
         {
-            public LongestStringMergeMergeRule(MergeAttribute attr) : base(attr)
+            public LongestStringMergeRule(MergeAttribute attr) : base(attr)
             {
             }
 

@@ -116,17 +116,17 @@ namespace Vellavia.Utilities.Reflection
 
 			var isEscaped = false;
 			var propertyValue = new StringBuilder();
-			var lhs = new StringBuilder();
-			var rhs = lhs;
+			var propertyName = new StringBuilder();
+			var current = propertyName;
 
 			foreach (var c in settings)
 			{
 				if (isEscaped)
 				{
-					if (c == 'r') rhs.Append('\r');
-					else if (c == 'n') rhs.Append('\n');
-					else if (c == 't') rhs.Append('\t');
-					else rhs.Append(c);
+					if (c == 'r') current.Append('\r');
+					else if (c == 'n') current.Append('\n');
+					else if (c == 't') current.Append('\t');
+					else current.Append(c);
 					isEscaped = false;
 					continue;
 				}
@@ -139,23 +139,23 @@ namespace Vellavia.Utilities.Reflection
 
 				if (c == ';')
 				{
-					result[lhs.ToString()] = propertyValue.ToString();
-					lhs = new StringBuilder();
+					result[propertyName.ToString()] = propertyValue.ToString();
+					propertyName = new StringBuilder();
 					propertyValue = new StringBuilder();
-					rhs = lhs;
+					current = propertyName;
 					continue;
 				}
 
-				if (c == '=' && rhs == lhs)
+				if (c == '=' && current == propertyName)
 				{
-					rhs = propertyValue;
+					current = propertyValue;
 					continue;
 				}
 
-				rhs.Append(c);
+				current.Append(c);
 			}
 
-			result[lhs.ToString()] = propertyValue.ToString();
+			result[propertyName.ToString()] = propertyValue.ToString();
 			result.Remove("");
 			return result;
 		}

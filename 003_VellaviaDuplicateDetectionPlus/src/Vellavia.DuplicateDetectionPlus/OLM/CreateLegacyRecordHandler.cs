@@ -40,9 +40,9 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             var master = FindMatchingMaster(org, request.Target, legacyHandling, mc, out duplicates);
             if (master != null)
             {
-                var userLevelOrgService = factory.CreateOrganizationService(null);
+                var systemOrg = factory.CreateOrganizationService(null);
                 var overrideEntity = GetOverrideEntity(org, mc, request.Target.LogicalName, legacyHandling, (Guid)master);
-                var best = OrganizationServiceHelper.CalculateBestGuessMaster(org, context, userLevelOrgService, mc, legacyHandling, request.Target, duplicates, true, overrideEntity);
+                var best = OrganizationServiceHelper.CalculateBestGuessMaster(org, context, systemOrg, mc, legacyHandling, request.Target, duplicates, true, overrideEntity);
                 var typedBest = OrganizationServiceHelper.ConvertToEntityType(best, org, mc, new Entity(legacyHandling.ModernLogicalName, (Guid)master));
                 var updatedMaster = CalculateMasterUpdate(org, typedBest, mc);
                 if (updatedMaster.Attributes.Any())

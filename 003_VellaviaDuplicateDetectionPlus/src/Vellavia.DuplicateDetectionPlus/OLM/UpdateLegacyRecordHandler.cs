@@ -218,15 +218,15 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 
                         if (legacyMapping.ParentLegacyMapping != null && !string.IsNullOrEmpty(legacyMapping.ParentLegacyLookupField) && target.GetAttributeValue<EntityReference>(legacyMapping.ParentLegacyLookupField) != null)
                         {
-                            LegacyMapping parentMappping = OrganizationServiceHelper.GetLegacyMapping(service, legacyMapping.ParentLegacyMapping.Id);
+                            LegacyMapping parentMapping = OrganizationServiceHelper.GetLegacyMapping(service, legacyMapping.ParentLegacyMapping.Id);
 
                             // We can't use the legacy value for the parent master lookup, as it could be legacy or modern. So instead,
                             // we need to fetch the modern master
                             EntityReference legacyParent = target.GetAttributeValue<EntityReference>(legacyMapping.ParentLegacyLookupField);
-                            Entity legacyWithModernLinks = service.Retrieve(parentMappping.LegacyLogicalName, legacyParent.Id,
-                                new ColumnSet(parentMappping.LookupAttrName));
+                            Entity legacyWithModernLinks = service.Retrieve(parentMapping.LegacyLogicalName, legacyParent.Id,
+                                new ColumnSet(parentMapping.LookupAttrName));
                             EntityReference modernParent =
-                                legacyWithModernLinks.GetAttributeValue<EntityReference>(parentMappping.LookupAttrName);
+                                legacyWithModernLinks.GetAttributeValue<EntityReference>(parentMapping.LookupAttrName);
                             mappedRecord[legacyMapping.MasterParentLookupField] = modernParent;
                         }
                         ApplyMetadataRestrictions(mappedRecord, metadataCache);

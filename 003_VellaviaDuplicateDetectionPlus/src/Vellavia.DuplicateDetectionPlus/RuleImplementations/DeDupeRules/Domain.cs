@@ -17,14 +17,12 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
 
         public string[] GetBaseAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            String[] matchingFields = BaseFieldNames;
-            return matchingFields;
+            return BaseFieldNames;
         }
 
         public string[] GetMatchingAttributeNames(IOrganizationService org, string logicalName)
         {
-            String[] matchingFields = MatchingFieldNames;
-            return matchingFields;
+            return MatchingFieldNames;
         }
 
         private string[] _targetAttributeNames;
@@ -33,7 +31,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
         public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)
         {
             /* If the target entity is not the same as the master entity, switch the target to use the appropriate fields. */
-            bool rtrElement = masterRecord.LogicalName != targetEntityName;
+            bool isOtherEntity = masterRecord.LogicalName != targetEntityName;
             HashSet<string> targetAttributeNamesSet = new HashSet<string>();
 
             HashSet<string> values = new HashSet<string>();
@@ -76,7 +74,7 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
                 return DeDupeRuleHelpers.CreateContradictionFilter(metadataCache, targetEntityName);
             }
 
-            if (rtrElement)
+            if (isOtherEntity)
             {
                 domainFields = DomainField.GetDomainFields(org, targetEntityName).Where(d => d.AttributeName.In(MatchingFieldNames) && d.Active && d.ExcludeTld == ExcludeTLD).ToArray(); ;
             }
