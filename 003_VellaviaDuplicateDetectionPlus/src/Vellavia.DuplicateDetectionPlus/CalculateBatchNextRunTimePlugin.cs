@@ -141,9 +141,7 @@ namespace Vellavia.DuplicateDetectionPlus
         {
             const int start = 888880000;
 
-            var retVal = hourOffset - start;
-
-            return retVal;
+            return hourOffset - start;
         }
 
         private int ConvertMinuteOptionSetToValue(int minuteOffset)

@@ -52,10 +52,7 @@ namespace Vellavia.DuplicateDetectionPlus
 
             query.AddAttributeValue("sdkmessagefilterid", GetMessageFilter(org, messageName, entityType).Id);
 
-            var steps = org.RetrieveMultiple(query);
-            var ret = steps;
-
-            return ret;
+            return org.RetrieveMultiple(query);
         }
 
         public const int PreValidationStage = 10;

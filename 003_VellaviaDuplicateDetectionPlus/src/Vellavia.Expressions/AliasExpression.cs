@@ -32,7 +32,7 @@ namespace Vellavia.Expressions
 
 			set
 			{
-				((IList<IExpression>)Children)[0] = value;
+				Children[0] = value;
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace Vellavia.Expressions
 
 			set
 			{
-				((IList<IExpression>)Children)[1] = value;
+				Children[1] = value;
 			}
 		}
 	
@@ -66,7 +66,7 @@ namespace Vellavia.Expressions
 
 			set
 			{
-				((IList<IExpression>)Children)[0] = value;
+				Children[0] = value;
 			}
 		}
 

@@ -99,9 +99,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
                 mappings = GetMappingDetails(org, metadataCache, targetEntityType, sourceEntity.LogicalName);
             }
 
-            var targetEntity = MapEntity(org, metadataCache, sourceEntity, targetEntityType, mappings, inverted);
-
-            return targetEntity;
+            return MapEntity(org, metadataCache, sourceEntity, targetEntityType, mappings, inverted);
         }
 
         public static Entity MapEntity(this IOrganizationService org, MetadataCache metadataCache, Entity sourceEntity, string targetEntityType, List<Entity> mappings, bool inverted = false)
@@ -370,8 +368,7 @@ namespace Vellavia.DuplicateDetectionPlus.Helpers
 
                 if (legacyIds.Any())
                 {
-                    var bestGuessMaster = org.CalculateBestGuessMaster(context, systemOrg, metadataCache, legacyMapping, dirtyLegacy, legacyIds, false, overrideEntity);
-                    return bestGuessMaster;
+                    return org.CalculateBestGuessMaster(context, systemOrg, metadataCache, legacyMapping, dirtyLegacy, legacyIds, false, overrideEntity);
                 }
             }
 

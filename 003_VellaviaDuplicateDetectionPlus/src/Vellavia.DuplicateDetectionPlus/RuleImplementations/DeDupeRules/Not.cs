@@ -16,14 +16,12 @@ namespace Vellavia.DuplicateDetectionPlus.RuleImplementations.DeDupeRules
     {
         public string[] GetBaseAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var fields = ((IDeDupeRuleImplementation)Child).GetBaseAttributeNames(org, masterEntityName);
-            return fields;
+            return ((IDeDupeRuleImplementation)Child).GetBaseAttributeNames(org, masterEntityName);
         }
 
         public string[] GetMatchingAttributeNames(IOrganizationService org, string masterEntityName)
         {
-            var fields = ((IDeDupeRuleImplementation)Child).GetMatchingAttributeNames(org, masterEntityName);
-            return fields;
+            return ((IDeDupeRuleImplementation)Child).GetMatchingAttributeNames(org, masterEntityName);
         }
 
         public FilterExpression GetCandidateFilter(Entity masterRecord, IOrganizationService org, MetadataCache metadataCache, string targetEntityName, out string[] columnset)
