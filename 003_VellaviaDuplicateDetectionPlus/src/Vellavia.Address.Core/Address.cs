@@ -87,21 +87,21 @@ namespace Vellavia.Address.Core
             {
                 return postcode;
             }
-            string str = postcode.Substring(0, postcode.Length - 3);
-            string str2 = postcode.Substring(postcode.Length - 3, 1).ToUpper();
-            string str3 = postcode.Substring(postcode.Length - 2, 2).ToUpper();
-            if (str.StartsWith("0"))
+            string outcode = postcode.Substring(0, postcode.Length - 3);
+            string sector = postcode.Substring(postcode.Length - 3, 1).ToUpper();
+            string walk = postcode.Substring(postcode.Length - 2, 2).ToUpper();
+            if (outcode.StartsWith("0"))
             {
-                str = "O" + str.Substring(1);
+                outcode = "O" + outcode.Substring(1);
             }
-            str2 = str2.Replace('I', '1');
-            str2 = str2.Replace('O', '0');
-            str3 = str3.Replace('C', 'G');
-            str3 = str3.Replace('I', 'L');
-            str3 = str3.Replace('K', 'R');
-            str3 = str3.Replace('M', 'N');
-            str3 = str3.Replace('V', 'U');
-            return (str + str2 + str3);
+            sector = sector.Replace('I', '1');
+            sector = sector.Replace('O', '0');
+            walk = walk.Replace('C', 'G');
+            walk = walk.Replace('I', 'L');
+            walk = walk.Replace('K', 'R');
+            walk = walk.Replace('M', 'N');
+            walk = walk.Replace('V', 'U');
+            return (outcode + sector + walk);
         }
 
         public override bool Equals(object obj)
@@ -119,36 +119,36 @@ namespace Vellavia.Address.Core
             Postcode postcode2;
             if (TryParse(postcode, true, out postcode2) && !string.IsNullOrEmpty(postcode2.Walk))
             {
-                string str = postcode2.ToDisplayFormat().Replace(" ", "");
+                string barcodeData = postcode2.ToDisplayFormat().Replace(" ", "");
                 if (string.IsNullOrEmpty(dps))
                 {
-                    str = str + "9Z";
+                    barcodeData = barcodeData + "9Z";
                 }
                 else
                 {
-                    str = str + dps.ToUpper();
+                    barcodeData = barcodeData + dps.ToUpper();
                 }
-                string[] strArray = new string[] { "012345", "6789AB", "CDEFGH", "IJKLMN", "OPQRST", "UVWXYZ" };
-                int num = 0;
-                int num2 = 0;
-                for (int i = 0; i < str.Length; i++)
+                string[] charTable = new string[] { "012345", "6789AB", "CDEFGH", "IJKLMN", "OPQRST", "UVWXYZ" };
+                int rowSum = 0;
+                int columnSum = 0;
+                for (int i = 0; i < barcodeData.Length; i++)
                 {
-                    char ch = str[i];
-                    for (int j = 0; j < strArray.Length; j++)
+                    char ch = barcodeData[i];
+                    for (int j = 0; j < charTable.Length; j++)
                     {
-                        int num5 = strArray[j].IndexOf(ch);
-                        if (num5 > -1)
+                        int column = charTable[j].IndexOf(ch);
+                        if (column > -1)
                         {
-                            num += ((j + 1) % 6);
-                            num2 += ((num5 + 1) % 6);
+                            rowSum += ((j + 1) % 6);
+                            columnSum += ((column + 1) % 6);
                             break;
                         }
                     }
                 }
-                int num6 = (num - 1) % 6;
-                int num7 = (num2 - 1) % 6;
-                char ch2 = strArray[num6][num7];
-                return ("(" + str + ch2.ToString() + ")");
+                int checkRow = (rowSum - 1) % 6;
+                int checkColumn = (columnSum - 1) % 6;
+                char checkChar = charTable[checkRow][checkColumn];
+                return ("(" + barcodeData + checkChar.ToString() + ")");
             }
             return "";
         }
@@ -279,14 +279,14 @@ namespace Vellavia.Address.Core
             }
             else
             {
-                int startIndex = range.IndexOf('-', index);
-                int num3 = range.IndexOf(')', startIndex);
-                string str = range.Substring(0, index);
-                string str2 = range.Substring(index + 1, startIndex - index - 1);
-                string str3 = range.Substring(startIndex + 1, num3 - startIndex - 1);
-                string str4 = range.Substring(num3 + 1);
-                start = Parse(str + str2 + str4, true);
-                end = Parse(str + str3 + str4, true);
+                int dashIndex = range.IndexOf('-', index);
+                int closeIndex = range.IndexOf(')', dashIndex);
+                string prefix = range.Substring(0, index);
+                string rangeStart = range.Substring(index + 1, dashIndex - index - 1);
+                string rangeEnd = range.Substring(dashIndex + 1, closeIndex - dashIndex - 1);
+                string suffix = range.Substring(closeIndex + 1);
+                start = Parse(prefix + rangeStart + suffix, true);
+                end = Parse(prefix + rangeEnd + suffix, true);
             }
         }
 
