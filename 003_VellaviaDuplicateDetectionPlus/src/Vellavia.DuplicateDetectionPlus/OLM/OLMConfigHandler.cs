@@ -83,18 +83,18 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             }
         }
 
-        private void HandleStep(IOrganizationService org, string actionName, string entityLogicalName, string stepName, Guid pluginId, StepAction action, int stage = PluginRegistration.PreOperationStage)
+        private void HandleStep(IOrganizationService org, string messageName, string entityLogicalName, string stepName, Guid pluginId, StepAction action, int stage = PluginRegistration.PreOperationStage)
         {
             if (String.IsNullOrEmpty(stepName))
             {
-                stepName = $"{actionName} of {entityLogicalName}";
+                stepName = $"{messageName} of {entityLogicalName}";
             }
             var query = new QueryByAttribute("sdkmessageprocessingstep");
             query.AddAttributeValue("name", stepName);
             query.AddAttributeValue("plugintypeid", pluginId);
             query.ColumnSet = new ColumnSet();
-            var exists = org.RetrieveMultiple(query);
-            if (action == StepAction.Add && exists.Entities.Count == 0)
+            var existingSteps = org.RetrieveMultiple(query);
+            if (action == StepAction.Add && existingSteps.Entities.Count == 0)
             {
                 var step = new Entity("sdkmessageprocessingstep")
                 {
@@ -104,8 +104,8 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
                     ["name"] = stepName,
                     ["plugintypeid"] = new EntityReference("plugintype", pluginId),
                     ["rank"] = 1,
-                    ["sdkmessageid"] = PluginRegistration.GetMessage(org, actionName).ToEntityReference(),
-                    ["sdkmessagefilterid"] = PluginRegistration.GetMessageFilter(org, actionName, entityLogicalName).ToEntityReference(),
+                    ["sdkmessageid"] = PluginRegistration.GetMessage(org, messageName).ToEntityReference(),
+                    ["sdkmessagefilterid"] = PluginRegistration.GetMessageFilter(org, messageName, entityLogicalName).ToEntityReference(),
                     ["stage"] = new OptionSetValue(stage),
                     ["supporteddeployment"] = new OptionSetValue(0)
                 };
@@ -114,14 +114,14 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
             }
             else if (action == StepAction.Remove)
             {
-                foreach (var step in exists.Entities)
+                foreach (var step in existingSteps.Entities)
                 {
                     org.Delete(step.LogicalName, step.Id);
                 }
             }
             else if (action == StepAction.Disable || action == StepAction.Enable)
             {
-                foreach (var step in exists.Entities)
+                foreach (var step in existingSteps.Entities)
                 {
                     step["statecode"] = new OptionSetValue(action == StepAction.Disable ? 1 : 0);
                     org.Update(step);
