@@ -16,7 +16,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
 		{
 			request = OrganizationRequestSerializer.WrapInAction(request, system, user);
 
-			var webApiRequest = new WebApiRequest()
+			return new WebApiRequest()
 			{
 				Url = "vellavia_ExecuteMissingWebAPIAction",
 				Method = "POST",
@@ -26,13 +26,12 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
 					["User"] = request.Parameters["User"]
 				}
 			};
-			return webApiRequest;
 		}
 		public static IEnumerable<WebApiRequest> ToWebApiRequests(this MergeRequest request, MetadataCache metadataCache)
 		{
 			List<WebApiRequest> requests = new List<WebApiRequest>();
 
-			WebApiRequest updateRequest = new WebApiRequest()
+			WebApiRequest mergeRequest = new WebApiRequest()
 			{
 				Url = "Merge",
 				Method = "POST",
@@ -44,7 +43,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
 					["UpdateContent"] = ToWebApiFormat(request.UpdateContent, metadataCache, true),
 				}
 			};
-			requests.Add(updateRequest);
+			requests.Add(mergeRequest);
 
 			requests.AddRange(GetNullLookupDeleteRequests(request.UpdateContent, metadataCache));
 
@@ -69,12 +68,11 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
 		private static IEnumerable<WebApiRequest> GetNullLookupDeleteRequests(EntityReference target, MetadataCache metadataCache, EntityMetadata metadata, LookupAttributeMetadata attr)
 		{
 			IEnumerable<OneToManyRelationshipMetadata> relationships = metadata.ManyToOneRelationships.Where(relationship => relationship.ReferencingAttribute == attr.LogicalName);
-			IEnumerable<WebApiRequest> requests = relationships.Select(relationship => new WebApiRequest()
+			return relationships.Select(relationship => new WebApiRequest()
 			{
 				Url = target.ToODataUrl(metadataCache) + "/" + relationship.ReferencingEntityNavigationPropertyName + "/$ref",
 				Method = "DELETE"
 			});
-			return requests;
 		}
 		public static IEnumerable<WebApiRequest> ToWebApiRequests(this UpdateRequest request, MetadataCache metadataCache)
 		{
