@@ -108,7 +108,7 @@ namespace Vellavia.Address.Core.Comparer
             string subBldNameName;
             ExtractNumber(address.SubBuildingName, out subBldName, out subBldNameName);
 
-            IComparable[] range = new IComparable[]
+            return new IComparable[]
             {
                 address.Locality,
                 address.DependantLocality,
@@ -127,8 +127,6 @@ namespace Vellavia.Address.Core.Comparer
                 address.Postcode,
                 address.Dps
             };
-
-            return range;
         }
 
         public static AddressDisplayComparer Instance { get; } = new AddressDisplayComparer() ;

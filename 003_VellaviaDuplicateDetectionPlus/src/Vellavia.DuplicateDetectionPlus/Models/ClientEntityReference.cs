@@ -25,8 +25,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models
 
 		public EntityReference ToEntityReference()
 		{
-			EntityReference reference = new EntityReference(this.entityType, new System.Guid(this.id));
-			return reference;
+			return new EntityReference(this.entityType, new System.Guid(this.id));
 		}
 	}
 }

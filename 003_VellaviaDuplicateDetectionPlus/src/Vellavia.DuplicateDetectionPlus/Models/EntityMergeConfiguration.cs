@@ -26,9 +26,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models
             query.AddAttributeValue("vellavia_name", logicalName);
             query.ColumnSet = new ColumnSet(MasterSelectionRuleAttribute, ShowOtherFieldsAttribute, ExtensionLookupFieldAttribute);
 
-            Entity result = org.RetrieveMultiple(query).Entities.SingleOrDefault();
-
-            return result;
+            return org.RetrieveMultiple(query).Entities.SingleOrDefault();
         }
 
         private EntityMergeConfiguration(Entity config)

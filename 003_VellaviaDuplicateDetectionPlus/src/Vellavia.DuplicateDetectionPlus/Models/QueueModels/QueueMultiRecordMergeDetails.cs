@@ -32,9 +32,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
             if (format == OutputFormat.OrganizationSvc)
             {
                 IEnumerable<OrganizationRequest> requests = QueuedRequests.Select(r => r.System ? r.Request.WrapInAction(true, userId) : r.Request);
-                string plan = requests.Serialize();
-
-                return plan;
+                return requests.Serialize();
             }
             else if (format == OutputFormat.WebApi)
             {
@@ -127,9 +125,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
                     throw new NotSupportedException();
                 }
 
-                string plan = JsonConvert.SerializeObject(requests, Formatting.Indented);
-
-                return plan;
+                return JsonConvert.SerializeObject(requests, Formatting.Indented);
             }
 
             throw new ArgumentOutOfRangeException(nameof(format));
