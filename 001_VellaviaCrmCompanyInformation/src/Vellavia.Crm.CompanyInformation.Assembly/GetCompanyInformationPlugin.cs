@@ -363,12 +363,11 @@ namespace Vellavia.Crm.CompanyInformation
             }
 
             var client = new BusinessInformation();
-            var result = client.GetAvailableImageReports(config.Username, config.Password, companyNumber, new Option[] {
+            return client.GetAvailableImageReports(config.Username, config.Password, companyNumber, new Option[] {
                 new Option { Name = "MaxLines", Value = "5" },
                 new Option { Name = "FixTownCounty", Value = "True" },
                 new Option { Name = "ApplicationName", Value = "MSCRM Plugin" }
             });
-            return result;
         }
 
         internal static void CopyToParentRecords(IOrganizationService org, Guid id)
@@ -387,9 +386,9 @@ namespace Vellavia.Crm.CompanyInformation
             settingsQuery.Criteria.AddCondition("vellavia_value", ConditionOperator.NotNull);
             var settings = org.RetrieveMultiple(settingsQuery).Entities.ToDictionary(e => e.GetAttributeValue<string>("vellavia_name"), e => e.GetAttributeValue<string>("vellavia_value"));
 
-            var matchingEntityTypes = settings.Where(s => s.Key.EndsWith("CompanyNameField")).Select(s => s.Key.Substring(0, s.Key.Length - "CompanyNameField".Length)).Select(entityType => new QueryByAttribute(entityType));
+            var linkedRecordQueries = settings.Where(s => s.Key.EndsWith("CompanyNameField")).Select(s => s.Key.Substring(0, s.Key.Length - "CompanyNameField".Length)).Select(entityType => new QueryByAttribute(entityType));
 
-            foreach (var query in matchingEntityTypes)
+            foreach (var query in linkedRecordQueries)
             {
                 query.AddAttributeValue("vellavia_companyid", company.Id);
                 foreach (var entity in org.RetrieveMultiple(query).Entities)
@@ -1077,17 +1076,17 @@ namespace Vellavia.Crm.CompanyInformation
             }
         }
 
-        private static object GetValue(Entity target, XmlDocument fullDetails, IOrganizationService org, string fieldName)
+        private static object GetValue(Entity company, XmlDocument fullDetails, IOrganizationService org, string fieldName)
         {
             if (fieldName.Split('/').Length == 1)
             {
                 // for a straight mappping to a field on the company entity the full xml isn't required
-                if (!target.Attributes.ContainsKey(fieldName))
+                if (!company.Attributes.ContainsKey(fieldName))
                 {
                     return null;
                 }
 
-                return target.Attributes[fieldName];
+                return company.Attributes[fieldName];
             }
 
             var nsmgr = new XmlNamespaceManager(fullDetails.NameTable);

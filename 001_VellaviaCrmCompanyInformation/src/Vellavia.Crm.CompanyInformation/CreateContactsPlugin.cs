@@ -79,10 +79,10 @@ namespace Vellavia.Crm.CompanyInformation
                         var company = org.Retrieve("vellavia_company", director.GetAttributeValue<EntityReference>("vellavia_companyid").Id, new ColumnSet("vellavia_name"));
                         var jobTitle = GetJobTitle(org, director, company);
 
-                        var query2 = new QueryByAttribute("account");
-                        query2.AddAttributeValue("vellavia_companyid", company.Id);
+                        var accountQuery = new QueryByAttribute("account");
+                        accountQuery.AddAttributeValue("vellavia_companyid", company.Id);
 
-                        foreach (var account in org.RetrieveMultiple(query2).Entities)
+                        foreach (var account in org.RetrieveMultiple(accountQuery).Entities)
                         {
                             AddContact(org, account, director, jobTitle, includeBirthday);
                         }

@@ -27,10 +27,10 @@ namespace Vellavia.Crm.CompanyInformation
                         if (config.ExcludeImageReports)
                             return;
 
-                        var defaultImageReport = (Entity)context.InputParameters["Target"];
-                        if (defaultImageReport.GetAttributeValue<bool>("vellavia_download"))
+                        var target = (Entity)context.InputParameters["Target"];
+                        if (target.GetAttributeValue<bool>("vellavia_download"))
                         {
-                            var imageReport = org.Retrieve(defaultImageReport.LogicalName, defaultImageReport.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet("vellavia_companyid", "vellavia_imagekey"));
+                            var imageReport = org.Retrieve(target.LogicalName, target.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet("vellavia_companyid", "vellavia_imagekey"));
 
                             var company = imageReport.GetAttributeValue<EntityReference>("vellavia_companyid");
                             var companyRecord = org.Retrieve(company.LogicalName, company.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet("vellavia_name", "vellavia_companynumber"));
@@ -57,7 +57,7 @@ namespace Vellavia.Crm.CompanyInformation
                                 throw new ApplicationException(image.Status.ErrorMessage);
                             }
 
-                            defaultImageReport.Attributes["vellavia_url"] = image.Url;
+                            target.Attributes["vellavia_url"] = image.Url;
 
                             var request = WebRequest.Create(image.Url);
                             ((HttpWebRequest)request).KeepAlive = false;

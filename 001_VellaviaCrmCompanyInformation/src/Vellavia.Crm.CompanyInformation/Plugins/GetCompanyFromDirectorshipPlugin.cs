@@ -18,8 +18,7 @@ namespace Vellavia.Crm.CompanyInformation
             {
                 if (context.MessageName == "Retrieve" && context.OutputParameters.Contains("BusinessEntity") && context.OutputParameters["BusinessEntity"] is Entity)
                 {
-                    Entity entity = (Entity)context.OutputParameters["BusinessEntity"];
-                    var directorship = entity;
+                    Entity directorship = (Entity)context.OutputParameters["BusinessEntity"];
                     ColumnSet requestedColumns = context.InputParameters.Contains("ColumnSet") ? context.InputParameters["ColumnSet"] as ColumnSet : null;
 
                     if (directorship.GetAttributeValue<EntityReference>("vellavia_companyid") == null && (requestedColumns == null || requestedColumns.AllColumns || requestedColumns.Columns.Contains("vellavia_companyid")))
@@ -37,32 +36,32 @@ namespace Vellavia.Crm.CompanyInformation
                         var companyQuery = new QueryByAttribute("vellavia_company");
                         companyQuery.AddAttributeValue("vellavia_companynumber", directorship.GetAttributeValue<string>("vellavia_companynumber"));
                         companyQuery.AddAttributeValue("vellavia_country", country.Value); ;
-                        Entity newCompany = service.RetrieveMultiple(companyQuery).Entities.FirstOrDefault();
-                        if (newCompany == null)
+                        Entity company = service.RetrieveMultiple(companyQuery).Entities.FirstOrDefault();
+                        if (company == null)
                         {
-                            newCompany = new Entity("vellavia_company");
-                            newCompany["vellavia_companynumber"] = directorship.GetAttributeValue<string>("vellavia_companynumber");
-                            newCompany["vellavia_country"] = country;
+                            company = new Entity("vellavia_company");
+                            company["vellavia_companynumber"] = directorship.GetAttributeValue<string>("vellavia_companynumber");
+                            company["vellavia_country"] = country;
                             try
                             {
-                                newCompany.Id = service.Create(newCompany);
+                                company.Id = service.Create(company);
                             }
                             catch (Exception)
                             {
-                                newCompany = null;
+                                company = null;
                             }
                         }
                         //Add company to directorship.
-                        if (newCompany != null)
+                        if (company != null)
                         {
-                            entity["vellavia_companyid"] = newCompany.ToEntityReference();
+                            directorship["vellavia_companyid"] = company.ToEntityReference();
                             //Update the directorship. Would rather do this in Pre event, but cannot as Output Parameter holds the directorship.
                             Entity updateDirectorship = new Entity("vellavia_directorship");
-                            updateDirectorship.Id = entity.Id;
-                            updateDirectorship["vellavia_companyid"] = newCompany.ToEntityReference();
+                            updateDirectorship.Id = directorship.Id;
+                            updateDirectorship["vellavia_companyid"] = company.ToEntityReference();
                             service.Update(updateDirectorship);
                             //Set the company name on the RE as its usually what is used to display rather than the GUID.
-                            ((EntityReference)entity["vellavia_companyid"]).Name = entity.GetAttributeValue<string>("vellavia_companyname");
+                            ((EntityReference)directorship["vellavia_companyid"]).Name = directorship.GetAttributeValue<string>("vellavia_companyname");
                         }
                     }
                 }
