@@ -52,10 +52,10 @@ namespace Vellavia.ConsentManager {
                             queryExpression.Criteria.AddCondition(queryByAttribute.Attributes[i], ConditionOperator.Equal, queryByAttribute.Values[i]);
                         }
                     } else {
-                        var request2 = new Microsoft.Crm.Sdk.Messages.FetchXmlToQueryExpressionRequest() {
+                        var fetchXmlToQueryRequest = new Microsoft.Crm.Sdk.Messages.FetchXmlToQueryExpressionRequest() {
                             FetchXml = ((FetchExpression)request.Query).Query,
                         };
-                        queryExpression = ((Microsoft.Crm.Sdk.Messages.FetchXmlToQueryExpressionResponse)userOrg.Execute(request2)).Query;
+                        queryExpression = ((Microsoft.Crm.Sdk.Messages.FetchXmlToQueryExpressionResponse)userOrg.Execute(fetchXmlToQueryRequest)).Query;
                     }
                 }
 

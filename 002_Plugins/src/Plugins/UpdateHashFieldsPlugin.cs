@@ -22,8 +22,8 @@ namespace Vellavia.ConsentManager
 
             var target = new Microsoft.Xrm.Sdk.Messages.UpdateRequest() { Parameters = context.InputParameters }.Target;
 
-            bool tmp;
-            var config = ErasureConfig.Entity.LoadConfig(org, target.LogicalName, out tmp);
+            bool deletePosts;
+            var config = ErasureConfig.Entity.LoadConfig(org, target.LogicalName, out deletePosts);
             if(config == null) return;
 
             foreach(var attribConfig in config.Attributes) {

@@ -20,8 +20,8 @@ namespace Vellavia.ConsentManager
                     var target = ((Entity)context.InputParameters["Target"]);
                     if (target.Contains("vellavia_consentedlead")) {
                         var leadRef = target.GetAttributeValue<EntityReference>("vellavia_consentedlead");
-                        var created = userOrg.Retrieve("lead", leadRef.Id, new ColumnSet("statecode"));
-                        if(created.GetAttributeValue<OptionSetValue>("statecode").Value != 0) {
+                        var lead = userOrg.Retrieve("lead", leadRef.Id, new ColumnSet("statecode"));
+                        if(lead.GetAttributeValue<OptionSetValue>("statecode").Value != 0) {
                             throw new InvalidPluginExecutionException("You cannot create or withdraw consent for an inactive lead");
                         }
                     }

@@ -99,7 +99,7 @@ namespace Vellavia.ConsentManager
                 }
 
 
-                List<Entity> preExisitingConsentables = ConsentUtilities.LoadExistingConsentablesForPerson(organisationService, person);
+                List<Entity> preExistingConsentables = ConsentUtilities.LoadExistingConsentablesForPerson(organisationService, person);
 
                 bool consentDirection = !target.GetAttributeValue<bool>("vellavia_consentdirection");
 
@@ -107,7 +107,7 @@ namespace Vellavia.ConsentManager
                 {
                     // Delete duplicate records, if there are any. This could happen if
                     // someone publishes the Opt In/Out plugin a second time.
-                    List<Entity> entitiesMatchingConsentable = preExisitingConsentables.Where(c => c.Id == newConsentable.Id).ToList();
+                    List<Entity> entitiesMatchingConsentable = preExistingConsentables.Where(c => c.Id == newConsentable.Id).ToList();
                     if (entitiesMatchingConsentable.Count > 1)
                     {
                         foreach (Guid guid in entitiesMatchingConsentable.Skip(1).Select(consentable => (Guid)consentable.GetAttributeValue<AliasedValue>("vellavia_optinout.vellavia_optinoutid").Value))

@@ -17,18 +17,18 @@ namespace Vellavia.ConsentManager
       var factory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
       var systemOrg = factory.CreateOrganizationService(null);
 
-      var qualifyLead = new SetStateRequest() { Parameters = context.InputParameters };
+      var setStateRequest = new SetStateRequest() { Parameters = context.InputParameters };
 
-      var qualifiedEntity = qualifyLead.EntityMoniker;
+      var erasedRecord = setStateRequest.EntityMoniker;
 
-      if ((qualifiedEntity.LogicalName == "contact" && qualifyLead.State.Value != 1)
-        || (qualifiedEntity.LogicalName == "lead" && (qualifyLead.State.Value != 2 || qualifyLead.Status.Value != 888880000))) { // Status = Disqualified
+      if ((erasedRecord.LogicalName == "contact" && setStateRequest.State.Value != 1)
+        || (erasedRecord.LogicalName == "lead" && (setStateRequest.State.Value != 2 || setStateRequest.Status.Value != 888880000))) { // Status = Disqualified
 
         return;
       }
 
       // Get Config
-      ErasureConfig.Entity entityConfig = ErasureConfig.Entity.LoadConfig(systemOrg, qualifiedEntity.LogicalName, out bool isForVoice);
+      ErasureConfig.Entity entityConfig = ErasureConfig.Entity.LoadConfig(systemOrg, erasedRecord.LogicalName, out bool isForVoice);
 
       if (entityConfig is null) {
         return;
@@ -40,7 +40,7 @@ namespace Vellavia.ConsentManager
       context.SharedVariables.Add("PerformingGDPRErasure", true);
 
       // Set Config Specified Fields
-      var entityMetadata = ((RetrieveEntityResponse)systemOrg.Execute(new RetrieveEntityRequest() { LogicalName = qualifiedEntity.LogicalName, EntityFilters = EntityFilters.Attributes | EntityFilters.Relationships })).EntityMetadata;
+      var entityMetadata = ((RetrieveEntityResponse)systemOrg.Execute(new RetrieveEntityRequest() { LogicalName = erasedRecord.LogicalName, EntityFilters = EntityFilters.Attributes | EntityFilters.Relationships })).EntityMetadata;
       var selectAttrs =
         from a in entityConfig.Attributes
         where entityMetadata.Attributes.Any(attr => attr.LogicalName == a.Key)
@@ -55,7 +55,7 @@ namespace Vellavia.ConsentManager
         where entityMetadata.Attributes.Any(attr => attr.LogicalName == h.HashField)
         select h.HashField;
 
-      Entity entity = systemOrg.Retrieve(qualifiedEntity.LogicalName, qualifiedEntity.Id, new ColumnSet(selectAttrs.Concat(getHashAttrs).Distinct().ToArray()));
+      Entity entity = systemOrg.Retrieve(erasedRecord.LogicalName, erasedRecord.Id, new ColumnSet(selectAttrs.Concat(getHashAttrs).Distinct().ToArray()));
 
       // Clone the Original Entity for Comparison
       Entity originalEntity = new Entity(entity.LogicalName, entity.Id);
@@ -99,7 +99,7 @@ namespace Vellavia.ConsentManager
           PageInfo = pageInfo
         };
 
-        postQry.Criteria.AddCondition("regardingobjectid", ConditionOperator.Equal, qualifiedEntity.Id);
+        postQry.Criteria.AddCondition("regardingobjectid", ConditionOperator.Equal, erasedRecord.Id);
 
         foreach (var post in GetRelatedPosts(systemOrg, postQry)) {
           systemOrg.Delete("post", post.Id);

@@ -41,8 +41,8 @@ namespace Vellavia.ConsentManager.ErasureConfig.Attribute
 
     using (var sha512 = SHA512.Create())
     {
-      var hash32 = sha512.ComputeHash(Encoding.UTF8.GetBytes(value));
-      var hash64 = Convert.ToBase64String(hash32);
+      var hashBytes = sha512.ComputeHash(Encoding.UTF8.GetBytes(value));
+      var hash64 = Convert.ToBase64String(hashBytes);
       entity[hashField] = hash64;
     }
 	}
