@@ -26,9 +26,9 @@ namespace Vellavia.Utilities.Location
 
             var index = (19 - northing500) * 5 % 25 + easting500 % 5;
             if (index > 7) index++;
-            var letter = (char)('A' + index);
+            var gridLetter = (char)('A' + index);
 
-            var str = letter.ToString();
+            var str = gridLetter.ToString();
             var east = (int)(pt.X % 100000) / (int)(Math.Pow(10, (5 - digits / 2)));
             var north = (int)(pt.Y % 100000) / (int)(Math.Pow(10, (5 - digits / 2)));
             return str + " " + (east.ToString().PadLeft(digits / 2, '0')) + " " + (north.ToString().PadLeft(digits / 2, '0'));
