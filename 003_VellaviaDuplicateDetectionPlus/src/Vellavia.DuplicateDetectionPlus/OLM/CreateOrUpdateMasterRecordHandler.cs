@@ -42,7 +42,7 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 
 				QueryExpression query = new QueryExpression(lm.LegacyLogicalName)
 				{
-					ColumnSet = new ColumnSet(lm.DynamicsOverrideField)
+					ColumnSet = string.IsNullOrEmpty(lm.DynamicsOverrideField) ? new ColumnSet() : new ColumnSet(lm.DynamicsOverrideField)
 				};
 
 				query.Criteria.AddCondition(lm.LegacySourceLocationAttrName, ConditionOperator.Equal, lm.DynamicsSourceAttrValue);
@@ -86,6 +86,13 @@ namespace Vellavia.DuplicateDetectionPlus.OLM
 					}
 
 					dynamicsSource[lm.DynamicsOverrideField] = string.Join(";", overrides.ToArray());
+				}
+				else
+				{
+					foreach (KeyValuePair<string, object> mappedField in mappedFields.Attributes.Where(a => !irrelevantFields.Contains(a.Key)))
+					{
+						dynamicsSource[mappedField.Key] = mappedField.Value;
+					}
 				}
 
 				if (dynamicsSource.Attributes.Any())

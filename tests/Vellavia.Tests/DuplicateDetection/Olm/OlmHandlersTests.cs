@@ -48,7 +48,7 @@ namespace Vellavia.Tests.DuplicateDetection.Olm
                 "vellavia_source": { "option": 2 }, "vellavia_legacyaccountid": { "logicalName": "vellavia_legacyaccount", "id": "00000000-0000-0000-0000-0000000000e1" } } }
             """;
 
-        static HostResult Run(string step, string records = "") => Scenario.Run("{ " + step + ", " + Organisation + records + " ] }");
+        static HostResult Run(string step, string records = "", string organisation = Organisation) => Scenario.Run("{ " + step + ", " + organisation + records + " ] }");
 
         static Guid Id(string end) => new Guid("00000000-0000-0000-0000-0000000000" + end);
 
@@ -161,19 +161,25 @@ namespace Vellavia.Tests.DuplicateDetection.Olm
 
         [Theory]
         // a new contact gets a legacy record from Dynamics; a change to a contact goes into its legacy record from Dynamics,
-        // adding to the fields it overrides; a change made by another plug-in (depth 2) is left
+        // adding to the fields it overrides; a change made by another plug-in (depth 2) is left; with a mapping that keeps no
+        // overridden fields, the legacy record from Dynamics still gets the change
         [InlineData("Create", 1, """{ "lastname": "Brown" }""",
             "vellavia_legacycontact emailaddress1=jo@acme.com lastname=Brown vellavia_contactid=c3 vellavia_overridden=lastname;emailaddress1 vellavia_source=1", "")]
         [InlineData("Update", 1, """{ "lastname": "Black", "vellavia_source": { "option": 1 }, "vellavia_overridden": "emailaddress1", "vellavia_contactid": { "logicalName": "contact", "id": "00000000-0000-0000-0000-0000000000c3" } }""",
             "", "vellavia_legacycontact emailaddress1=jo@acme.com lastname=Brown vellavia_overridden=emailaddress1;lastname")]
         [InlineData("Update", 2, """{ "lastname": "Black" }""", "", "")]
-        public void CreateOrUpdateMasterRecordMirrorsTheMasterIntoItsDynamicsLegacyRecord(string message, int depth, string legacy, string created, string updated)
+        [InlineData("Create", 1, """{ "lastname": "Brown" }""",
+            "vellavia_legacycontact emailaddress1=jo@acme.com lastname=Brown vellavia_contactid=c3 vellavia_source=1", "", false)]
+        [InlineData("Update", 1, """{ "lastname": "Black", "vellavia_source": { "option": 1 }, "vellavia_contactid": { "logicalName": "contact", "id": "00000000-0000-0000-0000-0000000000c3" } }""",
+            "", "vellavia_legacycontact emailaddress1=jo@acme.com lastname=Brown", false)]
+        public void CreateOrUpdateMasterRecordMirrorsTheMasterIntoItsDynamicsLegacyRecord(string message, int depth, string legacy, string created, string updated, bool overridden = true)
         {
             var result = Run("""
                 "plugin": "Vellavia.DuplicateDetectionPlus.OLM.CreateOrUpdateMasterRecordHandler", "message": "MESSAGE", "depth": DEPTH,
                 "inputs": { "Target": { "logicalName": "contact", "id": "00000000-0000-0000-0000-0000000000c3", "attributes": { "lastname": "Brown", "emailaddress1": "jo@acme.com" } } }
                 """.Replace("MESSAGE", message).Replace("DEPTH", depth.ToString()),
-                """, { "logicalName": "vellavia_legacycontact", "id": "00000000-0000-0000-0000-0000000000f3", "attributes": LEGACY }""".Replace("LEGACY", legacy));
+                """, { "logicalName": "vellavia_legacycontact", "id": "00000000-0000-0000-0000-0000000000f3", "attributes": LEGACY }""".Replace("LEGACY", legacy),
+                overridden ? Organisation : Organisation.Replace("\"vellavia_dynamicsoverriddenfields\": \"vellavia_overridden\", ", ""));
 
             Assert.Null(result.Error);
             Assert.Equal(created, string.Join("; ", result.Changes.Created.Select(Show)));
