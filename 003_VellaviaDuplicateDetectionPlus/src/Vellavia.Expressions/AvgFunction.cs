@@ -592,15 +592,15 @@ namespace Vellavia.Expressions
         public Object Evaluate(params Object[] parameters)
         {
             var val = parameters[0];
-            if(val == null)
+            Int32 number;
+            _state.Count.TryGetValue(true, out number);
+            if(val == null || false.Equals(val))
             {
-                return 0;
+                return number;
             }
 
-            Int32 number;
-            _state.Count.TryGetValue(val, out number);
             number++;
-            _state.Count[val] = number;
+            _state.Count[true] = number;
             return number;
         }
         

@@ -94,15 +94,16 @@ namespace Vellavia.Tests.DuplicateDetection.Expressions
             var sum = ExpressionsParser.Parse("Sum(x)");
             var sumIf = ExpressionsParser.Parse("SumIf(x, x > 2)");
             var avg = ExpressionsParser.Parse("Avg(x)");
-            var results = new object[3];
+            var countIf = ExpressionsParser.Parse("CountIf(x < 7)");
+            var results = new object[4];
 
             foreach (var x in new[] { 2, 3, 7 })
             {
                 ((Field)env.Fields["x"]).Value = x;
-                results = new[] { sum.Evaluate(env), sumIf.Evaluate(env), avg.Evaluate(env) };
+                results = new[] { sum.Evaluate(env), sumIf.Evaluate(env), avg.Evaluate(env), countIf.Evaluate(env) };
             }
 
-            Assert.Equal(new object[] { 12, 10, 4 }, results);
+            Assert.Equal(new object[] { 12, 10, 4, 2 }, results);
         }
 
         [Theory]
