@@ -70,6 +70,10 @@ namespace Vellavia.Tests.DuplicateDetection.Merge
         public void ExecuteMissingWebApiRunsAQueuedRequest(bool system, string hashedFor, string error, string lastname)
         {
             var queued = Queued(system, hashedFor);
+            // the serializer is made once, not once more for each request
+            var serializers = AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic);
+            Assert.Equal((string)queued["Request"], (string)Queued(system, hashedFor)["Request"]);
+            Assert.Equal(serializers, AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic));
             var result = Scenario.Run(new JObject
             {
                 ["plugin"] = "Vellavia.DuplicateDetectionPlus.ExecuteMissingWebAPIAction",

@@ -11,6 +11,8 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
     internal static class OrganizationRequestSerializer
     {
         private static readonly Type[] ExtraTypes;
+        private static readonly XmlSerializer RequestSerializer;
+        private static readonly XmlSerializer RequestsSerializer;
 
         static OrganizationRequestSerializer()
         {
@@ -23,13 +25,15 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
             }
 
             ExtraTypes = types;
+            RequestSerializer = new XmlSerializer(typeof(SerializableOrganizationRequest), ExtraTypes);
+            RequestsSerializer = new XmlSerializer(typeof(SerializableOrganizationRequest[]), ExtraTypes);
         }
 
         public static string Serialize(this OrganizationRequest request)
         {
             using (MemoryStream stream = new MemoryStream())
             {
-                XmlSerializer xs = new XmlSerializer(typeof(SerializableOrganizationRequest), ExtraTypes);
+                XmlSerializer xs = RequestSerializer;
                 xs.Serialize(stream, new SerializableOrganizationRequest(request));
 
                 return Encoding.UTF8.GetString(stream.ToArray());
@@ -40,7 +44,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
         {
             using (MemoryStream stream = new MemoryStream())
             {
-                XmlSerializer xs = new XmlSerializer(typeof(SerializableOrganizationRequest[]), ExtraTypes);
+                XmlSerializer xs = RequestsSerializer;
                 xs.Serialize(stream, requests.Select(r => new SerializableOrganizationRequest(r)).ToArray());
 
                 return Encoding.UTF8.GetString(stream.ToArray());
@@ -51,7 +55,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
         {
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(request)))
             {
-                XmlSerializer xs = new XmlSerializer(typeof(SerializableOrganizationRequest), ExtraTypes);
+                XmlSerializer xs = RequestSerializer;
                 SerializableOrganizationRequest serializableRequest = (SerializableOrganizationRequest)xs.Deserialize(stream);
                 return serializableRequest.ToOrganizationRequest();
             }
