@@ -12,7 +12,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
     {
         private static readonly Type[] ExtraTypes;
         private static readonly XmlSerializer RequestSerializer;
-        private static readonly XmlSerializer RequestsSerializer;
+        private static readonly Lazy<XmlSerializer> RequestsSerializer = new Lazy<XmlSerializer>(() => new XmlSerializer(typeof(SerializableOrganizationRequest[]), ExtraTypes));
 
         static OrganizationRequestSerializer()
         {
@@ -26,7 +26,6 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
 
             ExtraTypes = types;
             RequestSerializer = new XmlSerializer(typeof(SerializableOrganizationRequest), ExtraTypes);
-            RequestsSerializer = new XmlSerializer(typeof(SerializableOrganizationRequest[]), ExtraTypes);
         }
 
         public static string Serialize(this OrganizationRequest request)
@@ -44,7 +43,7 @@ namespace Vellavia.DuplicateDetectionPlus.Models.QueueModels
         {
             using (MemoryStream stream = new MemoryStream())
             {
-                XmlSerializer xs = RequestsSerializer;
+                XmlSerializer xs = RequestsSerializer.Value;
                 xs.Serialize(stream, requests.Select(r => new SerializableOrganizationRequest(r)).ToArray());
 
                 return Encoding.UTF8.GetString(stream.ToArray());
